@@ -1,0 +1,37 @@
+using CommunicationUnit.Answers;
+
+namespace CommunicationUnit.Commands
+{
+    /// <summary>
+    /// Чтение архивного класса 79.
+    /// </summary>
+    internal class ReadClass79Command : Command
+    {
+        #region Command members
+        /// <summary>
+        /// Формирование массива сообщений.
+        /// </summary>
+        public override string[] ToSUTMessages()
+        {
+            // Same frame as the other class reads, with only the class digits changed. BCC covers
+            // "R3" through ETX.
+            string command = "R3"
+                + "\u0002"
+                + "C7900000000()"
+                + "\u0003";
+
+            return new string[] { "\u0001" + command + command.getBCC() };
+        }
+
+        public override Answer ExpectedAnswer
+        {
+            get { throw new System.NotImplementedException(); }
+        }
+
+        public override void Init(System.Collections.Generic.List<Answer> answers)
+        {
+            throw new System.NotImplementedException();
+        }
+        #endregion
+    }
+}

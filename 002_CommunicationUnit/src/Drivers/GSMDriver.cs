@@ -1,0 +1,274 @@
+using System;
+using System.Threading;
+using CommunicationUnit.Exceptions;
+using System.Text;
+using MUCCfgMsgHandler;
+using System.IO.Ports;
+using CommonData;
+
+namespace CommunicationUnit.Drivers
+{
+    /// <summary>
+    /// Driver for GSM modem.
+    /// </summary>
+    class GSMDriver : IDriver
+    {
+        #region Fields
+
+        /// <summary>
+        /// Message handler.
+        /// </summary>
+        private MessageHandler msgHandler = new MessageHandler();
+
+        /// <summary>
+        /// Name of COM port.
+        /// </summary>
+        private string comPort;
+
+        /// <summary>
+        /// Baud rate.
+        /// </summary>
+        private int baudRate;
+
+        /// <summary>
+        /// Read timeout in milliseconds.
+        /// </summary>
+        private int readTimeout;
+
+        /// <summary>
+        /// Number of data bits.
+        /// </summary>
+        private int dataBits;
+
+        /// <summary>
+        /// Dial number.
+        /// </summary>
+        private string dialNumber;
+
+        private string modemInitString;
+
+        #endregion Fields
+
+
+        #region Ctors
+
+        /// <summary>
+        /// Initializes class.
+        /// </summary>
+        /// <param name="comPort">COM port name.</param>
+        /// <param name="baudRate">Baud rate.</param>
+        /// <param name="readTimeout">Read timeout.</param>
+        /// <param name="dataBits">Data bits.</param>
+        /// <param name="dialNumber">Dial number.</param>
+        public GSMDriver(string comPort, int baudRate, int readTimeout, int dataBits, string dialNumber, string modemInitString)
+        {
+            this.comPort = comPort;
+            this.baudRate = baudRate;
+            this.readTimeout = readTimeout;
+            this.dataBits = dataBits;
+            this.dialNumber = dialNumber;
+            this.modemInitString = modemInitString;
+
+            // Modem messages handler.
+            msgHandler.MODEMReceiveDataWrite +=
+                new MessageHandler.MODEMReceiveDataWriteDelegate(msgHandler_MODEMReceiveDataWrite);
+        }
+
+        ConnectionLostHandler ch;
+
+        #endregion Ctors
+
+
+        #region Public methods
+
+        /// <summary>
+        /// Initializes the device.
+        /// </summary>
+        public DriverOperationResult Init()
+        {
+            Parity parity = Parity.None;
+            StopBits stopBits = StopBits.One;
+            Handshake handshake = Handshake.RequestToSend;
+
+            // These settings go into shared CommonResources before connecting, so every user of
+            // those fields sees this driver's values.
+            CommonResources.modemToneDialing = true;
+            CommonResources.modemInit = true;
+            CommonResources.modemInitString = modemInitString;
+            CommonResources.modemConnectDelay = 500;
+            CommonResources.modemInitDelay = 5000;
+
+            AutoResetEvent modemConnected = new AutoResetEvent(false);
+
+            // Each call to Init adds one more handler to MODEMConnected and none is ever removed,
+            // so repeated calls leave older handlers attached.
+            msgHandler.MODEMConnected += delegate(string port, string responseText, bool success)
+            {
+                if (responseText.Contains("CONNECT"))
+                {
+                    modemConnected.Set();
+                    Logger.Log.Info("SUT connected");
+                }
+            };
+
+            // Establish connection with modem.
+            msgHandler.MODEM_Connect(comPort, baudRate, dataBits, parity, stopBits, handshake, dialNumber);
+
+            // Blocks with no timeout until a "CONNECT" answer arrives, so Init never returns if
+            // the modem answers otherwise or not at all.
+            modemConnected.WaitOne();
+            modemConnected.Reset();
+
+            return new DriverOperationResult(true);
+        }
+
+        /// <summary>
+        /// Deinitializes the device.
+        /// </summary>
+        public void DeInit()
+        {
+            // Sever connection with modem.
+            msgHandler.MODEM_Disconnect(comPort);
+        }
+
+        /// <summary>
+        /// Receives data from SUT.
+        /// </summary>
+        /// <returns>Read data.</returns>
+        public string Receive()
+        {
+            AutoResetEvent dataReceived = new AutoResetEvent(false);
+
+            string data = string.Empty;
+
+            // Handle incoming data.
+            msgHandler.MODEMReceiveDataWrite += delegate(byte[] buff, int count, string port)
+            {
+                // Data from other ports is ignored. The port names are compared
+                // case-insensitively, so "com1" and "COM1" match.
+                if (string.Compare(port, comPort, StringComparison.OrdinalIgnoreCase) == 0)
+                {
+                    // The whole buffer is decoded and the count argument is ignored, so bytes past
+                    // the received length end up in the string too.
+                    data = Encoding.ASCII.GetString(buff);
+                    dataReceived.Set();
+                }
+            };
+
+            // Waits with no timeout, so Receive blocks until the handler sees data on this port.
+            dataReceived.WaitOne();
+
+            return data;
+        }
+
+        /// <summary>
+        /// Receives data from CU.
+        /// </summary>
+        /// <param name="length">Length of expected data.</param>
+        /// <returns>Received data string.</returns>
+        public string Receive(int length)
+        {
+            string data = Receive();
+
+            // Data is cut to at most length characters and shorter data is returned as it is. For
+            // example, "ABCDEF" with length 4 gives "ABCD".
+            if (data.Length > length)
+            {
+                data = data.Substring(0, length);
+            }
+
+            return data;
+        }
+
+        /// <summary>
+        /// Sends data to MODEM.
+        /// </summary>
+        public void Send(string message)
+        {
+            byte[] data = Encoding.ASCII.GetBytes(message);
+            msgHandler.MODEMSendData(comPort, data, 0);
+        }
+
+        #endregion Public methods
+
+
+        #region Private methods
+
+        /// <summary>
+        /// Handles data received from MODEM.
+        /// </summary>
+        /// <param name="buff">Received data buffer.</param>
+        /// <param name="count">Number of received bytes.</param>
+        private void msgHandler_MODEMReceiveDataWrite(byte[] buff, int count, string comPort)
+        {
+            // Logs the whole buffer whatever count says.
+            Logger.Log.Info(string.Format("Modem -> CU: {0}", Encoding.ASCII.GetString(buff)));
+        }
+
+        #endregion Private methods
+
+        public string ReceiveUntilContains(string[] entries, out int index)
+        {
+            throw new NotSupportedException();
+        }
+
+        #region IDriver Members
+
+
+        public bool Connected
+        {
+            get
+            {
+                throw new NotSupportedException();
+            }
+        }
+
+        public int ReadInterval
+        {
+            get
+            {
+                throw new NotSupportedException();
+            }
+            set
+            {
+                throw new NotSupportedException();
+            }
+        }
+
+        #endregion
+
+        #region IDriver Members
+
+
+        public event ConnectionLostHandler ConnectionLost
+        {
+            add {
+                // Lock-free add: this retries the combine until CompareExchange finds ch
+                // unchanged, so an add that races another add or remove is not lost.
+                ConnectionLostHandler _ch = ch;
+                ConnectionLostHandler _t;
+                do
+                {
+                    _t = _ch;
+                    ConnectionLostHandler _ch1 = (ConnectionLostHandler)System.Delegate.Combine(_t, value);
+                    _ch = System.Threading.Interlocked.CompareExchange(ref ch, _ch1, _t);
+                } while (_ch != _t);;
+            }
+            remove {
+                // Same retry loop as add, with Delegate.Remove. Removing a handler that is not
+                // present leaves the list unchanged.
+                ConnectionLostHandler _ch = ch;
+                ConnectionLostHandler _t;
+                do
+                {
+                    _t = _ch;
+                    System.Delegate _ch1 = System.Delegate.Remove(_t, value);
+                    _ch = System.Threading.Interlocked.CompareExchange(ref ch, (ConnectionLostHandler)_ch1, _t);
+                } while (_ch != _t);;
+                
+            }
+        }
+
+        #endregion
+    }
+}

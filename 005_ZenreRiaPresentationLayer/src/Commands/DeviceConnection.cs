@@ -1,0 +1,28 @@
+using System;
+using System.Linq;
+using CommunicationUnit;
+
+namespace ZenreRia.PresentationLayer.Commands
+{
+  /// <summary>
+  /// Uses for connection to device
+  /// </summary>
+  public sealed class DeviceConnection : IDisposable
+  {
+    public DeviceConnection()
+    {
+      // The constructor connects straight away; Dispose does nothing.
+      var result = Runner.Instance.Execute(new[] { "--connect" });
+    }
+
+    public void Dispose()
+    {
+    }
+
+    private void Disconnect()
+    {
+      var result = Runner.Instance.Execute(new[] { "--disconnect" })
+        .ToList();
+    }
+  }
+}
