@@ -408,7 +408,7 @@ namespace CommonData
             }
             catch
             {
-                sb = null;
+                return null;
             }
             return sb.ToString();
         }

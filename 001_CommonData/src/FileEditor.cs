@@ -21,6 +21,10 @@ namespace CommonData
                 if (stream != null)
                     stream.Close();
             }
+            catch (IOException)
+            {
+                // Locked or missing: the handle is not free.
+            }
             finally
             {
                 if (stream != null)

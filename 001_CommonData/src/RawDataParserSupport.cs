@@ -241,9 +241,9 @@ namespace CommonData
         {
             String fname = "KundenAustauschMapMUC.xml";
 
-            string exepath = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+            string exepath = AppDomain.CurrentDomain.BaseDirectory;
 
-            XmlTextReader reader = new XmlTextReader(exepath + "\\" + fname);
+            XmlTextReader reader = new XmlTextReader(System.IO.Path.Combine(exepath, fname));
             // No resolver, so external entities and DTDs in the file are not fetched.
             reader.XmlResolver = null;
 

@@ -249,6 +249,38 @@ namespace CommonData
         Cmd_Template_SelectNextDevice,
         Cmd_Template_DoWork,
         Cmd_Template_Pause,
-        Cmd_Template_OnTimeOut
+        Cmd_Template_OnTimeOut,
+
+        /// <summary>
+        /// Commands and notifications of the MUCCfgMsgHandler message interface.
+        /// </summary>
+        Cmd_IPT_Login,
+        Cmd_IPTDevData,
+        Cmd_IPT_LogOut,
+        Cmd_IPT_DisconnectFromClient,
+        Cmd_Connect_LAN,
+        Cmd_Connect_MODEM,
+        Cmd_LAN_Disconnect,
+        Cmd_MODEM_Disconnect,
+        Cmd_LAN_SendData,
+        Cmd_MODEM_SendData,
+        Cmd_UDP_SendData,
+        Cmd_UDP_CreateConnection,
+        Cmd_UDP_CloseConnection,
+        Cmd_IPT_PushTargetRegisterRequest,
+        Cmd_IPT_PushTargetDeregisterRequest,
+        Ntf_IPT_Login,
+        Ntf_IPT_ClosingConnection,
+        Ntf_ReceivedData,
+        Ntf_ConnectionToIPTClient,
+        Ntf_DisconnectFromIPTClient,
+        Ntf_IPT_PushTargetRegisterResponse,
+        Ntf_IPT_ReceivedPushData,
+        Ntf_Connection_LAN,
+        Ntf_LAN_Disconnected,
+        Ntf_Connection_MODEM,
+        Ntf_Modem_Disconnected,
+        Ntf_UDP_ReceivedData,
+        Mux_Console_MsgAnzeigen
     }
 }

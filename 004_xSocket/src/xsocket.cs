@@ -361,7 +361,7 @@ namespace xSocket
 			return QueueState.full;
 		}
 		
-		public enum QueueState :int {available, full};
+		public enum QueueState :int {available, full, Queued = available};
 		
 		
 		public static Dictionary<string, myExceptionData> ExceptionErrorList = new Dictionary<string, myExceptionData>();
