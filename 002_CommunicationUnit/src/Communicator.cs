@@ -330,14 +330,13 @@ namespace CommunicationUnit
                 }
                 catch( DriverFactory.DriverFactoryException fe )
                 {
-                    // The value reported is the ReadTimeout setting whichever parameter failed.
-                    return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( fe.Parameter, Properties.Settings.Default.ReadTimeout ), DateTime.Now, DateTime.Now );
+                    return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( fe.Parameter, (string)Properties.Settings.Default[ fe.Parameter ] ), DateTime.Now, DateTime.Now );
                 }
 
                 // GetDriver returns null when CommunicationType matches none of the known names.
                 if( this.driver == null )
                 {
-                    return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( "CommunicationType", Properties.Settings.Default.ReadTimeout ), DateTime.Now, DateTime.Now );
+                    return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( "CommunicationType", Properties.Settings.Default.CommunicationType ), DateTime.Now, DateTime.Now );
                 }
 
                 // Cleared only here, after config checks, so early config errors keep the log of
@@ -382,7 +381,7 @@ namespace CommunicationUnit
                     int checkCommunicationDelay = 10;
                     if( !int.TryParse( Properties.Settings.Default.CommunicationDelay, out checkCommunicationDelay ) )
                     {
-                        return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( "CommuncationDelay", Properties.Settings.Default.CommunicationDelay ), DateTime.Now, DateTime.Now );
+                        return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( "CommunicationDelay", Properties.Settings.Default.CommunicationDelay ), DateTime.Now, DateTime.Now );
                     }
 
 

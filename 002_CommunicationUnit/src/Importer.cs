@@ -90,9 +90,8 @@ namespace CommunicationUnit
                     }
                 }
 
-                // Because the answer is emitted only when isData is false, the data block must be
-                // ended by a property or comment line; data at the end of the file is never
-                // returned.
+                // The answer is emitted once the data block is ended by a property or comment
+                // line; a block at the end of the file is emitted after the loop.
                 if (!string.IsNullOrEmpty(commandName) && !string.IsNullOrEmpty(className) && currentData.Count > 0 && !isData)
                 {
                     // parseAnswer can return null for unsupported pairs; Export skips those.
@@ -104,6 +103,11 @@ namespace CommunicationUnit
 
                     yield return answerResult;
                 }
+            }
+
+            if (!string.IsNullOrEmpty(commandName) && !string.IsNullOrEmpty(className) && currentData.Count > 0)
+            {
+                yield return parseAnswer(commandName, className, formatData(currentData));
             }
         }
 

@@ -198,7 +198,7 @@ namespace CommunicationUnit
                 bool shouldReconnect = false;
 
                 Logger.InitLogger();
-                Logger.Log.InfoFormat("TF -> CU : {0}", args);
+                Logger.Log.InfoFormat("TF -> CU : {0}", String.Join(" ", args));
                 var communicator = Communicator.Instance;
 
                 // One start time is shared by every command in this call, so Timestamp1 is the
@@ -218,6 +218,7 @@ namespace CommunicationUnit
                         commandAbortedErrorAnswer.Timestamp2 = String.Format(TIMESTAMP_FORMAT, abortEnd.Year, abortEnd.Month, abortEnd.Day, abortEnd.Hour, abortEnd.Minute, abortEnd.Second, abortEnd.Millisecond);
                         Console.WriteLine(commandAbortedErrorAnswer.ToOutMessage());
                         yield return commandAbortedErrorAnswer;
+                        continue;
                     }
 
                     CommunicatorAnswerData answer_d = new CommunicatorAnswerData();

@@ -118,7 +118,7 @@ namespace CommunicationUnit.Answers
         /// STX S65((dB)(x...x)(dddd)(dddd)(IMEIn)(IMSIn) ETX BCC
         /// </summary>
         private static Regex format = new Regex(
-            @"^\x02S65\((\d{3}|( na))\)\((.{0,6})\)\((\w{0,4})\)\((\w{0,4})\)\((\d{0,20})\)\((\d{0,20})\)\x03(.|\n)$"
+            @"^\x02S65\((\d{3}|( na))\)\((\d{0,6})\)\((\w{0,4})\)\((\w{0,4})\)\((\d{0,20})\)\((\d{0,20})\)\x03(.|\n)$"
             );
 
         /// <summary>

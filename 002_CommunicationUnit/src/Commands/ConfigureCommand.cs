@@ -96,8 +96,7 @@ namespace CommunicationUnit.Commands
                     }
                     else
                     {
-                        // The message names a different parameter than the key being checked.
-                        throw new ArgumentException("Invalid value of the parameter GSMReadTimeout");
+                        throw new ArgumentException("Invalid value of the parameter ReadTimeout");
                     }
                 }
 

@@ -14,8 +14,7 @@ namespace CommunicationUnit.Commands
             {
                 if(communicator != null)
                 {
-                    communicator.Disconnect();
-                    return new OkAnswer();
+                    return communicator.Connect();
                 }
             }
             catch (Exception commandException)

@@ -126,12 +126,12 @@ namespace CommunicationUnit.Drivers
                     sb.Append(recData);
                     Logger.Log.DebugFormat("Lan driver # Received message: {0}", recData);
                 }
-                catch (TimeoutException)
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut)
                 {
                     // A timeout before any data is passed on to the caller; later ones only count
                     // toward the end of the read.
                     if (data)
-                        throw;
+                        throw new TimeoutException();
 
                     count++;
                     continue;

@@ -203,7 +203,7 @@ namespace CommunicationUnit.Drivers
 
 							Logger.Log.DebugFormat("Lan driver 3 # Received part: {0}", str);
 						}
-						catch (TimeoutException)
+						catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut)
 						{	
 							// Timeouts are only counted once reading has started; before the first
 							// chunk the loop keeps waiting.

@@ -96,6 +96,8 @@ namespace MUCCfgMsgHandler
                 try
                 {
                     device_ref.SSLclient = new TcpClient();
+                    device_ref.IP = sServerIP;
+                    device_ref.Port = iServerPort;
                     device_ref.SSLclient.BeginConnect(IPAddress.Parse(sServerIP), iServerPort, new AsyncCallback(SslConReqCallBack), device_ref);
                 }
                 catch

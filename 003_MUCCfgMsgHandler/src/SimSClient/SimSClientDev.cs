@@ -80,12 +80,6 @@ namespace SimSClient
             {
                 Log("TSC:" + Msg );
             }
-            else
-            {
-                // Raising Log with no subscriber throws, so every caller of SCD_Log, including
-                // timer and socket callbacks, needs a Log handler attached first.
-                throw new Exception("The method Log or operation is not implemented.");
-             }
             return (true);
         }
 
@@ -162,6 +156,7 @@ namespace SimSClient
             WDTSendTimerObj.Stop();
             SCD_Log("Send:LogOut");
             TscDeviceMsg_LOGOUTRQU logoutrqu = new TscDeviceMsg_LOGOUTRQU();
+            device_ref.SendMsg(logoutrqu);
             // The 1500 ms pause blocks the caller before the socket is closed.
             Thread.Sleep(1500);
             SCD_Log("Close:Socket");

@@ -996,14 +996,14 @@ namespace SimSClient
             return (retVal);
         }
 
-        public bool SCD_IPT_SendWDT()
+        public bool SCD_IPT_SendWtgRsp()
         {
             bool bLogInStatusDone = true;
             bool retVal = false;
 
             if (opt.bLogInStatus == bLogInStatusDone)
             {
-                SCD_Log("SCD_IPT_SendWDT:->");
+                SCD_Log("SCD_IPT_SendWtgRsp:->");
                 // This sends the watchdog response type, the same message as the periodic timer.
                 TscDeviceMsg_IptWtgResponse msg = new TscDeviceMsg_IptWtgResponse();
                 device_ref.SendMsg(msg);
@@ -1011,14 +1011,14 @@ namespace SimSClient
             }
             else
             {
-                SCD_Log("SCD_IPT_SendWDT:Error:Not Logged In");
+                SCD_Log("SCD_IPT_SendWtgRsp:Error:Not Logged In");
                 retVal = false;
             }
 
             return (retVal);
         }
 
-        public bool SCD_IPT_SendWtgRsp()
+        public bool SCD_IPT_SendWDT()
         {
             bool bLogInStatusDone = true;
             bool retVal = false;

@@ -1,0 +1,45 @@
+using System.Text.RegularExpressions;
+
+namespace CommunicationUnit.Answers
+{
+    /// <summary>
+    /// The device answered the command with an error.
+    /// </summary>
+    public sealed class ErrorAnswer : Answer
+    {
+        /// <summary>
+        /// STX (ERRORnn) ETX BCC
+        /// </summary>
+        private static readonly Regex format = new Regex(@"^\x02\(ERROR(\d{2})\)\x03(.|\n)$");
+
+        /// <summary>
+        /// format
+        /// </summary>
+        public static Regex Format
+        {
+            get { return format; }
+        }
+
+        /// <summary>
+        /// the error number
+        /// </summary>
+        private string errorCode;
+
+        /// <summary>
+        /// c'tor
+        /// </summary>
+        /// <param name="answerString">reply of the device</param>
+        public ErrorAnswer(string answerString)
+        {
+            errorCode = format.Match(answerString).Groups[1].Value;
+        }
+
+        public override string ToOutMessage()
+        {
+            string parameterString = AnswerFormats.CreateParamsString(
+                AnswerFormats.CreateParamString("Error", "The device reported an error."),
+                AnswerFormats.CreateParamString("ErrorCode", errorCode));
+            return AnswerFormats.CreateAnswer(false, parameterString, timestamp1, timestamp2);
+        }
+    }
+}

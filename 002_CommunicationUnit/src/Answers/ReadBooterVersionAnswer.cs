@@ -1,0 +1,53 @@
+using System.Text.RegularExpressions;
+
+namespace CommunicationUnit.Answers
+{
+    /// <summary>
+    /// This class represents the booter version
+    /// </summary>
+    public sealed class ReadBooterVersionAnswer : Answer
+    {
+        /// <summary>
+        /// the data
+        /// </summary>
+        private string data;
+
+        /// <summary>
+        /// c'tor
+        /// </summary>
+        /// <param name="answerString"></param>
+        public ReadBooterVersionAnswer( string answerString )
+        {
+            Match match = format.Match( answerString );
+            data = match.Groups[ 1 ].Value;
+        }
+
+        /// <summary>
+        /// Version
+        /// </summary>
+        public string Version
+        {
+            get { return data; }
+        }
+
+        public override string ToOutMessage()
+        {
+            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Version", data));
+            return AnswerFormats.CreateAnswer( true, parameterString, timestamp1, timestamp2 );
+        }
+
+        /// <summary>
+        /// STX S96(14)(xxxxxxxxx)ETX BCC
+        /// </summary>
+        private static Regex format = new Regex( @"^\x02S96\(14\)\((.*)\)\x03(.|\n)$" );
+
+        /// <summary>
+        /// format
+        /// </summary>
+        public static Regex Format
+        {
+            get { return format; }
+        }
+
+    }
+}
