@@ -1,0 +1,89 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using NUnit.Framework;
+using CommonData;
+using MUCCfgMsgHandler;
+
+namespace Tests.MUCCfgMsgHandler
+{
+    /// <summary>
+    /// MessageHandler driven by Cmd_* messages through the real MsgController, answering with Ntf_*
+    /// messages to its ControllerID.
+    /// </summary>
+    public class MessagePathTests
+    {
+        /// <summary>The controller node that MessageHandler posts its notifications to.</summary>
+        internal class ControllerNode : MsgNode
+        {
+            private readonly BlockingCollection<Msg> received = new BlockingCollection<Msg>();
+
+            public ControllerNode(string address) : base(address) { }
+
+            public override void OnRecvMsg(Msg msg)
+            {
+                if (msg != null) received.Add(msg);
+            }
+
+            /// <summary>The next notification, or null when none comes within the timeout.</summary>
+            public Msg Next(int timeout)
+            {
+                Msg msg;
+                return received.TryTake(out msg, timeout) ? msg : null;
+            }
+        }
+
+        [Test]
+        public void LanCommandsGiveNotifications()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            MsgController controller = new MsgController();
+            ControllerNode app = new ControllerNode("app");
+            MessageHandler handler = new MessageHandler("handler", "app", controller);
+            controller.RegisterMsgNode(app);
+            controller.RegisterMsgNode(handler);
+            app.Start();
+            handler.Start();
+            try
+            {
+                app.PostMsg(new Msg(eCommandID.Cmd_Connect_LAN) { IP = "127.0.0.1", Port = port }, "handler");
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    peer.ReceiveTimeout = 5000;
+                    Msg msg = app.Next(5000);
+                    Assert.AreEqual(eCommandID.Ntf_Connection_LAN, msg.CommandID);
+                    Assert.IsTrue(msg.bData);
+                    Assert.AreEqual("handler", msg.SourceAddr);
+
+                    app.PostMsg(new Msg(eCommandID.Cmd_LAN_SendData) { IP = "127.0.0.1", JobId = "job1", dataBlock = new byte[] { 1, 2, 3 } }, "handler");
+                    byte[] got = new byte[3];
+                    for (int n = 0; n < got.Length; )
+                    {
+                        n += peer.GetStream().Read(got, n, got.Length - n);
+                    }
+                    CollectionAssert.AreEqual(new byte[] { 1, 2, 3 }, got);
+
+                    peer.GetStream().Write(new byte[] { 4, 5 }, 0, 2);
+                    msg = app.Next(5000);
+                    Assert.AreEqual(eCommandID.Ntf_ReceivedData, msg.CommandID);
+                    Assert.AreEqual("job1", msg.JobId);
+                    Assert.AreEqual(2, msg.iData);
+                    CollectionAssert.AreEqual(new byte[] { 4, 5 }, new byte[] { msg.dataBlock[0], msg.dataBlock[1] });
+
+                    app.PostMsg(new Msg(eCommandID.Cmd_LAN_Disconnect) { sData = "127.0.0.1", iData = port }, "handler");
+                    msg = app.Next(5000);
+                    Assert.AreEqual(eCommandID.Ntf_LAN_Disconnected, msg.CommandID);
+                    Assert.AreEqual(0, peer.GetStream().Read(got, 0, 1));
+                }
+            }
+            finally
+            {
+                handler.Stop();
+                app.Stop();
+                listener.Stop();
+            }
+        }
+    }
+}
