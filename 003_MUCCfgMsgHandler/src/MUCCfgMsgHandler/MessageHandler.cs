@@ -182,6 +182,9 @@ namespace MUCCfgMsgHandler
             // intit
             this.ClientDevObj = new SimSClientDev();
             this.ClientDevObj.ReceiveDataWrite += new SimSClientDev.ReceiveDataWriteDelegate(this.IPTReceiveDataWrite);
+            this.ClientDevObj.IPTClientOpenResponse += new SimSClientDevIPT.IPTClientOpenResponseDelegate(this.OnIPTClientOpenResponse);
+            this.ClientDevObj.IPTClientCloseRequest += new SimSClientDevIPT.IPTClientCloseRequestDelegate(this.OnIPTClientCloseRequest);
+            this.ClientDevObj.IPTClientCloseResponse += new SimSClientDevIPT.IPTClientCloseResponseDelegate(this.OnIPTClientCloseResponse);
 
             // Static events: the handler is added once per constructed instance and is never
             // removed here.

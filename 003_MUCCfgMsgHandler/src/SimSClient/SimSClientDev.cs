@@ -20,6 +20,10 @@ namespace SimSClient
         public delegate void ReceiveDataWriteDelegate(string Msg, Byte[] buff, int counter, TscDevice device);
         public event LogDelegate Log;
         public event ReceiveDataWriteDelegate ReceiveDataWrite;
+        // The call's state, reported to MessageHandler as SimSClientDevIPT reports it.
+        public event SimSClientDevIPT.IPTClientOpenResponseDelegate IPTClientOpenResponse;
+        public event SimSClientDevIPT.IPTClientCloseRequestDelegate IPTClientCloseRequest;
+        public event SimSClientDevIPT.IPTClientCloseResponseDelegate IPTClientCloseResponse;
 
         private TscDevice device_ref;
         private String ip = "";
@@ -584,6 +588,10 @@ namespace SimSClient
                 opt.bConnectStatus = false;
                 device.device_status.LL.connected = false;
             }
+            if (IPTClientOpenResponse != null)
+            {
+                IPTClientOpenResponse(device.device_properties.devicename, device.getClientConnectTo(), response);
+            }
         }
 
         private void SCD_dev_OnCONNRQU(TscDevice device, string PhoneNumber)
@@ -668,6 +676,10 @@ namespace SimSClient
             {
                 SCD_Log("Do NOT send TERMRSP    for " + device.device_properties.devicename);
             }
+            if (IPTClientCloseRequest != null)
+            {
+                IPTClientCloseRequest(device.device_properties.devicename, device.getClientConnectTo());
+            }
         }
 
         public bool SCD_DisconnectRequest()
@@ -682,6 +694,10 @@ namespace SimSClient
 
             TscDeviceMsg_TERMRQU closemsg = new TscDeviceMsg_TERMRQU();
             device_ref.SendMsg(closemsg);
+            if (IPTClientCloseResponse != null)
+            {
+                IPTClientCloseResponse(device_ref.device_properties.devicename, device_ref.getClientConnectTo(), 1);
+            }
             bResult = true;
 
             return (bResult);
