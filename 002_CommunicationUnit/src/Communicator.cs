@@ -252,6 +252,7 @@ namespace CommunicationUnit
             this.abortState = AbortState.Initial;
             if( this.driver != null )
             {
+                this.driver.ConnectionLost -= driver_ConnectionLost;
                 this.driver.DeInit();
                 this.driver = null;
             }
@@ -268,6 +269,7 @@ namespace CommunicationUnit
                 // off; error paths pass true to drop a failed connection anyway.
                 if( this.autoConnectionManagement || forse )
                 {
+                    this.driver.ConnectionLost -= driver_ConnectionLost;
                     this.driver.DeInit();
                     this.driver = null;
                 }
@@ -522,16 +524,17 @@ namespace CommunicationUnit
                         }
                         catch( TimeoutException )
                         {
-                            // On a command timeout the driver is de-initialised but the field is
-                            // not cleared, so later use goes through the catch blocks below.
-                            this.driver.DeInit();
+                            // On a command timeout the driver is released, so the next command
+                            // connects anew.
+                            deInitDriver( true );
                             return new CommunicatorAnswerData( new NoCommandAnswerErrorAnswer(), timestamp101Start, DateTime.Now );
                         }
                         finally
                         {
                             // Restores the read interval on every path, including the returns in
                             // the catch blocks.
-                            this.driver.ReadInterval = driverIntervalBackup;
+                            if( this.driver != null )
+                                this.driver.ReadInterval = driverIntervalBackup;
                         }
 
                         timestamp101End = DateTime.Now;

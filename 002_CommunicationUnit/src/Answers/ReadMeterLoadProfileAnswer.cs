@@ -35,8 +35,8 @@ namespace CommunicationUnit.Answers
         /// <param name="answerString"></param>
         public ReadMeterLoadProfileAnswer( string answerString )
         {
-            // Remove the header and the checksum end
-            data = answerString.Substring( 2 ).Substring(0,answerString.Length-4);
+            // Remove STX and the ETX and checksum at the end
+            data = answerString.Substring( 1 ).Substring(0,answerString.Length-3);
         }
 
         /// <summary>

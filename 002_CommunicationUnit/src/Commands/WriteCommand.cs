@@ -737,12 +737,11 @@ namespace CommunicationUnit.Commands
                 pingIp5 = pingIp5.fillIPWithZeros();
                 
                 connectionTimeout = parameters["ConnectionTimeoutForAFailedGPRSLoginAttempt"];
-                // This field must be exactly 3 characters and is not padded, unlike ServerTimeout
-                // and the wait time, which are left-padded to 3.
-                if (connectionTimeout.Length != 3) { 
+                if (connectionTimeout.Length > 3) { 
                     if (CheckInput) 
                     { throw new ArgumentException("Invalid value of the parameter ConnectionTimeoutForAFailedGPRSLoginAttempt"); } 
                 }
+                connectionTimeout = connectionTimeout.fillStartWithZeros(3);
 
                 numberOfAttempts = parameters["NumberOfDialingAttemptsToGPRSServiceBeforeModuleReset"];
                 if (numberOfAttempts.Length != 1) {

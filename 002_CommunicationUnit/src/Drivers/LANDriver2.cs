@@ -126,7 +126,7 @@ namespace CommunicationUnit.Drivers
                     sb.Append(recData);
                     Logger.Log.DebugFormat("Lan driver # Received message: {0}", recData);
                 }
-                catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut)
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut || e.SocketErrorCode == SocketError.WouldBlock)
                 {
                     // A timeout before any data is passed on to the caller; later ones only count
                     // toward the end of the read.

@@ -195,6 +195,11 @@ namespace CommunicationUnit.Drivers
 						try
 						{
 							int readBytes = client.Receive(buffer);
+							if (readBytes == 0)
+							{
+								// The device closed the connection: ends the answer as a socket error does.
+								throw new SocketException((int)SocketError.ConnectionReset);
+							}
 
 							// Each byte is reduced modulo 128 before decoding, so the high bit is
 							// dropped; for example 0xC1 becomes 0x41.
@@ -203,7 +208,7 @@ namespace CommunicationUnit.Drivers
 
 							Logger.Log.DebugFormat("Lan driver 3 # Received part: {0}", str);
 						}
-						catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut)
+						catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut || e.SocketErrorCode == SocketError.WouldBlock)
 						{	
 							// Timeouts are only counted once reading has started; before the first
 							// chunk the loop keeps waiting.

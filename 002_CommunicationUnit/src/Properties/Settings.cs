@@ -11,6 +11,27 @@ namespace CommunicationUnit.Properties
     {
         private static readonly Settings defaultInstance = (Settings)Synchronized(new Settings());
 
+        /// <summary>
+        /// Puts the values of the exe's userSettings, where ConfigureCommand stores them, over the
+        /// defaults: Mono's settings provider reads only the defaults and the user.config files. The
+        /// text is trimmed, as Mono saves an empty value with the indentation inside it.
+        /// </summary>
+        private Settings()
+        {
+            var group = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).SectionGroups["userSettings"];
+            var section = group == null ? null : group.Sections["CommunicationUnit.Properties.Settings"] as ClientSettingsSection;
+            if (section != null)
+            {
+                foreach (SettingElement element in section.Settings)
+                {
+                    if (Properties[element.Name] != null)
+                    {
+                        this[element.Name] = element.Value.ValueXml.InnerText.Trim();
+                    }
+                }
+            }
+        }
+
         public static Settings Default
         {
             get { return defaultInstance; }
