@@ -47,6 +47,22 @@ namespace CommunicationUnit.Drivers
 
         private string modemInitString;
 
+        /// <summary>
+        /// Read interval: kept for Communicator, the modem link does not use it.
+        /// </summary>
+        private int readInterval;
+
+        /// <summary>
+        /// Data from the modem not yet taken by Receive: kept by the handler that the constructor
+        /// attaches, so what arrives while no Receive waits is not lost.
+        /// </summary>
+        private StringBuilder receivedData = new StringBuilder();
+
+        /// <summary>
+        /// Set when data is kept in receivedData.
+        /// </summary>
+        private AutoResetEvent dataReceived = new AutoResetEvent(false);
+
         #endregion Fields
 
 
@@ -137,26 +153,19 @@ namespace CommunicationUnit.Drivers
         /// <returns>Read data.</returns>
         public string Receive()
         {
-            AutoResetEvent dataReceived = new AutoResetEvent(false);
-
             string data = string.Empty;
 
-            // Handle incoming data.
-            msgHandler.MODEMReceiveDataWrite += delegate(byte[] buff, int count, string port)
+            // Waits with no timeout, so Receive blocks until the handler has kept data from this
+            // port.
+            while (data.Length == 0)
             {
-                // Data from other ports is ignored. The port names are compared
-                // case-insensitively, so "com1" and "COM1" match.
-                if (string.Compare(port, comPort, StringComparison.OrdinalIgnoreCase) == 0)
+                dataReceived.WaitOne();
+                lock (receivedData)
                 {
-                    // The whole buffer is decoded and the count argument is ignored, so bytes past
-                    // the received length end up in the string too.
-                    data = Encoding.ASCII.GetString(buff);
-                    dataReceived.Set();
+                    data = receivedData.ToString();
+                    receivedData.Clear();
                 }
-            };
-
-            // Waits with no timeout, so Receive blocks until the handler sees data on this port.
-            dataReceived.WaitOne();
+            }
 
             return data;
         }
@@ -203,6 +212,19 @@ namespace CommunicationUnit.Drivers
         {
             // Logs the whole buffer whatever count says.
             Logger.Log.Info(string.Format("Modem -> CU: {0}", Encoding.ASCII.GetString(buff)));
+
+            // Data from other ports is ignored. The port names are compared
+            // case-insensitively, so "com1" and "COM1" match.
+            if (string.Compare(comPort, this.comPort, StringComparison.OrdinalIgnoreCase) == 0)
+            {
+                // The whole buffer is decoded and the count argument is ignored, so bytes past
+                // the received length end up in the string too.
+                lock (receivedData)
+                {
+                    receivedData.Append(Encoding.ASCII.GetString(buff));
+                }
+                dataReceived.Set();
+            }
         }
 
         #endregion Private methods
@@ -219,7 +241,7 @@ namespace CommunicationUnit.Drivers
         {
             get
             {
-                throw new NotSupportedException();
+                return MessageHandler.Is_MODEMConnected();
             }
         }
 
@@ -227,11 +249,11 @@ namespace CommunicationUnit.Drivers
         {
             get
             {
-                throw new NotSupportedException();
+                return readInterval;
             }
             set
             {
-                throw new NotSupportedException();
+                readInterval = value;
             }
         }
 

@@ -163,7 +163,7 @@ namespace CommunicationUnit.Drivers
       else if (message.Contains("NO CARRIER") ||
                message.Contains("NO DIALTONE") ||
                message.Contains("ERROR") ||
-               message.Contains("NO_ANSWER") ||
+               message.Contains("NO ANSWER") ||
                message.Contains("BUSY") ||
                message.Contains("VOICE"))
       {

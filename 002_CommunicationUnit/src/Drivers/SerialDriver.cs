@@ -231,7 +231,14 @@ namespace CommunicationUnit.Drivers
 
 			// ReceivedBytesThreshold only affects the DataReceived event and does not change how
 			// ReadByte below waits.
-			port.ReceivedBytesThreshold = length;
+			try
+			{
+				port.ReceivedBytesThreshold = length;
+			}
+			catch (NotImplementedException)
+			{
+				// Mono does not implement this setter; as said above, the reading below does not need it.
+			}
 			
 			var answer = new byte[length];
 			int i;

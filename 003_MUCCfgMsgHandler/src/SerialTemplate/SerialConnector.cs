@@ -234,6 +234,9 @@ namespace SerialTemplate
             try
             {
                 serialPort.Open();
+                // Mono never raises DataReceived: a reader thread calls the same handler instead.
+                if (Type.GetType("Mono.Runtime") != null)
+                    new Thread(readSerialPortOnMono) { IsBackground = true }.Start(serialPort);
 
                 serialPort.PinChanged += new SerialPinChangedEventHandler(serialPort_PinChanged);
                 serialPort.ErrorReceived += new SerialErrorReceivedEventHandler(serialPort_ErrorReceived);
@@ -415,6 +418,27 @@ namespace SerialTemplate
             }
             catch (Exception ex)
             {
+            }
+        }
+
+        /// <summary>
+        /// Stands in on Mono for the DataReceived event of the given port until it is closed.
+        /// </summary>
+        private void readSerialPortOnMono(object port)
+        {
+            try
+            {
+                while (((SerialPort)port).IsOpen)
+                {
+                    if (((SerialPort)port).BytesToRead > 0)
+                        readDataFromSerialPort(port, null);
+                    else
+                        Thread.Sleep(10);
+                }
+            }
+            catch (Exception)
+            {
+                // The port was closed meanwhile.
             }
         }
 
