@@ -59,6 +59,7 @@ namespace ZenreRia.PresentationLayer.Commands
       {
         return;
       }
+      IsCanceled = false;
       // Execute runs through ThreadManager, not on the caller's thread; viewDelegate and args are
       // passed along with the output stream.
       ThreadManager.Instance.InvokeModel(this, new ThreadStart(Execute), viewDelegate, this._outputStream, args);
@@ -73,6 +74,7 @@ namespace ZenreRia.PresentationLayer.Commands
         return;
       }
 
+      IsCanceled = false;
       ThreadManager.Instance.InvokeModel(this, new ThreadStart(Execute), this._outputStream);
     }
 		
@@ -86,9 +88,16 @@ namespace ZenreRia.PresentationLayer.Commands
 
     public event EventHandler CanExecuteChanged;
 
+    /// <summary>
+    /// True from Abort until the command is executed again; a task of a cancelled command does not
+    /// call its finish delegate.
+    /// </summary>
+    public bool IsCanceled { get; private set; }
+
     public void Abort()
     {
       // Stops every task ThreadManager holds for this command instance.
+      IsCanceled = true;
       ThreadManager.Instance.AbortTasksOf(this);
     }
 

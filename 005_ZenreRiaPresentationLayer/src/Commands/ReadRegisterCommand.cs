@@ -48,7 +48,7 @@ namespace ZenreRia.PresentationLayer.Commands
             // BeginInvokeView is used so the progress dialog is shown without blocking this thread
             // on the view.
             ThreadManager.Instance.BeginInvokeView(new Action<bool, string>(progressDialog.ProgressDialogDefault), true, CommunicationLibArgs.LoadData);
-            var answers = Runner.Instance.Execute("--read-meter-register", "Address=99999999", "AckData=060");
+            var answers = Runner.Instance.Execute(new[] { "--read-meter-register", "Address=99999999", "AckData=060" });
 
             // Only the first answer is ever examined, both for output and for the type check.
             ThreadManager.Instance.InvokeView(new Action<string>(outputProvider.Write), answers[0].ToOutMessage());

@@ -9,7 +9,7 @@ namespace ZenreRia.PresentationLayer.Commands
     {
         protected override void Execute()
         {
-            Runner.Instance.Execute("--remote-reset");
+            Runner.Instance.Execute(new[] { "--remote-reset" });
         }
     }
 }

@@ -16,7 +16,7 @@ namespace ZenreRia.PresentationLayer.Commands
 
         protected override void Execute()
         {
-            Runner.Instance.Execute("--write-pin", "PIN=" + _pin); 
+            Runner.Instance.Execute(new[] { "--write-pin", "PIN=" + _pin }); 
         }
     }
 }

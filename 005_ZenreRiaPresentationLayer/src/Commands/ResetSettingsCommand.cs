@@ -9,7 +9,7 @@ namespace ZenreRia.PresentationLayer.Commands
     {
         protected override void Execute()
         {
-            Runner.Instance.Execute("--reset-parameters");
+            Runner.Instance.Execute(new[] { "--reset-parameters" });
         }
     }
 }

@@ -93,7 +93,7 @@ namespace ZenreRia.PresentationLayer.Resources {
         }
         
         /// <summary>
-        ///   Hledá lokalizovaný řetězec podobný Par.
+        ///   Hledá lokalizovaný řetězec podobný .par.
         /// </summary>
         public static string Par {
             get {
@@ -111,7 +111,7 @@ namespace ZenreRia.PresentationLayer.Resources {
         }
         
         /// <summary>
-        ///   Hledá lokalizovaný řetězec podobný Rg.
+        ///   Hledá lokalizovaný řetězec podobný .rg.
         /// </summary>
         public static string Rg {
             get {
@@ -129,7 +129,7 @@ namespace ZenreRia.PresentationLayer.Resources {
         }
         
         /// <summary>
-        ///   Hledá lokalizovaný řetězec podobný XML (Xml Files (.xml)|*.xml|All Files (*.*)|*.*).
+        ///   Hledá lokalizovaný řetězec podobný .xml.
         /// </summary>
         public static string Xml {
             get {

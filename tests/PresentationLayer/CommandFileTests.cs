@@ -1,0 +1,64 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using NUnit.Framework;
+using global::CommunicationUnit;
+using CuSettings = global::CommunicationUnit.Properties.Settings;
+
+namespace Tests.PresentationLayer
+{
+    /// <summary>
+    /// The command files that the presentation layer's commands load, run through the real Runner
+    /// over LAN against the device stand-in. The settings are set in memory and put back afterwards.
+    /// </summary>
+    public class CommandFileTests
+    {
+        private static readonly string[] Keys = { "CommunicationType", "LANServerIP", "LANServerPort", "Password", "ReadInterval", "CommunicationDelay" };
+
+        [Test]
+        public void EachCommandFileGetsNoErrorAnswer()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int devicePort = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            string exe = Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "stubs", "Device", "bin", "Debug", "Device.exe");
+            Process device = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + devicePort) { UseShellExecute = false, RedirectStandardOutput = true });
+            device.StandardOutput.ReadLine();
+            new Thread(() => device.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+
+            string[] saved = Keys.Select(key => (string)CuSettings.Default[key]).ToArray();
+            string[] values = { "LAN", "127.0.0.1", devicePort.ToString(), "00000000", "20", "10" };
+            try
+            {
+                for (int i = 0; i < Keys.Length; i++)
+                {
+                    CuSettings.Default[Keys[i]] = values[i];
+                }
+                string folder = Path.Combine(TestContext.CurrentContext.TestDirectory, "Commands", "xml");
+                foreach (string file in Directory.GetFiles(folder, "*.xml"))
+                {
+                    var answers = Runner.Instance.Execute(file);
+                    Assert.IsNotEmpty(answers, file);
+                    foreach (var answer in answers)
+                    {
+                        StringAssert.StartsWith("Result=OK", answer.Value.ToOutMessage(), Path.GetFileName(file) + ": " + answer.Key);
+                    }
+                }
+            }
+            finally
+            {
+                // reconnect.xml leaves a held connection; --disconnect also gives the connection back to the Runner.
+                Runner.Instance.Execute(new[] { "--disconnect" });
+                for (int i = 0; i < Keys.Length; i++)
+                {
+                    CuSettings.Default[Keys[i]] = saved[i];
+                }
+                device.Kill();
+            }
+        }
+    }
+}
