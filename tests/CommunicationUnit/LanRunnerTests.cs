@@ -32,10 +32,7 @@ namespace Tests.CommunicationUnit
                 saved[property.Name] = (string)CuSettings.Default[property.Name];
             }
             port = FreePort();
-            string exe = Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "stubs", "Device", "bin", "Debug", "Device.exe");
-            device = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
-            device.StandardOutput.ReadLine();
-            new Thread(() => device.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            device = StartDevice(port);
         }
 
         [OneTimeTearDown]
@@ -55,7 +52,17 @@ namespace Tests.CommunicationUnit
                 "CommunicationDelay=10", "AbortOnConnectionFailed=True", "SendResetOnStart=False", "Password=00000000", "DeviceAddress=");
         }
 
-        private static int FreePort()
+        /// <summary>The device stand-in on 127.0.0.1:port, once it listens.</summary>
+        internal static Process StartDevice(int port)
+        {
+            string exe = Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "stubs", "Device", "bin", "Debug", "Device.exe");
+            Process device = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+            device.StandardOutput.ReadLine();
+            new Thread(() => device.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            return device;
+        }
+
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -1,10 +1,7 @@
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using NUnit.Framework;
+using Tests.CommunicationUnit;
 using global::CommunicationUnit;
 using global::CommunicationUnit.Answers;
 using CuSettings = global::CommunicationUnit.Properties.Settings;
@@ -26,14 +23,8 @@ namespace Tests.IPT
         [OneTimeSetUp]
         public void StartStandIns()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int devicePort = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            string exe = Path.Combine(IptTests.Root(), "stubs", "Device", "bin", "Debug", "Device.exe");
-            device = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + devicePort) { UseShellExecute = false, RedirectStandardOutput = true });
-            device.StandardOutput.ReadLine();
-            new Thread(() => device.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            int devicePort = LanRunnerTests.FreePort();
+            device = LanRunnerTests.StartDevice(devicePort);
             master = new IptTests.MasterProcess("User=cu-gate", "Password=cu-pw", "Number.500=127.0.0.1:" + devicePort);
             saved = Keys.Select(key => (string)CuSettings.Default[key]).ToArray();
         }

@@ -10,6 +10,7 @@ using System.Threading;
 using NUnit.Framework;
 using CommonData;
 using MUCCfgMsgHandler;
+using Tests.MUCCfgMsgHandler;
 
 namespace Tests.IPT
 {
@@ -61,28 +62,6 @@ namespace Tests.IPT
                 if (peer != null)
                     peer.Close();
                 listener.Stop();
-            }
-        }
-
-        /// <summary>The controller node that MessageHandler posts its notifications to.</summary>
-        private class ControllerNode : MsgNode
-        {
-            private readonly BlockingCollection<Msg> received = new BlockingCollection<Msg>();
-
-            public ControllerNode(string address) : base(address) { }
-
-            public override void OnRecvMsg(Msg msg)
-            {
-                if (msg != null) received.Add(msg);
-            }
-
-            /// <summary>The next notification, which must be of the given kind.</summary>
-            public Msg Next(eCommandID kind)
-            {
-                Msg msg;
-                Assert.IsTrue(received.TryTake(out msg, 5000), "no " + kind);
-                Assert.AreEqual(kind, msg.CommandID);
-                return msg;
             }
         }
 
@@ -159,7 +138,7 @@ namespace Tests.IPT
         public void PushChannelCarriesDataThroughMessages()
         {
             MsgController controller = new MsgController();
-            ControllerNode app = new ControllerNode("app");
+            MessagePathTests.ControllerNode app = new MessagePathTests.ControllerNode("app");
             MessageHandler handler = new MessageHandler("handler", "app", controller);
             controller.RegisterMsgNode(app);
             controller.RegisterMsgNode(handler);

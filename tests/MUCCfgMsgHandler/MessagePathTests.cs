@@ -31,6 +31,15 @@ namespace Tests.MUCCfgMsgHandler
                 Msg msg;
                 return received.TryTake(out msg, timeout) ? msg : null;
             }
+
+            /// <summary>The next notification, which must be of the given kind.</summary>
+            public Msg Next(eCommandID kind)
+            {
+                Msg msg = Next(5000);
+                Assert.IsNotNull(msg, "no " + kind);
+                Assert.AreEqual(kind, msg.CommandID);
+                return msg;
+            }
         }
 
         [Test]

@@ -1,10 +1,8 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using NUnit.Framework;
+using Tests.CommunicationUnit;
 using global::CommunicationUnit;
 using CuSettings = global::CommunicationUnit.Properties.Settings;
 
@@ -21,14 +19,8 @@ namespace Tests.PresentationLayer
         [Test]
         public void EachCommandFileGetsNoErrorAnswer()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int devicePort = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            string exe = Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "stubs", "Device", "bin", "Debug", "Device.exe");
-            Process device = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + devicePort) { UseShellExecute = false, RedirectStandardOutput = true });
-            device.StandardOutput.ReadLine();
-            new Thread(() => device.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            int devicePort = LanRunnerTests.FreePort();
+            Process device = LanRunnerTests.StartDevice(devicePort);
 
             string[] saved = Keys.Select(key => (string)CuSettings.Default[key]).ToArray();
             string[] values = { "LAN", "127.0.0.1", devicePort.ToString(), "00000000", "20", "10" };
