@@ -137,13 +137,8 @@ namespace Tests.IPT
         [Test]
         public void PushChannelCarriesDataThroughMessages()
         {
-            MsgController controller = new MsgController();
-            MessagePathTests.ControllerNode app = new MessagePathTests.ControllerNode("app");
-            MessageHandler handler = new MessageHandler("handler", "app", controller);
-            controller.RegisterMsgNode(app);
-            controller.RegisterMsgNode(handler);
-            app.Start();
-            handler.Start();
+            MessageHandler handler;
+            MessagePathTests.ControllerNode app = MessagePathTests.ControllerNode.StartWithHandler(out handler);
             long opened = 0;
             CommonInterface.IPTOnPushChannelOpenResponseDelegate onOpened = (name, response, count, status, source, channel) => opened = response * channel;
             CommonInterface.OnIPTPushChannelOpenResponse += onOpened;

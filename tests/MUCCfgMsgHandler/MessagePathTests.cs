@@ -20,6 +20,19 @@ namespace Tests.MUCCfgMsgHandler
 
             public ControllerNode(string address) : base(address) { }
 
+            /// <summary>This node as "app" and a MessageHandler as "handler", registered with one MsgController and started.</summary>
+            public static ControllerNode StartWithHandler(out MessageHandler handler)
+            {
+                MsgController controller = new MsgController();
+                ControllerNode app = new ControllerNode("app");
+                handler = new MessageHandler("handler", "app", controller);
+                controller.RegisterMsgNode(app);
+                controller.RegisterMsgNode(handler);
+                app.Start();
+                handler.Start();
+                return app;
+            }
+
             public override void OnRecvMsg(Msg msg)
             {
                 if (msg != null) received.Add(msg);
@@ -48,13 +61,8 @@ namespace Tests.MUCCfgMsgHandler
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            MsgController controller = new MsgController();
-            ControllerNode app = new ControllerNode("app");
-            MessageHandler handler = new MessageHandler("handler", "app", controller);
-            controller.RegisterMsgNode(app);
-            controller.RegisterMsgNode(handler);
-            app.Start();
-            handler.Start();
+            MessageHandler handler;
+            ControllerNode app = ControllerNode.StartWithHandler(out handler);
             try
             {
                 app.PostMsg(new Msg(eCommandID.Cmd_Connect_LAN) { IP = "127.0.0.1", Port = port }, "handler");

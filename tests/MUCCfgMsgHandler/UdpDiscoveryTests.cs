@@ -83,13 +83,8 @@ namespace Tests.MUCCfgMsgHandler
                 Console.WriteLine("refused: not inside the test's own network namespace");
                 return 2;
             }
-            MsgController controller = new MsgController();
-            MessagePathTests.ControllerNode app = new MessagePathTests.ControllerNode("app");
-            MessageHandler handler = new MessageHandler("handler", "app", controller);
-            controller.RegisterMsgNode(app);
-            controller.RegisterMsgNode(handler);
-            app.Start();
-            handler.Start();
+            MessageHandler handler;
+            MessagePathTests.ControllerNode app = MessagePathTests.ControllerNode.StartWithHandler(out handler);
             app.PostMsg(new Msg(eCommandID.Cmd_UDP_CreateConnection), "handler");
             app.PostMsg(new Msg(eCommandID.Cmd_UDP_SendData) { dataBlock = Encoding.ASCII.GetBytes("HELLO") }, "handler");
             for (Msg msg = app.Next(10000); msg != null; msg = msg.sData == Peer ? null : app.Next(10000))
