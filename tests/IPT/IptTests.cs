@@ -111,9 +111,13 @@ namespace Tests.IPT
         [Test]
         public void MasterRequestsAreAnsweredAfterPublicLogin()
         {
+            // The handler's close clears MessageHandler's static IP-T flags, so the test waits for it
+            // before the next test logs in.
+            ManualResetEvent closed = new ManualResetEvent(false);
             using (MasterSide master = new MasterSide())
             {
                 MessageHandler handler = new MessageHandler();
+                handler.IPTClosed += name => closed.Set();
                 ManualResetEvent loggedIn = new ManualResetEvent(false);
                 handler.IPTLogedIn += (success, name) => { if (success && name == "req-gate") loggedIn.Set(); };
                 handler.IPT_LogIn("req-gate", "pw", "127.0.0.1", master.Port, iProtocolUsage.IP_Cmd_SSL, iProtocolUsage.IPT_Public);
@@ -132,6 +136,7 @@ namespace Tests.IPT
                 master.Expect("IptProtocolVersionResponse 12");
                 handler.IPT_Logout("req-gate");
             }
+            closed.WaitOne(5000);
         }
 
         [Test]
