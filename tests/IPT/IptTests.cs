@@ -188,7 +188,8 @@ namespace Tests.IPT
                         master.Expect("IptPushDataTransferResponse"));
                     master.Send("IptPushChannelCloseRequest 21 PushChannelNumber=7");
                     Assert.AreEqual("IptPushChannelCloseResponse 21 PushChannelNumber=7 response=1", master.Expect("IptPushChannelCloseResponse"));
-                    Assert.IsFalse(CommonInterface.Is_IPTPushChannelOpened);
+                    // The response goes out before the handler hears of the close.
+                    Assert.That(() => CommonInterface.Is_IPTPushChannelOpened, Is.False.After(5000, 50));
                 }
                 finally
                 {
