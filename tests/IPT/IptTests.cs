@@ -236,7 +236,8 @@ namespace Tests.IPT
 
                     handler.IPTDisconnectFromClient("tsc-gate");
                     Assert.AreEqual(0, call.GetStream().Read(got, 0, 1));
-                    Assert.IsFalse(MessageHandler.Is_IPTClientConnected());
+                    // The master hangs up before it answers the handler.
+                    Assert.That(() => MessageHandler.Is_IPTClientConnected(), Is.False.After(5000, 50));
                 }
             }
             finally
