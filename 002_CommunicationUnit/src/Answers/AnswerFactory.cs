@@ -22,11 +22,6 @@ namespace CommunicationUnit.Answers
         private const string NAK = "\u0015";
 
         /// <summary>
-        /// Start of text; a reply that opens with it is a data frame.
-        /// </summary>
-        private const string STX = "\u0002";
-
-        /// <summary>
         /// the answer
         /// </summary>
         private readonly Answer answer;
@@ -172,11 +167,11 @@ namespace CommunicationUnit.Answers
             // The meter data is taken by position; a reply too short for that is no meter data.
             try
             {
-                if (command is ReadMeterLoadProfileCommand && reply.StartsWith(STX, StringComparison.Ordinal))
+                if (command is ReadMeterLoadProfileCommand && reply.StartsWith(Command.STX, StringComparison.Ordinal))
                 {
                     return new ReadMeterLoadProfileAnswer(reply);
                 }
-                if (command is ReadMeterRegisterCommand && reply.StartsWith(STX, StringComparison.Ordinal))
+                if (command is ReadMeterRegisterCommand && reply.StartsWith(Command.STX, StringComparison.Ordinal))
                 {
                     return new ReadMeterRegisterAnswer(reply);
                 }

@@ -5,7 +5,7 @@ namespace CommunicationUnit.Answers
     /// <summary>
     /// The device answered the command with an error.
     /// </summary>
-    public sealed class ErrorAnswer : Answer
+    public sealed class ErrorAnswer : FailureAnswer
     {
         /// <summary>
         /// STX (ERRORnn) ETX BCC
@@ -21,25 +21,14 @@ namespace CommunicationUnit.Answers
         }
 
         /// <summary>
-        /// the error number
-        /// </summary>
-        private string errorCode;
-
-        /// <summary>
         /// c'tor
         /// </summary>
         /// <param name="answerString">reply of the device</param>
         public ErrorAnswer(string answerString)
-        {
-            errorCode = format.Match(answerString).Groups[1].Value;
-        }
-
-        public override string ToOutMessage()
-        {
-            string parameterString = AnswerFormats.CreateParamsString(
+            : base(
                 AnswerFormats.CreateParamString("Error", "The device reported an error."),
-                AnswerFormats.CreateParamString("ErrorCode", errorCode));
-            return AnswerFormats.CreateAnswer(false, parameterString, timestamp1, timestamp2);
+                AnswerFormats.CreateParamString("ErrorCode", format.Match(answerString).Groups[1].Value))
+        {
         }
     }
 }

@@ -5,27 +5,17 @@ namespace CommunicationUnit.Answers
     /// <summary>
     /// The device did not answer the acknowledgement with the password request (P0).
     /// </summary>
-    public sealed class NoAcknowledgementAnswerErrorAnswer : Answer
+    public sealed class NoAcknowledgementAnswerErrorAnswer : FailureAnswer
     {
-        /// <summary>
-        /// the parameter lines of the answer
-        /// </summary>
-        private readonly string parameters;
-
         /// <summary>
         /// c'tor
         /// </summary>
         /// <param name="log">the exchange of the command so far, one message a line</param>
         public NoAcknowledgementAnswerErrorAnswer(List<string> log)
-        {
-            parameters = AnswerFormats.CreateParamsString(
+            : base(
                 AnswerFormats.CreateParamString("Error", "The device did not answer the acknowledgement."),
-                AnswerFormats.CreateParamString("Log", "\n" + string.Join("\n", log)));
-        }
-
-        public override string ToOutMessage()
+                LogParameter(log))
         {
-            return AnswerFormats.CreateAnswer(false, parameters, timestamp1, timestamp2);
         }
     }
 }

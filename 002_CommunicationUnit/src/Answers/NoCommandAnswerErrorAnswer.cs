@@ -3,24 +3,14 @@ namespace CommunicationUnit.Answers
     /// <summary>
     /// The device did not answer the command.
     /// </summary>
-    public sealed class NoCommandAnswerErrorAnswer : Answer
+    public sealed class NoCommandAnswerErrorAnswer : FailureAnswer
     {
-        /// <summary>
-        /// the parameter lines of the answer
-        /// </summary>
-        private readonly string parameters;
-
         /// <summary>
         /// c'tor
         /// </summary>
         public NoCommandAnswerErrorAnswer()
+            : base(AnswerFormats.CreateParamString("Error", "The device did not answer the command."))
         {
-            parameters = AnswerFormats.CreateParamString("Error", "The device did not answer the command.");
-        }
-
-        public override string ToOutMessage()
-        {
-            return AnswerFormats.CreateAnswer(false, parameters, timestamp1, timestamp2);
         }
     }
 }
