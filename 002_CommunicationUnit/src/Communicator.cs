@@ -250,12 +250,7 @@ namespace CommunicationUnit
         {
             // Clears a pending Abort so it does not cancel the next command.
             this.abortState = AbortState.Initial;
-            if( this.driver != null )
-            {
-                this.driver.ConnectionLost -= driver_ConnectionLost;
-                this.driver.DeInit();
-                this.driver = null;
-            }
+            deInitDriver( true );
         }
 
         /// <summary>
