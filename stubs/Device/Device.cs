@@ -5,7 +5,9 @@
 // readout), P1 with ACK for its own password and NAK otherwise, R reads from its table with
 // "STX id(value) ETX BCC" (configuration classes in blocks of 64 characters, ended by EOT until the
 // last, the next one sent on ACK) or "STX (ERROR01) ETX BCC" for an identifier it does not hold,
-// W writes by storing the value and E commands with ACK, and B0 by ending the session. Every
+// W writes by storing the value and E commands with ACK, and B0 by ending the session. The
+// parameter transfer "W1 P01()(password)", which Communicator sends on its own without sign-on, is
+// taken outside a session too: ACK for its own password in the last brackets, NAK otherwise. Every
 // frame's BCC is checked (NAK when wrong). The table starts from device.txt; writes change it in
 // memory. The meters behind the CU are answered from the same table by their address.
 // On a tty it can also stand for the modem in front of the device: it echoes AT commands, answers
@@ -411,6 +413,12 @@ namespace Device
                 bool accepted = values.Count > 0 && values[0] == password;
                 state = accepted ? State.Authorized : State.PasswordRequested;
                 Send((accepted ? ACK : NAK).ToString());
+            }
+            else if (state != State.Authorized && command.StartsWith("W") && identifier == "P01")
+            {
+                // The parameter transfer is sent on its own, outside a session, with the password
+                // in its last brackets.
+                Send((values.Count > 0 && values[values.Count - 1] == password ? ACK : NAK).ToString());
             }
             else if (state != State.Authorized)
             {

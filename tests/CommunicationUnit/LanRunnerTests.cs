@@ -162,6 +162,14 @@ namespace Tests.CommunicationUnit
         }
 
         [Test]
+        public void ParameterTransferAloneIsTakenForTheRightPasswordOnly()
+        {
+            RunOk(new[] { "--transfer-parameters" });
+            Set("Password=12345678");
+            Assert.IsInstanceOf<InvalidP1AnswerErrorAnswer>(Run("--transfer-parameters").Single());
+        }
+
+        [Test]
         public void UnansweredCommandGivesNoAnswerErrorAndTheNextOneConnectsAnew()
         {
             Set("CommunicationType=LAN-OLD");
