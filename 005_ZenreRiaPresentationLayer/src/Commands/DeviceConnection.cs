@@ -11,12 +11,13 @@ namespace ZenreRia.PresentationLayer.Commands
   {
     public DeviceConnection()
     {
-      // The constructor connects straight away; Dispose does nothing.
+      // The constructor connects straight away; Dispose disconnects.
       var result = Runner.Instance.Execute(new[] { "--connect" });
     }
 
     public void Dispose()
     {
+      Disconnect();
     }
 
     private void Disconnect()

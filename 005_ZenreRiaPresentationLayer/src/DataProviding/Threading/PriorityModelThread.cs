@@ -145,6 +145,8 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
 
 			if (CurrentTask != null)
 			{
+				// A stopped task no longer advances the queue: the next task is started here.
+				CurrentTask.Finished -= OnTaskFinished;
 				CurrentTask.Stop();
                 _queue.Remove(CurrentTask);
 				CurrentTask = null;

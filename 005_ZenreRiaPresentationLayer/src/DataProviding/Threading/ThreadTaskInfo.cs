@@ -96,7 +96,8 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             // Set first so a task stopped before its thread starts skips its body when started.
             _finished = true;
 
-            if (_thread != null)
+            // A task stopped from its own thread is not aborted: it ends when its method returns.
+            if (_thread != null && _thread != Thread.CurrentThread)
                 _thread.Abort();
         }
 
