@@ -20,17 +20,14 @@ namespace Tests.CommunicationUnit
     /// </summary>
     public class LanRunnerTests
     {
-        private readonly Dictionary<string, string> saved = new Dictionary<string, string>();
+        private Dictionary<string, string> saved;
         private int port;
         private Process device;
 
         [OneTimeSetUp]
         public void StartDevice()
         {
-            foreach (SettingsProperty property in CuSettings.Default.Properties)
-            {
-                saved[property.Name] = (string)CuSettings.Default[property.Name];
-            }
+            saved = SaveSettings();
             port = FreePort();
             device = StartDevice(port);
         }
@@ -38,10 +35,7 @@ namespace Tests.CommunicationUnit
         [OneTimeTearDown]
         public void StopDevice()
         {
-            foreach (var pair in saved)
-            {
-                CuSettings.Default[pair.Key] = pair.Value;
-            }
+            RestoreSettings(saved);
             device.Kill();
         }
 
@@ -71,7 +65,22 @@ namespace Tests.CommunicationUnit
             return free;
         }
 
-        private static void Set(params string[] pairs)
+        /// <summary>The CU settings as they are now, for RestoreSettings.</summary>
+        internal static Dictionary<string, string> SaveSettings()
+        {
+            return CuSettings.Default.Properties.Cast<SettingsProperty>().ToDictionary(property => property.Name, property => (string)CuSettings.Default[property.Name]);
+        }
+
+        internal static void RestoreSettings(Dictionary<string, string> saved)
+        {
+            foreach (var pair in saved)
+            {
+                CuSettings.Default[pair.Key] = pair.Value;
+            }
+        }
+
+        /// <summary>Sets CU settings in memory, each given as "Key=Value".</summary>
+        internal static void Set(params string[] pairs)
         {
             foreach (string pair in pairs)
             {

@@ -1,10 +1,10 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using NUnit.Framework;
 using Tests.CommunicationUnit;
 using global::CommunicationUnit;
 using global::CommunicationUnit.Answers;
-using CuSettings = global::CommunicationUnit.Properties.Settings;
 
 namespace Tests.IPT
 {
@@ -15,10 +15,9 @@ namespace Tests.IPT
     /// </summary>
     public class IptRunnerTests
     {
-        private static readonly string[] Keys = { "CommunicationType", "IPTMasterIP", "IPTMasterPort", "IPTUserName", "IPTPassword", "IPTDialNumber", "Password" };
         private Process device;
         private IptTests.MasterProcess master;
-        private string[] saved;
+        private Dictionary<string, string> saved;
 
         [OneTimeSetUp]
         public void StartStandIns()
@@ -26,27 +25,21 @@ namespace Tests.IPT
             int devicePort = LanRunnerTests.FreePort();
             device = LanRunnerTests.StartDevice(devicePort);
             master = new IptTests.MasterProcess("User=cu-gate", "Password=cu-pw", "Number.500=127.0.0.1:" + devicePort);
-            saved = Keys.Select(key => (string)CuSettings.Default[key]).ToArray();
+            saved = LanRunnerTests.SaveSettings();
         }
 
         [OneTimeTearDown]
         public void StopStandIns()
         {
-            for (int i = 0; i < Keys.Length; i++)
-            {
-                CuSettings.Default[Keys[i]] = saved[i];
-            }
+            LanRunnerTests.RestoreSettings(saved);
             master.Dispose();
             device.Kill();
         }
 
         private Answer Run(string type, string password, params string[] args)
         {
-            string[] values = { type, "127.0.0.1", master.Port.ToString(), "cu-gate", password, "500", "00000000" };
-            for (int i = 0; i < Keys.Length; i++)
-            {
-                CuSettings.Default[Keys[i]] = values[i];
-            }
+            LanRunnerTests.Set("CommunicationType=" + type, "IPTMasterIP=127.0.0.1", "IPTMasterPort=" + master.Port, "IPTUserName=cu-gate",
+                "IPTPassword=" + password, "IPTDialNumber=500", "Password=00000000");
             return Runner.Instance.Execute(args).Single();
         }
 

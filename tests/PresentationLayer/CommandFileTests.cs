@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -6,7 +7,6 @@ using Tests.CommunicationUnit;
 using global::CommunicationUnit;
 using global::CommunicationUnit.Answers;
 using ZenreRia.PresentationLayer.Commands;
-using CuSettings = global::CommunicationUnit.Properties.Settings;
 
 namespace Tests.PresentationLayer
 {
@@ -17,32 +17,22 @@ namespace Tests.PresentationLayer
     /// </summary>
     public class CommandFileTests
     {
-        private static readonly string[] Keys = { "CommunicationType", "LANServerIP", "LANServerPort", "Password", "ReadInterval", "CommunicationDelay" };
-
         private Process device;
-        private string[] saved;
+        private Dictionary<string, string> saved;
 
         [OneTimeSetUp]
         public void StartDevice()
         {
             int devicePort = LanRunnerTests.FreePort();
             device = LanRunnerTests.StartDevice(devicePort);
-
-            saved = Keys.Select(key => (string)CuSettings.Default[key]).ToArray();
-            string[] values = { "LAN", "127.0.0.1", devicePort.ToString(), "00000000", "20", "10" };
-            for (int i = 0; i < Keys.Length; i++)
-            {
-                CuSettings.Default[Keys[i]] = values[i];
-            }
+            saved = LanRunnerTests.SaveSettings();
+            LanRunnerTests.Set("CommunicationType=LAN", "LANServerIP=127.0.0.1", "LANServerPort=" + devicePort, "Password=00000000", "ReadInterval=20", "CommunicationDelay=10");
         }
 
         [OneTimeTearDown]
         public void StopDevice()
         {
-            for (int i = 0; i < Keys.Length; i++)
-            {
-                CuSettings.Default[Keys[i]] = saved[i];
-            }
+            LanRunnerTests.RestoreSettings(saved);
             device.Kill();
         }
 
