@@ -778,10 +778,10 @@ namespace xSocket
 				bool init = Client.OnInit ();
 				if (E_OnClientConnect != null)            
 					E_OnClientConnect (Client);
-				// BeginRead comes before AddClient, so a read that fails at once can call
-				// RemoveClient before the client is added. The client would then stay in the list.
-				Client.BeginRead ();
+				// AddClient comes before BeginRead, so a read that fails at once removes a client
+				// that is already in the list.
 				AddClient (Client);
+				Client.BeginRead ();
 			} catch (Exception) {
 			}
 			// The next accept is posted even when handling this client threw. Otherwise the
@@ -934,13 +934,14 @@ namespace xSocket
 
         public T Pop()
         {
-            // The event is reset when the queue looks empty so WaitOne blocks. Count and the reset
-            // take the lock separately, but a Push in between sets the event again after this.
+            // The event is reset when the queue looks empty so WaitOne blocks. The count is looked
+            // at again under the lock, so a Push in between keeps its signal.
             if (Count() == 0)
             {
                 lock (thisLock)
                 {
-                    Evt.Reset();
+                    if (q.Count == 0)
+                        Evt.Reset();
                 }
             }
 
