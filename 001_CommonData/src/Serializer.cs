@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace CommonData
@@ -72,6 +75,7 @@ namespace CommonData
                     try
                     {
                         BinaryFormatter formatter = new BinaryFormatter();
+                        formatter.Binder = new DataTypesBinder();
                         obj = formatter.Deserialize(fs) as object;
                         if (obj != null)
                             retVal = true;
@@ -84,5 +88,38 @@ namespace CommonData
             return retVal;
         }
 
+        /// <summary>
+        /// A file may be replaced, so only data types are bound: primitives, strings, enums,
+        /// arrays and System.Collections.Generic collections of them, and the types of this
+        /// assembly. Any other type refuses the whole file.
+        /// </summary>
+        private sealed class DataTypesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsDataType(type))
+                    throw new SerializationException("Type not allowed: " + typeName);
+                return type;
+            }
+
+            private static bool IsDataType(Type type)
+            {
+                if (type.IsArray)
+                    return IsDataType(type.GetElementType());
+                if (type.IsGenericType)
+                {
+                    foreach (Type argument in type.GetGenericArguments())
+                        if (!IsDataType(argument))
+                            return false;
+                    type = type.GetGenericTypeDefinition();
+                }
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                    || type == typeof(DateTime) || type == typeof(TimeSpan)
+                    || (type.Namespace == "System.Collections.Generic"
+                        && (type.Assembly == typeof(List<>).Assembly || type.Assembly == typeof(LinkedList<>).Assembly))
+                    || type.Assembly == typeof(SerializeManager).Assembly;
+            }
+        }
     }
 }
