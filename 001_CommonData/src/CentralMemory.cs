@@ -313,6 +313,14 @@ namespace CommonData
         {
             public string value = "";
             public EditStatus Status = new EditStatus();
+
+            public DMValue Copy()
+            {
+                DMValue v = new DMValue();
+                v.value = value;
+                v.Status = Status.Copy();
+                return v;
+            }
         }
 
         public DataMirror Copy()
@@ -329,9 +337,9 @@ namespace CommonData
             dm.UTC = UTC;
             dm.BSK = BSK;
             dm.PublicKey = PublicKey;
-            dm.AES_Key = AES_Key;
-            dm.UserName = UserName;
-            dm.Password = Password;
+            dm.AES_Key = AES_Key.Copy();
+            dm.UserName = UserName.Copy();
+            dm.Password = Password.Copy();
             dm.changed = changed;
             dm.basicMirrordataChanged = basicMirrordataChanged;
             dm.hasDeletedCollector = hasDeletedCollector;
@@ -541,6 +549,15 @@ namespace CommonData
             Edited = false;
             isNew = false;
             ToBeRemoved = false;
+        }
+
+        public EditStatus Copy()
+        {
+            EditStatus s = new EditStatus();
+            s.Edited = Edited;
+            s.isNew = isNew;
+            s.ToBeRemoved = ToBeRemoved;
+            return s;
         }
 
     }
