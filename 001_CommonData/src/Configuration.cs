@@ -140,8 +140,7 @@ namespace CommonData
                             {
                                 // Tables are told apart by name, which must match the names
                                 // written in saveBroadcast. A row whose cell was null when saved
-                                // holds DBNull here, and the string cast throws; the outer catch
-                                // then stops the import, keeping the rows already added.
+                                // holds DBNull here, which reads back as an empty string.
                                 if (row.Table.ToString() == "Device")
                                 {
                                     String _ServerID = "";
@@ -151,27 +150,30 @@ namespace CommonData
 
                                     if (row.Table.Columns.Contains("ServerID"))
                                     {
-                                        _ServerID = (string)row["ServerID"];
+                                        _ServerID = row["ServerID"].ToString();
                                     }
                                     if (row.Table.Columns.Contains("IP"))
                                     {
-                                        _IP = (string)row["IP"];
+                                        _IP = row["IP"].ToString();
                                     }
                                     if (row.Table.Columns.Contains("Manufacturer"))
                                     {
-                                        _Manufacturer = (string)row["Manufacturer"];
+                                        _Manufacturer = row["Manufacturer"].ToString();
                                     }
                                     if (row.Table.Columns.Contains("Type"))
                                     {
-                                        _Type = (string)row["Type"];
+                                        _Type = row["Type"].ToString();
                                     }
-                                    dgv.Rows.Add(new Object[] { _ServerID, _IP, _Manufacturer, _Type });
+                                    // The grid's new-row placeholder is saved with no cell set;
+                                    // it is no device and is not read back.
+                                    if ((_ServerID + _IP + _Manufacturer + _Type).Length > 0)
+                                        dgv.Rows.Add(new Object[] { _ServerID, _IP, _Manufacturer, _Type });
                                 }
                                 if (row.Table.ToString() == "Miscelleous")
                                 {
                                     if (row.Table.Columns.Contains("Timestamp"))
                                     {
-                                        CommonResources.broadcastTimestamp = (string)row["Timestamp"];
+                                        CommonResources.broadcastTimestamp = row["Timestamp"].ToString();
                                     }
                                 }
                             }
