@@ -1200,14 +1200,14 @@ namespace CommonData
         }
 
         /// <summary>
-        /// Returns the same English text as noticeWrongState.
+        /// Returns the same text as noticeWrongState.
         /// </summary>
         public static string noticeProcessAlreadStarted()
         {
             String xRetStr = null;
             switch (language)
             {
-                case eLanguages.German: xRetStr = "Das Programm l!"; break;
+                case eLanguages.German: xRetStr = "Die Aufgabe kann nicht durchgefuehrt werden, da bereits mit einer anderen Aufgabe begonnen wurde!"; break;
                 case eLanguages.English: xRetStr = "The task can not be proceed. Another task has been proceed already!"; break;
                 default: break;
             }
