@@ -154,6 +154,9 @@ namespace Parser
                         {
                             parts.Add(str.Substring(2, pos - 3));
                             str = str.Substring(pos + 1, len - (pos + 1));
+                            // A second ="..." field right after it becomes an ordinary quoted field.
+                            if (str.StartsWith("=\""))
+                                str = str.Substring(1);
                             len = str.Length;
 
                             pos = 0;
@@ -208,18 +211,20 @@ namespace Parser
 
                 if (pre_semi < len)
                 {
-                    // Doubled quotes are collapsed before counting. double_qt therefore counts
-                    // every quote left in the current field, and a semicolon ends the field only
-                    // when it has no quotes, or when it follows a closing quote after at least
-                    // two.
-                    str = str.Replace("\"\"", "\"");
+                    // Doubled quotes inside a quoted field are collapsed while scanning and not
+                    // counted, so double_qt counts only the opening and closing quotes, and a
+                    // semicolon ends the field only when it has no quotes, or when it follows a
+                    // closing quote.
                     len = str.Length;
                     for (; pre_semi < len; pre_semi++)
                     {
                         chr = str[pre_semi];
                         if (chr == '\"')
                         {
-                            double_qt++;
+                            if (double_qt == 1 && pre_semi + 1 < len && str[pre_semi + 1] == '\"')
+                                pre_semi++;
+                            else
+                                double_qt++;
                         }
                         if (chr != ';')
                         {
