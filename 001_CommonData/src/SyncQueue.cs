@@ -44,7 +44,6 @@ namespace CommonData
 				asyncAborted = false;
 			}
 			Clear();
-			thisLock = new object();
 		}
 
 
@@ -105,7 +104,7 @@ namespace CommonData
             {
 				lock (thisLock)
 				{
-					if (!asyncAborted)
+					if (!asyncAborted && q.Count == 0)
 					{
 						Evt.Reset();
 					}
