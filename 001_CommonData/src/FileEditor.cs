@@ -59,9 +59,12 @@ namespace CommonData
 
 		public static void Append(string sFilename, string sLines, long offset, SeekOrigin orig)
 		{
-			using (StreamWriter sw = new StreamWriter(sFilename, true, Encoding.Default))
+			// An append-mode stream cannot seek back into the file; the stream is placed before
+			// the writer is made, so no preamble is written at the offset.
+			FileStream fs = new FileStream(sFilename, FileMode.OpenOrCreate, FileAccess.Write);
+			fs.Seek(offset, orig);
+			using (StreamWriter sw = new StreamWriter(fs, Encoding.Default))
 			{
-				sw.BaseStream.Seek(offset, orig);
 				sw.Write(sLines);
 				sw.Close();
 			}
