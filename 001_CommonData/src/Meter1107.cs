@@ -168,9 +168,8 @@ namespace CommonData
 			nfi.NumberDecimalSeparator = ",";
 
 			decimal dval = Convert.ToDecimal(locval,nfi);
-			// Shifts to an integer, e.g. 12.345 becomes 12345; the cast truncates and overflows
-			// beyond int range.
-			int ival = (int)(dval * (decimal)Math.Pow(10, -iScaler));
+			// Shifts to an integer, e.g. 12.345 becomes 12345; the cast truncates.
+			long ival = (long)(dval * (decimal)Math.Pow(10, -iScaler));
 
 			this.ObjName = objName;
 			this.Scaler = iScaler.ToString();
