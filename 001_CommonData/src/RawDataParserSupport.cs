@@ -37,6 +37,7 @@ namespace CommonData
 			string[] Parts;
 			int RowCount = 0;
 			string CSVLine;
+			bool result = true;
 
 			//Define columns
 			int iServerId = 14;
@@ -92,8 +93,8 @@ namespace CommonData
 							// Rechecks that the header holds user name and password titles at
 							// their indexes; a header without them fails here with false.
 							if ((Parts[iServerId] != DeliverySheet.ServerID && Parts[iServerId] != "Server_ID") ||
-								Parts[iUserName] != DeliverySheet.UserName ||
-								Parts[iUserPasswort] != DeliverySheet.UserPasswort)
+								iUserName >= Parts.Length || Parts[iUserName] != DeliverySheet.UserName ||
+								iUserPasswort >= Parts.Length || Parts[iUserPasswort] != DeliverySheet.UserPasswort)
 							{
 								return false;
 							}
@@ -145,6 +146,7 @@ namespace CommonData
 			}
 			catch
 			{
+				result = false;
 				if (CommonResources.CurrentLanguageID == "DE")
 				{
 					MessageBox.Show(new Form() { TopMost = true }, "Fehler:\r\n\r\nDie Datei konnte nicht geöffnet werden!",
@@ -159,7 +161,7 @@ namespace CommonData
 			if (sr != null)
 				sr.Close();
 
-			return true;
+			return result;
 		}
 
 		public List<DeliverysheetData> Rows = new List<DeliverysheetData>();
