@@ -20,6 +20,7 @@ namespace CommonData
         {
             // Pos takes the offset as given, whatever the origin.
             _pos = offset;
+            DiscardBufferedData();
             return this.BaseStream.Seek(offset, origin);
         }
 
@@ -62,8 +63,7 @@ namespace CommonData
 
         /// <summary>
         /// Any run of CR and LF characters ends a single line, so blank lines are skipped over
-        /// instead of being returned. A line holding only a line break returns null, the same as
-        /// end of input.
+        /// instead of being returned, also at the start of the input. Null means end of input.
         /// </summary>
         public override string ReadLine()
         {
@@ -78,7 +78,7 @@ namespace CommonData
                 {
                     // Peek leaves the next character unread, so a following feed is consumed only
                     // by the next pass of the loop.
-                    if ((i = base.Peek()) != (-1) && IsFeed((char)i))
+                    if (rStr == null || ((i = base.Peek()) != (-1) && IsFeed((char)i)))
                     {
                         continue;
                     }
