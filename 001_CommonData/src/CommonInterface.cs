@@ -75,7 +75,8 @@ namespace CommonData
 		public static void DataSendNotify()
 		{
 			// With no subscriber the notification is dropped silently.
-			if(mOnDataSendNotifyHandler != null) mOnDataSendNotifyHandler();
+			DataSendNotifyDelegate handler = mOnDataSendNotifyHandler;
+			if(handler != null) handler();
 		}
 
 		public static event DataReceiveNotifyDelegate OnDataReceiveNotify
