@@ -45,7 +45,7 @@ namespace CommonData
                         rChipCardByteStream[actualStreamSize++] = array[i];
 
                 }
-                else
+                else if (item is byte)
                 {
                     rChipCardByteStream[actualStreamSize++] = (byte)item;
                 }
