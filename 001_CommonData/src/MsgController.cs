@@ -115,6 +115,7 @@ namespace CommonData
                 this.msgCtrl = msgCtrl;
                 msgQueue = new System.Collections.Queue();
                 timer = new System.Timers.Timer();
+                timer.AutoReset = false;
                 timer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnTimerHandler);
             }
 
