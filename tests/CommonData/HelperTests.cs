@@ -60,6 +60,46 @@ namespace Tests.CommonData
         }
 
         [Test]
+        public void DeserializeRefusesTypeOutsideData()
+        {
+            string file = Path.Combine(CommonDataTestSetup.Dir, "fileinfo.bin");
+            Assert.IsTrue(SerializeManager.Serialize(new FileInfo(file), file));
+
+            object read;
+            Assert.IsFalse(SerializeManager.Deserialize(file, out read));
+        }
+
+        [Test]
+        public void FileEditorAppendAtOffsetWritesThere()
+        {
+            string file = Path.Combine(CommonDataTestSetup.Dir, "offset.txt");
+            File.WriteAllText(file, "abcdef");
+            FileEditor.Append(file, "XY", 2, SeekOrigin.Begin);
+            Assert.AreEqual("abXYef", File.ReadAllText(file));
+        }
+
+        [Test]
+        public void DataMirrorCopyHasOwnValues()
+        {
+            DataMirror original = new DataMirror();
+            original.UserName.value = "user";
+            DataMirror copy = original.Copy();
+            copy.UserName.value = "other";
+            copy.Password.Status.Edited = true;
+
+            Assert.AreEqual("user", original.UserName.value);
+            Assert.IsFalse(original.Password.Status.Edited);
+        }
+
+        [Test]
+        public void PeriodEntryTakesValueBeyondIntRange()
+        {
+            PeriodEntry entry = new PeriodEntry("3000000.123", "1.8.0", "kWh", "");
+            Assert.AreEqual("3000000123", entry.Value);
+            Assert.AreEqual(3000000.123m, entry.getDecimalValue());
+        }
+
+        [Test]
         public void LanguageIdSelectsTexts()
         {
             Languages.SwitchGlobalLanguage(Languages.EN);
@@ -69,6 +109,13 @@ namespace Tests.CommonData
             Languages.SwitchGlobalLanguage(Languages.Deutsch);
             Assert.AreEqual("DE", CommonResources.CurrentLanguageID);
             Assert.AreEqual("Bitte Datei auswaehlen", Languages.FileDialogTitle_Open());
+        }
+
+        [Test]
+        public void ProcessAlreadyStartedHasGermanText()
+        {
+            Languages.SwitchGlobalLanguage(Languages.Deutsch);
+            Assert.AreEqual(Languages.noticeWrongState(), Languages.noticeProcessAlreadStarted());
         }
 
         [Test]
