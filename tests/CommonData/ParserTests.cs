@@ -64,5 +64,54 @@ namespace Tests.CommonData
                 Assert.IsNull(reader.ReadNoChangeLine());
             }
         }
+
+        [Test]
+        public void CsvPartsUnwrapTwoLeadingZeroFields()
+        {
+            CollectionAssert.AreEqual(new[] { "007", "008", "x" }, CSV.getCSVParts("=\"007\";=\"008\";x"));
+        }
+
+        [Test]
+        public void CsvPartsKeepSemicolonAfterEscapedQuote()
+        {
+            string field = "a\";b";
+            CSV.getCSVFormat(ref field);
+            CollectionAssert.AreEqual(new[] { "x", "a\";b", "c" }, CSV.getCSVParts("x;" + field + ";c"));
+        }
+
+        [Test, Timeout(10000)]
+        public void DeliverySheetShortHeaderWithoutUserTitlesIsRefused()
+        {
+            string file = Path.Combine(CommonDataTestSetup.Dir, "short.csv");
+            File.WriteAllText(file, "Comment;Server-ID\r\nfirst;0A\r\n", Encoding.Default);
+
+            Assert.IsFalse(new DeliverySheet().ReadFile(file));
+        }
+
+        [Test]
+        public void StreamReaderDerivedSeekReadsFromNewPosition()
+        {
+            string file = Path.Combine(CommonDataTestSetup.Dir, "seek.txt");
+            File.WriteAllText(file, "ab\ncd\n", Encoding.ASCII);
+            using (StreamReaderDerived reader = new StreamReaderDerived(file, Encoding.ASCII))
+            {
+                Assert.AreEqual("ab", reader.ReadLine());
+                reader.Seek(0, SeekOrigin.Begin);
+                Assert.AreEqual("ab", reader.ReadLine());
+            }
+        }
+
+        [Test]
+        public void StreamReaderDerivedReadLineSkipsLeadingBreak()
+        {
+            string file = Path.Combine(CommonDataTestSetup.Dir, "leading.txt");
+            File.WriteAllText(file, "\r\nab\r\ncd", Encoding.ASCII);
+            using (StreamReaderDerived reader = new StreamReaderDerived(file, Encoding.ASCII))
+            {
+                Assert.AreEqual("ab", reader.ReadLine());
+                Assert.AreEqual("cd", reader.ReadLine());
+                Assert.IsNull(reader.ReadLine());
+            }
+        }
     }
 }
