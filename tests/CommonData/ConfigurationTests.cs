@@ -77,6 +77,22 @@ namespace Tests.CommonData
                 new[] { read.Rows[0].Cells[0].Value, read.Rows[0].Cells[1].Value, read.Rows[0].Cells[2].Value, read.Rows[0].Cells[3].Value });
         }
 
+        [Test]
+        public void BroadcastDeviceWithEmptyCellIsRead()
+        {
+            DataGridView saved = Grid();
+            saved.Rows.Add(new object[] { "0A0123", null, "DNT", "MUC" });
+            saved.Rows.Add(new object[] { "0B0456", "127.0.0.2", "DNT", "MUC" });
+            Configuration.saveBroadcast(saved);
+
+            DataGridView read = Grid();
+            Configuration.readBroadcast(read);
+
+            Assert.AreEqual("", read.Rows[0].Cells[1].Value);
+            Assert.AreEqual("0B0456", read.Rows[1].Cells[0].Value);
+            Assert.AreEqual(saved.Rows.Count, read.Rows.Count);
+        }
+
         private static DataGridView Grid()
         {
             DataGridView dgv = new DataGridView();
