@@ -91,9 +91,7 @@ namespace Tests.CommonData
         [Test]
         public void StreamReaderDerivedSeekReadsFromNewPosition()
         {
-            string file = Path.Combine(CommonDataTestSetup.Dir, "seek.txt");
-            File.WriteAllText(file, "ab\ncd\n", Encoding.ASCII);
-            using (StreamReaderDerived reader = new StreamReaderDerived(file, Encoding.ASCII))
+            using (StreamReaderDerived reader = Reader("seek.txt", "ab\ncd\n"))
             {
                 Assert.AreEqual("ab", reader.ReadLine());
                 reader.Seek(0, SeekOrigin.Begin);
@@ -104,14 +102,19 @@ namespace Tests.CommonData
         [Test]
         public void StreamReaderDerivedReadLineSkipsLeadingBreak()
         {
-            string file = Path.Combine(CommonDataTestSetup.Dir, "leading.txt");
-            File.WriteAllText(file, "\r\nab\r\ncd", Encoding.ASCII);
-            using (StreamReaderDerived reader = new StreamReaderDerived(file, Encoding.ASCII))
+            using (StreamReaderDerived reader = Reader("leading.txt", "\r\nab\r\ncd"))
             {
                 Assert.AreEqual("ab", reader.ReadLine());
                 Assert.AreEqual("cd", reader.ReadLine());
                 Assert.IsNull(reader.ReadLine());
             }
+        }
+
+        private static StreamReaderDerived Reader(string name, string text)
+        {
+            string file = Path.Combine(CommonDataTestSetup.Dir, name);
+            File.WriteAllText(file, text, Encoding.ASCII);
+            return new StreamReaderDerived(file, Encoding.ASCII);
         }
     }
 }
