@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Threading;
 using NUnit.Framework;
 using ZenreRia.PresentationLayer.DataProviding.Threading;
@@ -23,6 +24,39 @@ namespace Tests.PresentationLayer
 
             ThreadManager.Instance.InvokeModel(null, new ThreadStart(() => Interlocked.Increment(ref ran)));
             Assert.That(() => ran, Is.EqualTo(2).After(5000, 50));
+        }
+
+        [Test]
+        public void TaskAddedWhileTheOnlyTaskIsFinishingRunsOnce()
+        {
+            int ran = 0, finishing = 0;
+            var finished = new ManualResetEvent(false);
+            var added = new ManualResetEvent(false);
+            // Raised on the worker thread when the finishing task has left the queue; the test adds the next task meanwhile.
+            PropertyChangedEventHandler onChanged = (sender, e) =>
+            {
+                if (!ThreadManager.Instance.ExecutingTask && Interlocked.Exchange(ref finishing, 1) == 0)
+                {
+                    finished.Set();
+                    added.WaitOne(1000);
+                }
+            };
+            ThreadManager.Instance.PropertyChanged += onChanged;
+            try
+            {
+                ThreadManager.Instance.InvokeModel(null, new ThreadStart(() => { }));
+                Assert.IsTrue(finished.WaitOne(5000));
+                ThreadManager.Instance.InvokeModel(null, new ThreadStart(() => { Interlocked.Increment(ref ran); Thread.Sleep(300); }));
+                added.Set();
+
+                Assert.That(() => ThreadManager.Instance.ExecutingTask, Is.False.After(5000, 50));
+                Thread.Sleep(500);
+                Assert.AreEqual(1, ran);
+            }
+            finally
+            {
+                ThreadManager.Instance.PropertyChanged -= onChanged;
+            }
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Threading;
 using ZenreRia.PresentationLayer.Commands;
@@ -45,6 +46,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
 
         #region methods
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddTask(Task task, Priority priority)
         {
             if (_stopped)
@@ -63,6 +65,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
                 StartTask(task);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void ChangePriority(Task task, Priority priority)
         {
             if (_stopped)
@@ -73,6 +76,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             _queue.ChangePriority(task, priority, false);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddListeningTask(Task listeningTask)
         {
             if (_stopped)
@@ -89,6 +93,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void StopAll()
         {
             // Set before stopping so no task can be added afterwards; StopAll never clears it, so
@@ -99,8 +104,8 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             {
                 try
                 {
-                    // Stop aborts threads whose Finished handlers remove items, so enumeration may
-                    // fail; the InvalidOperationException is swallowed.
+                    // Finished handlers, which remove items, wait until this method returns, so every
+                    // queued task is stopped.
                     foreach (var task in _queue)
                         task.Stop();
                 }
@@ -110,6 +115,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             }
         }
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void AbortTasksOf(IModelCommand owner)
 		{
 		    if (owner == null)
@@ -138,6 +144,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
 				StartTask(_queue.Peek());
         }
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void StopCurrentTask()
 		{
 			// Queue is closed only while the current task is stopped and removed, then reopened.
@@ -166,6 +173,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             task.Start();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnTaskFinished(object sender, EventArgs e)
         {
             // Runs on the finished task's own worker thread, so the next task is started from that
