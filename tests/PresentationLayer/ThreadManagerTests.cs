@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Threading;
 using NUnit.Framework;
+using ZenreRia.PresentationLayer.Commands;
 using ZenreRia.PresentationLayer.DataProviding.Threading;
 
 namespace Tests.PresentationLayer
@@ -56,6 +57,27 @@ namespace Tests.PresentationLayer
             finally
             {
                 ThreadManager.Instance.PropertyChanged -= onChanged;
+            }
+        }
+
+        [Test]
+        public void TaskOfACommandCancelledBeforeItsThreadRunsSkipsItsBody()
+        {
+            int ran = 0;
+            var owner = new Command();
+            var task = new Task(owner, new ThreadStart(() => Interlocked.Increment(ref ran)));
+            owner.Abort();
+
+            task.Start();
+            task.Wait();
+
+            Assert.AreEqual(0, ran);
+        }
+
+        private sealed class Command : ModelCommandBase
+        {
+            protected override void Execute()
+            {
             }
         }
     }

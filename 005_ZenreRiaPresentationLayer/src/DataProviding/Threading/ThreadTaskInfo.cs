@@ -40,8 +40,8 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             IsListening = isListening;
             _delegateArgs = delegateArgs;
             Owner = owner;
-            // Records whether the owner was already cancelled at creation; TaskMethod combines
-            // this with the owner's state when it runs.
+            // Records whether the owner was already cancelled at creation; TaskMethod then skips
+            // the finish delegate.
             _stopOnParentFailure = IsOwnerCanceled(owner);
         }
 
@@ -134,8 +134,8 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             if (_outputWriter != ModelConsole.Error)
                 ModelConsole.Out = _outputWriter;
 
-            // Skips the body only for tasks whose owner was cancelled both at creation and now.
-            if (Owner != null && _stopOnParentFailure && IsOwnerCanceled(Owner))
+            // Skips the body for tasks whose owner is cancelled by now.
+            if (Owner != null && IsOwnerCanceled(Owner))
                 _finished = true;
 
             if (!_finished)
