@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using System.IO;
 using System.Threading;
 using NUnit.Framework;
 using ZenreRia.PresentationLayer.Commands;
@@ -72,6 +74,22 @@ namespace Tests.PresentationLayer
             task.Wait();
 
             Assert.AreEqual(0, ran);
+        }
+
+        [Test]
+        public void StoppedTaskGivesTheConsoleBack()
+        {
+            var output = new StringWriter();
+            var started = new ManualResetEvent(false);
+            var task = new Task(null, new ThreadStart(() => { started.Set(); Thread.Sleep(Timeout.Infinite); }), output);
+            task.Start();
+            Assert.IsTrue(started.WaitOne(5000));
+
+            task.Stop();
+            task.Wait();
+            Console.Out.Write("after the task");
+
+            StringAssert.DoesNotContain("after the task", output.ToString());
         }
 
         private sealed class Command : ModelCommandBase

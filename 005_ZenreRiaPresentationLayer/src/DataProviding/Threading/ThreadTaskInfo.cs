@@ -138,18 +138,24 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             if (Owner != null && IsOwnerCanceled(Owner))
                 _finished = true;
 
-            if (!_finished)
+            try
             {
-                if (_hasParameter)
-                    _threadStartParam(_parameter);
-                else
-                    _threadStart();
+                if (!_finished)
+                {
+                    if (_hasParameter)
+                        _threadStartParam(_parameter);
+                    else
+                        _threadStart();
+                }
+                _finished = true;
             }
-            _finished = true;
-
-            // Closed only when it was redirected above, mirroring that condition.
-            if (_outputWriter != ModelConsole.Error)
-                ModelConsole.Close();
+            finally
+            {
+                // Closed only when it was redirected above, mirroring that condition, also when
+                // Stop aborts the thread.
+                if (_outputWriter != ModelConsole.Error)
+                    ModelConsole.Close();
+            }
 
             // The finish delegate runs on the UI thread only for ownerless tasks or ones whose
             // owner was never cancelled.
