@@ -7,6 +7,7 @@ using Tests.CommunicationUnit;
 using global::CommunicationUnit;
 using global::CommunicationUnit.Answers;
 using ZenreRia.PresentationLayer.Commands;
+using ZenreRia.PresentationLayer.Commands.ReadSettingsCommands;
 
 namespace Tests.PresentationLayer
 {
@@ -68,6 +69,29 @@ namespace Tests.PresentationLayer
             }
 
             Assert.IsFalse(((IsConnectedCommandAnswer)Runner.Instance.Execute(new[] { "--is-connected" }).Single()).Connected);
+        }
+
+        [Test]
+        public void SettingsReadWithSeveralAnswersIsReportedOnce()
+        {
+            var answers = Runner.Instance.Execute(Path.Combine(TestContext.CurrentContext.TestDirectory, "Commands", "xml", "read_datetime.xml"));
+            Assert.AreEqual(2, answers.Count);
+            var command = new SettingsRead();
+            int received = 0;
+            command.SettingsRecieved += (sender, e) => received++;
+
+            command.Receive(answers);
+
+            Assert.AreEqual(1, received);
+        }
+
+        private sealed class SettingsRead : ReadSettingsCommandBase
+        {
+            // What ReadSettings hands to the view thread once the read is done.
+            public void Receive(Dictionary<string, Answer> answers)
+            {
+                OnSettingsRecieved(answers);
+            }
         }
     }
 }

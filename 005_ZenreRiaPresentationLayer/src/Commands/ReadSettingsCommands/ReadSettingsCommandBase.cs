@@ -45,22 +45,22 @@ namespace ZenreRia.PresentationLayer.Commands.ReadSettingsCommands
 
         protected void OnSettingsRecieved(Dictionary<string, Answer> answers)
         {
-            // The event is raised once for each answer checked before a missing-reply answer, each
-            // time with the full dictionary.
+            // The event is raised once with the full dictionary, unless an answer is a missing
+            // reply.
             foreach (Answer answer in answers.Values)
             {
                 if (answer is NoRequestAnswerErrorAnswer)
                 {
                     // A missing reply stops device-enabled listening and ends the loop without
-                    // raising further events.
+                    // raising the event.
                     DeviceStateUtils.Instance.StopDeviceEnabledListening();
                     return;
                 }
-                   
-                if (SettingsRecieved != null)
-                {
-                    SettingsRecieved(this, new SettingsRecievedEventArgs(answers));
-                }
+            }
+
+            if (SettingsRecieved != null)
+            {
+                SettingsRecieved(this, new SettingsRecievedEventArgs(answers));
             }
         }
 
