@@ -39,8 +39,9 @@ namespace ZenreRia.PresentationLayer.Commands
       {
         if (!IsValidXml(path))
         {
-          // After the error message is written, the file is still read and passed on.
+          // After the error message is written, nothing is read.
           ThreadManager.Instance.InvokeView((System.Action<string>)output.Write, ErrorMessages.IncorrectConfig);
+          return;
         }
         string xml = File.ReadAllText(path);
         ThreadManager.Instance.InvokeView((System.Action<string, string>)configReader.ReadConfiguration, xml, path);
