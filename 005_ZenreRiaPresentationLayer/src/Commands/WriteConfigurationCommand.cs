@@ -83,13 +83,13 @@ namespace ZenreRia.PresentationLayer.Commands
 
                 try
                 {
-                    // On malformed XML the error is reported and execution continues with the
-                    // empty document.
+                    // On malformed XML the error is reported and nothing is written.
                     xml.Load(_path);
                 }
                 catch (XmlException)
                 {
                     ThreadManager.Instance.InvokeView(new Action<string>(_output.Write), Resources.ErrorMessages.IncorrectConfig);
+                    return;
                 }
 
                 Runner.Instance.Execute(xml);
