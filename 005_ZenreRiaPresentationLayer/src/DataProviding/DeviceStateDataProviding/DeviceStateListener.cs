@@ -132,21 +132,27 @@ namespace ZenreRia.PresentationLayer.DataProviding.DeviceStateDataProviding
         {
             var originalOutput = Console.Out;
             // Console output is silenced while the runner executes so its text does not reach the
-            // user output; it is restored once the runner has returned.
+            // user output; it is restored once the runner has returned or failed.
             Console.SetOut(TextWriter.Null);
             Answer answer = null;
-            if (progressDialog == null)
+            try
             {
-                // Resolved once and reused; DataProvider.Get runs on the UI thread, so this call
-                // waits for it.
-                progressDialog = DataProvider.Instance.Get<IProgressDialog>(this);
+                if (progressDialog == null)
+                {
+                    // Resolved once and reused; DataProvider.Get runs on the UI thread, so this call
+                    // waits for it.
+                    progressDialog = DataProvider.Instance.Get<IProgressDialog>(this);
+                }
+                if (!forceDisabled)
+                {
+                    outputProvider = DataProvider.Instance.Get<IOutputProvider>(this);
+                    answer = Runner.Instance.Execute(new[] { CommunicationLibArgs.ReadFirmwareVersion }).ElementAt(0);
+                }
             }
-            if (!forceDisabled)
+            finally
             {
-                outputProvider = DataProvider.Instance.Get<IOutputProvider>(this);
-                answer = Runner.Instance.Execute(new[] { CommunicationLibArgs.ReadFirmwareVersion }).ElementAt(0);
+                Console.SetOut(originalOutput);
             }
-            Console.SetOut(originalOutput);
             // Only a ReadFirmwareVersionAnswer counts as a live device; null or any other answer
             // type means disabled.
             var deviceEnabledNew = !forceDisabled && answer != null && answer is ReadFirmwareVersionAnswer;
