@@ -40,8 +40,8 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             IsListening = isListening;
             _delegateArgs = delegateArgs;
             Owner = owner;
-            // Records whether the owner was already cancelled at creation; TaskMethod combines
-            // this with the owner's state when it runs.
+            // Records whether the owner was already cancelled at creation; TaskMethod then skips
+            // the finish delegate.
             _stopOnParentFailure = IsOwnerCanceled(owner);
         }
 
@@ -134,22 +134,28 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             if (_outputWriter != ModelConsole.Error)
                 ModelConsole.Out = _outputWriter;
 
-            // Skips the body only for tasks whose owner was cancelled both at creation and now.
-            if (Owner != null && _stopOnParentFailure && IsOwnerCanceled(Owner))
+            // Skips the body for tasks whose owner is cancelled by now.
+            if (Owner != null && IsOwnerCanceled(Owner))
                 _finished = true;
 
-            if (!_finished)
+            try
             {
-                if (_hasParameter)
-                    _threadStartParam(_parameter);
-                else
-                    _threadStart();
+                if (!_finished)
+                {
+                    if (_hasParameter)
+                        _threadStartParam(_parameter);
+                    else
+                        _threadStart();
+                }
+                _finished = true;
             }
-            _finished = true;
-
-            // Closed only when it was redirected above, mirroring that condition.
-            if (_outputWriter != ModelConsole.Error)
-                ModelConsole.Close();
+            finally
+            {
+                // Closed only when it was redirected above, mirroring that condition, also when
+                // Stop aborts the thread.
+                if (_outputWriter != ModelConsole.Error)
+                    ModelConsole.Close();
+            }
 
             // The finish delegate runs on the UI thread only for ownerless tasks or ones whose
             // owner was never cancelled.
