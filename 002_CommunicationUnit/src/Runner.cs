@@ -195,8 +195,6 @@ namespace CommunicationUnit
                         currentState = State.Executing;
                     }
                 }
-                bool shouldReconnect = false;
-
                 Logger.InitLogger();
                 Logger.Log.InfoFormat("TF -> CU : {0}", String.Join(" ", args));
                 var communicator = Communicator.Instance;
@@ -221,6 +219,7 @@ namespace CommunicationUnit
                         continue;
                     }
 
+                    bool shouldReconnect = false;
                     CommunicatorAnswerData answer_d = new CommunicatorAnswerData();
                     if (commandData.PreCommands.Count > 0)
                     {

@@ -188,6 +188,15 @@ namespace Tests.CommunicationUnit
         }
 
         [Test]
+        public void RejectedReadOfAWriteLeavesTheNextCommandItsOwnAnswer()
+        {
+            Set("LANServerPort=" + FreePort());
+            List<Answer> answers = Run("--write-class-79", "PIN=4321", "--read-date");
+            Assert.IsInstanceOf<EstablishConnectionErrorAnswer>(answers[0]);
+            Assert.IsInstanceOf<EstablishConnectionErrorAnswer>(answers[1]);
+        }
+
+        [Test]
         public void ReadsOfMeterRegisterAndLoadProfile()
         {
             List<Answer> answers = RunOk(new[] { "--read-meter-register", "Address=47110815",
