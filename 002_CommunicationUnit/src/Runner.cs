@@ -149,12 +149,16 @@ namespace CommunicationUnit
                 // Executing and waits.
                 currentExecuting = (currentState == State.Executing);
                 currentState = State.Aborting;
+                if (currentExecuting)
+                {
+                    // The event is reset inside the lock, before Execute can set the state back,
+                    // so a Set left over from an earlier command does not release the wait early
+                    // and the Set of the running command is not cleared.
+                    commandCompletedEvent.Reset();
+                }
             }
             if (currentExecuting)
             {
-                // The event is reset so a Set left over from an earlier command does not release
-                // the wait early.
-                commandCompletedEvent.Reset();
                 Logger.Log.Info("Waiting current command.");
                 // Blocks until Execute signals completion; with no such Set this call does not
                 // return.
