@@ -66,6 +66,13 @@ namespace CommunicationUnit
                             // command and class.
                             if (command.Length > 1)
                             {
+                                // A new command ends the entry before it, which is emitted with its
+                                // own command and class first.
+                                if (!string.IsNullOrEmpty(commandName) && !string.IsNullOrEmpty(className) && currentData.Count > 0)
+                                {
+                                    yield return parseAnswer(commandName, className, formatData(currentData));
+                                    currentData.Clear();
+                                }
                                 commandName = command[0].Trim();
                                 className = command[1].Trim();
                             }

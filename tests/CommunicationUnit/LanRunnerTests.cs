@@ -234,6 +234,13 @@ namespace Tests.CommunicationUnit
         }
 
         [Test]
+        public void ImportedEntriesKeepTheirOwnClass()
+        {
+            IEnumerable<Answer> imported = Runner.Instance.Import(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "CommunicationUnit", "data", "two-classes.cnf"));
+            CollectionAssert.AreEqual(new[] { typeof(ReadClass79Answer), typeof(ReadClass82Answer) }, imported.Select(answer => answer.GetType()));
+        }
+
+        [Test]
         public void AbortLetsTheRunningCommandEndAndAbortsTheRest()
         {
             var run = System.Threading.Tasks.Task.Run(() => Run("--read-date", "--read-time"));
