@@ -637,8 +637,8 @@ namespace CommunicationUnit
             StringBuilder partialAnswerString = new StringBuilder();
 
             // Matches a block that starts with STX and ends with EOT plus one character, which
-            // marks a partial block with more to follow.
-            Regex splitRe = new Regex("^\u0002.*\u0004(.|\n)$");
+            // marks a partial block with more to follow; the block may hold line breaks.
+            Regex splitRe = new Regex("^\u0002.*\u0004(.|\n)$", RegexOptions.Singleline);
 
 
 

@@ -188,6 +188,15 @@ namespace Tests.CommunicationUnit
         }
 
         [Test]
+        public void PartialBlockWithLineBreakIsFollowedByTheNextBlock()
+        {
+            string record = new string('1', 30) + "<CR><LF>" + new string('2', 60);
+            RunOk(new[] { "--raw-command", "Command=<SOH>W1<STX>C99(" + record + ")(00000000)<ETX><BCC>" });
+            var answer = (RawAnswer)RunOk(new[] { "--raw-command", "Command=<SOH>R1<STX>C99()<ETX><BCC>" }).Single();
+            StringAssert.Contains("\u00020040(" + new string('2', 28) + ")\u0003", answer.Data);
+        }
+
+        [Test]
         public void RejectedReadOfAWriteLeavesTheNextCommandItsOwnAnswer()
         {
             Set("LANServerPort=" + FreePort());
