@@ -229,8 +229,9 @@ namespace CommunicationUnit
                     return new EstablishConnectionErrorAnswer( new Exception( initResult.Message ) );
                 }
 
-                // Subscribes on every successful Init; if the same driver instance is initialised
-                // again, it adds another subscription.
+                // Subscribes on every successful Init; a subscription left from an earlier Init of
+                // the same driver instance is removed first, so the handler is subscribed once.
+                this.driver.ConnectionLost -= driver_ConnectionLost;
                 this.driver.ConnectionLost += new ConnectionLostHandler( driver_ConnectionLost );
 
 
@@ -363,6 +364,7 @@ namespace CommunicationUnit
                             return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( new Exception( initResult.Message ) ), timestamp101Start, DateTime.Now );
                         }
 
+                        this.driver.ConnectionLost -= driver_ConnectionLost;
                         this.driver.ConnectionLost += new ConnectionLostHandler( driver_ConnectionLost );
 
                         Logger.Log.Info( "Connected" );
