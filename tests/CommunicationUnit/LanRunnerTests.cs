@@ -130,6 +130,14 @@ namespace Tests.CommunicationUnit
         }
 
         [Test]
+        public void GsmLocationAndCellIdAreTakenInTheirOrder()
+        {
+            var answer = (ReadGSMParametersAnswer)RunOk(new[] { "--read-gsm-parameters" }, "Location=019B\nCellID=6434").Single();
+            Assert.AreEqual("019B", answer.Location);
+            Assert.AreEqual("6434", answer.CellId);
+        }
+
+        [Test]
         public void ReadsOfConfigurationClasses()
         {
             List<Answer> answers = RunOk(new[] { "--read-class-54", "--read-class-60", "--read-class-61", "--read-class-70", "--read-class-76",

@@ -42,10 +42,9 @@ namespace CommunicationUnit.Answers
             Match match = format.Match( answerString );
             dB = match.Groups[ 1 ].Value;
             netID = match.Groups[ 3 ].Value;
-            // Location is read from group 5 and cell ID from group 4, the reverse of their order
-            // in the reply; group 4 is the fourth bracket.
-            location = match.Groups[ 5 ].Value;
-            cellID = match.Groups[ 4 ].Value;
+            // Location is read from group 4 and cell ID from group 5, in their order in the reply.
+            location = match.Groups[ 4 ].Value;
+            cellID = match.Groups[ 5 ].Value;
             IMEI = match.Groups[ 6 ].Value;
             // IMEI and IMSI each allow 0 to 20 digits, so either can be empty.
             IMSI = match.Groups[ 7 ].Value;
@@ -102,7 +101,7 @@ namespace CommunicationUnit.Answers
 
         public override string ToOutMessage()
         {
-            // The order of the output parameters differs from the order of the groups.
+            // The output parameters follow the order of the groups.
             string parameterString = AnswerFormats.CreateParamsString(
                 AnswerFormats.CreateParamString("dB", dB),
                 AnswerFormats.CreateParamString("NetID", netID),
