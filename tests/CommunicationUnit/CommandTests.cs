@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using CommunicationUnit.Answers;
 using CommunicationUnit.Commands;
+using log4net.Appender;
+using log4net.Repository.Hierarchy;
 using NUnit.Framework;
 
 namespace Tests.CommunicationUnit
@@ -38,6 +40,35 @@ namespace Tests.CommunicationUnit
 
             string frame = commandData.Command.ToSUTMessages()[0];
             StringAssert.StartsWith("\u0001W1\u0002C6100000000(" + data("03" + "Net".PadRight(32, '0'), "008.008.008.008") + ")(", frame);
+        }
+
+        [Test]
+        public void WriteClass79LogsNoPasswordOrPin()
+        {
+            string read = "07StandIn0000000000812345678000000000800000000000000000000000000000000000000000000000000000003005571049003001041234000000000";
+            string reply = "\u00020000(" + read.Substring(0, 64) + ")\u0004a" + "\u00020040(" + read.Substring(64) + ")\u0003a";
+            Answer answer = new AnswerFactory(reply, new ReadClass79Command()).Answer;
+            var command = new CommandFactory(new[] { "--write-class-79", "SetPassword=set4711", "ControlCentrePassword=cc4712", "PIN=4713" }).Commands[0].Command;
+
+            global::CommunicationUnit.Logger.InitLogger();
+            var memory = new MemoryAppender();
+            var root = ((Hierarchy)log4net.LogManager.GetRepository()).Root;
+            root.AddAppender(memory);
+            try
+            {
+                command.Init(new List<Answer> { answer });
+            }
+            finally
+            {
+                root.RemoveAppender(memory);
+            }
+
+            string log = string.Join("\n", memory.GetEvents().Select(loggingEvent => loggingEvent.RenderedMessage));
+            StringAssert.Contains("PIN value is: ******. Length: 4", log);
+            foreach (string secret in new[] { "set4711", "cc4712", "4713" })
+            {
+                StringAssert.DoesNotContain(secret, log);
+            }
         }
 
         [Test]

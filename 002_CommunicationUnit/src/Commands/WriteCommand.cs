@@ -175,7 +175,8 @@ namespace CommunicationUnit.Commands
 
                 foreach (string k in parameters.Keys.OrderBy(k => order[k]))
                 {
-                    Logger.Log.InfoFormat("{0} value is: {1}. Length: {2}", k, parameters[k], parameters[k].Length);
+                    // The passwords and the PIN are masked, but their lengths are still logged.
+                    Logger.Log.InfoFormat("{0} value is: {1}. Length: {2}", k, k == "SetPassword" || k == "ControlCentrePassword" || k == "PIN" ? "******" : parameters[k], parameters[k].Length);
                 }
 
                 // CheckInputData only controls whether too-long or wrong-length values are
