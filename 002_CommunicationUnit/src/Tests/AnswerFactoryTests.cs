@@ -202,10 +202,10 @@ namespace CommunicationUnit.Tests
             answer = StartOfText + "S70(012345678901234)" + EndOfText + "a";
             Assert.IsNotAssignableFrom(typeof(ReadStatusWordAnswer), new AnswerFactory(answer).Answer);
 
-            answer = StartOfText + "S70(012345678901234)" + EndOfText + "ab";
+            answer = StartOfText + "S70(0123456789012345)" + EndOfText + "ab";
             Assert.IsNotAssignableFrom(typeof(ReadStatusWordAnswer), new AnswerFactory(answer).Answer);
 
-            // Identical to the case above. It keeps the 15-character rejection in the
+            // Identical to the first 15-character case. It keeps the 15-character rejection in the
             // single-trailing-character layout.
             answer = StartOfText + "S70(012345678901234)" + EndOfText + "a";
             Assert.IsNotAssignableFrom(typeof(ReadStatusWordAnswer), new AnswerFactory(answer).Answer);
