@@ -264,6 +264,7 @@ namespace Tests.CommunicationUnit
             Thread.Sleep(1000);
             Runner.Instance.Abort();
 
+            Assert.AreEqual(2, run.Result.Count);
             Assert.IsInstanceOf<ReadDateAnswer>(run.Result[0]);
             Assert.IsInstanceOf<CommandAbortedErrorAnswer>(run.Result[1]);
         }
