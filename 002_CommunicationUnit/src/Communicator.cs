@@ -229,8 +229,9 @@ namespace CommunicationUnit
                     return new EstablishConnectionErrorAnswer( new Exception( initResult.Message ) );
                 }
 
-                // Subscribes on every successful Init; if the same driver instance is initialised
-                // again, it adds another subscription.
+                // Subscribes on every successful Init; a subscription left from an earlier Init of
+                // the same driver instance is removed first, so the handler is subscribed once.
+                this.driver.ConnectionLost -= driver_ConnectionLost;
                 this.driver.ConnectionLost += new ConnectionLostHandler( driver_ConnectionLost );
 
 
@@ -363,6 +364,7 @@ namespace CommunicationUnit
                             return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( new Exception( initResult.Message ) ), timestamp101Start, DateTime.Now );
                         }
 
+                        this.driver.ConnectionLost -= driver_ConnectionLost;
                         this.driver.ConnectionLost += new ConnectionLostHandler( driver_ConnectionLost );
 
                         Logger.Log.Info( "Connected" );
@@ -637,8 +639,8 @@ namespace CommunicationUnit
             StringBuilder partialAnswerString = new StringBuilder();
 
             // Matches a block that starts with STX and ends with EOT plus one character, which
-            // marks a partial block with more to follow.
-            Regex splitRe = new Regex("^\u0002.*\u0004(.|\n)$");
+            // marks a partial block with more to follow; the block may hold line breaks.
+            Regex splitRe = new Regex("^\u0002.*\u0004(.|\n)$", RegexOptions.Singleline);
 
 
 

@@ -149,12 +149,16 @@ namespace CommunicationUnit
                 // Executing and waits.
                 currentExecuting = (currentState == State.Executing);
                 currentState = State.Aborting;
+                if (currentExecuting)
+                {
+                    // The event is reset inside the lock, before Execute can set the state back,
+                    // so a Set left over from an earlier command does not release the wait early
+                    // and the Set of the running command is not cleared.
+                    commandCompletedEvent.Reset();
+                }
             }
             if (currentExecuting)
             {
-                // The event is reset so a Set left over from an earlier command does not release
-                // the wait early.
-                commandCompletedEvent.Reset();
                 Logger.Log.Info("Waiting current command.");
                 // Blocks until Execute signals completion; with no such Set this call does not
                 // return.
@@ -195,8 +199,6 @@ namespace CommunicationUnit
                         currentState = State.Executing;
                     }
                 }
-                bool shouldReconnect = false;
-
                 Logger.InitLogger();
                 Logger.Log.InfoFormat("TF -> CU : {0}", String.Join(" ", args));
                 var communicator = Communicator.Instance;
@@ -221,6 +223,7 @@ namespace CommunicationUnit
                         continue;
                     }
 
+                    bool shouldReconnect = false;
                     CommunicatorAnswerData answer_d = new CommunicatorAnswerData();
                     if (commandData.PreCommands.Count > 0)
                     {

@@ -130,6 +130,14 @@ namespace Tests.CommunicationUnit
         }
 
         [Test]
+        public void GsmLocationAndCellIdAreTakenInTheirOrder()
+        {
+            var answer = (ReadGSMParametersAnswer)RunOk(new[] { "--read-gsm-parameters" }, "Location=019B\nCellID=6434").Single();
+            Assert.AreEqual("019B", answer.Location);
+            Assert.AreEqual("6434", answer.CellId);
+        }
+
+        [Test]
         public void ReadsOfConfigurationClasses()
         {
             List<Answer> answers = RunOk(new[] { "--read-class-54", "--read-class-60", "--read-class-61", "--read-class-70", "--read-class-76",
@@ -188,6 +196,24 @@ namespace Tests.CommunicationUnit
         }
 
         [Test]
+        public void PartialBlockWithLineBreakIsFollowedByTheNextBlock()
+        {
+            string record = new string('1', 30) + "<CR><LF>" + new string('2', 60);
+            RunOk(new[] { "--raw-command", "Command=<SOH>W1<STX>C99(" + record + ")(00000000)<ETX><BCC>" });
+            var answer = (RawAnswer)RunOk(new[] { "--raw-command", "Command=<SOH>R1<STX>C99()<ETX><BCC>" }).Single();
+            StringAssert.Contains("\u00020040(" + new string('2', 28) + ")\u0003", answer.Data);
+        }
+
+        [Test]
+        public void RejectedReadOfAWriteLeavesTheNextCommandItsOwnAnswer()
+        {
+            Set("LANServerPort=" + FreePort());
+            List<Answer> answers = Run("--write-class-79", "PIN=4321", "--read-date");
+            Assert.IsInstanceOf<EstablishConnectionErrorAnswer>(answers[0]);
+            Assert.IsInstanceOf<EstablishConnectionErrorAnswer>(answers[1]);
+        }
+
+        [Test]
         public void ReadsOfMeterRegisterAndLoadProfile()
         {
             List<Answer> answers = RunOk(new[] { "--read-meter-register", "Address=47110815",
@@ -225,12 +251,20 @@ namespace Tests.CommunicationUnit
         }
 
         [Test]
+        public void ImportedEntriesKeepTheirOwnClass()
+        {
+            IEnumerable<Answer> imported = Runner.Instance.Import(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "CommunicationUnit", "data", "two-classes.cnf"));
+            CollectionAssert.AreEqual(new[] { typeof(ReadClass79Answer), typeof(ReadClass82Answer) }, imported.Select(answer => answer.GetType()));
+        }
+
+        [Test]
         public void AbortLetsTheRunningCommandEndAndAbortsTheRest()
         {
             var run = System.Threading.Tasks.Task.Run(() => Run("--read-date", "--read-time"));
             Thread.Sleep(1000);
             Runner.Instance.Abort();
 
+            Assert.AreEqual(2, run.Result.Count);
             Assert.IsInstanceOf<ReadDateAnswer>(run.Result[0]);
             Assert.IsInstanceOf<CommandAbortedErrorAnswer>(run.Result[1]);
         }
