@@ -31,6 +31,34 @@ namespace Tests.MUCCfgMsgHandler
             Exchange(new X509Certificate2(Path.Combine(SourceDirectory(), "muc-test.pfx"), ""));
         }
 
+        [Test]
+        public void ResetOfTlsLinkIsReportedAsDisconnect()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ManualResetEvent connectedEvt = new ManualResetEvent(false), closedEvt = new ManualResetEvent(false);
+            MessageHandler handler = new MessageHandler();
+            handler.LANConnected += (ip, p, ok) => connectedEvt.Set();
+            handler.LANDisconnected += (ip, p) => closedEvt.Set();
+            try
+            {
+                handler.LAN_Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, true);
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    new SslStream(peer.GetStream(), true).AuthenticateAsServer(new X509Certificate2(Path.Combine(SourceDirectory(), "muc-test.pfx"), ""));
+                    Assert.IsTrue(connectedEvt.WaitOne(5000));
+                    // No linger time: the close resets the link, which fails the handler's pending read.
+                    peer.Client.LingerState = new LingerOption(true, 0);
+                    peer.Client.Close();
+                }
+                Assert.IsTrue(closedEvt.WaitOne(5000));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         private static string SourceDirectory([CallerFilePath] string path = "")
         {
             return Path.GetDirectoryName(path);

@@ -378,6 +378,11 @@ namespace MUCCfgMsgHandler
             }
             catch (System.Exception)
             {
+                if (_self.LANDisconnected != null)
+                {
+                    _self.Connected = false;
+                    _self.LANDisconnected(_self.device_ref);
+                }
             }
         }
     }
