@@ -2,6 +2,8 @@ using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Microsoft.CSharp;
@@ -68,6 +70,18 @@ namespace Tests.MUCCfgMsgHandler
                 Run("ip", "netns del " + nsB);
                 Run("ip", "netns del " + nsA);
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+
+        [Test, Timeout(20000)]
+        public void TakenReceivePortFailsTheConstruction()
+        {
+            // Another program holds the port without sharing it. The receive port is bound before
+            // any adapter is looked at, so nothing else is bound.
+            using (Socket taken = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                taken.Bind(new IPEndPoint(IPAddress.Loopback, 7259));
+                Assert.Throws<SocketException>(() => new UDP_Broadcast());
             }
         }
 

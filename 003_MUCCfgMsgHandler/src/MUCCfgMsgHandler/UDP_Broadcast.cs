@@ -18,6 +18,7 @@ namespace MUCCfgMsgHandler
         private ManualResetEvent threadSychA;
         private ManualResetEvent threadSychB;
         private bool run = false;
+        private SocketException receiveError = null;
 
         private List<UdpNetworkClient> ClientList = new List<UdpNetworkClient>();
 
@@ -32,6 +33,11 @@ namespace MUCCfgMsgHandler
             receiveThread.Start();
             threadSychA.WaitOne();
             threadSychA.Reset();
+            // A receive port that is taken fails the construction.
+            if (receiveError != null)
+            {
+                throw receiveError;
+            }
 
             foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
             {
@@ -88,7 +94,16 @@ namespace MUCCfgMsgHandler
         private void UDP_ReceiveData()
         {
             IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, 7259);
-            UDP_receiver = new UdpClient(endpoint);
+            try
+            {
+                UDP_receiver = new UdpClient(endpoint);
+            }
+            catch (SocketException e)
+            {
+                receiveError = e;
+                threadSychA.Set();
+                return;
+            }
             UDP_receiver.EnableBroadcast = true;
             UDP_receiver.Client.ReceiveTimeout = 60000;
             UDP_receiver.Client.ReceiveBufferSize = 60000;
