@@ -222,7 +222,8 @@ namespace SerialTemplate
             }
             catch (Exception ex)
             {
-                
+                MODEM_Dev_OnConnected(false, ex.StackTrace);
+                return;
             }
             serialPort.Handshake = comStructure.Handshake;
             // DTR stays asserted for the whole session.
