@@ -153,8 +153,8 @@ namespace SerialTemplate
                 serialPort.Dispose();
                 serialPort = null;
             }
-            // Setting ConnectionLost makes a later NO CARRIER, ERROR or BUSY reply count as a
-            // hang-up rather than a failed dial.
+            // ConnectionLost tells that a live connection was closed, until the next open clears
+            // it.
             if (Connected)
             {
                 ConnectionLost = true;
@@ -210,6 +210,8 @@ namespace SerialTemplate
                 serialPort.Close();
                 serialPort.Dispose();
             }
+            // A new dial does not count a reply as the hang-up of an earlier session.
+            ConnectionLost = false;
             // Erstelle Port
             try
             {
