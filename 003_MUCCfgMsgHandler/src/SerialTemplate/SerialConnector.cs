@@ -141,6 +141,12 @@ namespace SerialTemplate
             System.Threading.ParameterizedThreadStart starter = new
                System.Threading.ParameterizedThreadStart(methode);
 
+            // An open worker still dialing is aborted, so that it neither meets the port while it is
+            // closed nor opens it again after the close.
+            if (thread != null)
+            {
+                thread.Abort();
+            }
             thread = new System.Threading.Thread(starter);
             thread.Start("Close");
         }
