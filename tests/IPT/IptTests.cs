@@ -202,6 +202,45 @@ namespace Tests.IPT
             }
         }
 
+        /// <summary>Logs the handler in as the gate, with the watchdog time given in the response.</summary>
+        private static void LogIn(MessageHandler handler, MasterSide master, string gate, int watchdogTime)
+        {
+            ManualResetEvent loggedIn = new ManualResetEvent(false);
+            handler.IPTLogedIn += (success, name) => { if (success && name == gate) loggedIn.Set(); };
+            handler.IPT_LogIn(gate, "pw", "127.0.0.1", master.Port, iProtocolUsage.IP_Cmd_SSL, iProtocolUsage.IPT_Public);
+            master.Expect("IptPublicLoginRequest");
+            master.Send("IptPublicLoginResponse 0 response=1 watchdogTime=" + watchdogTime);
+            Assert.IsTrue(loggedIn.WaitOne(5000), gate + " is not logged in");
+        }
+
+        /// <summary>Logs the gate out and waits for its close, which clears MessageHandler's static IP-T flags.</summary>
+        private static void LogOut(MessageHandler handler, string gate)
+        {
+            ManualResetEvent closed = new ManualResetEvent(false);
+            handler.IPTClosed += name => { if (name == gate) closed.Set(); };
+            handler.IPT_Logout(gate);
+            closed.WaitOne(5000);
+        }
+
+        [Test]
+        public void TwoGatesInOneHandlerOpenThePushChannelOnce()
+        {
+            MessageHandler handler = new MessageHandler();
+            using (MasterSide first = new MasterSide())
+            using (MasterSide second = new MasterSide())
+            {
+                LogIn(handler, first, "first-gate", 1);
+                LogIn(handler, second, "second-gate", 1);
+                CommonInterface.IPTPushChannelOpenRequest("second-gate", "target");
+                second.Expect("IptPushChannelOpenRequest");
+                // The next frame is the answer to this request, not a second open request.
+                second.Send("IptDeviceIdentifierRequest 9");
+                second.Expect("IptDeviceIdentifierResponse");
+                LogOut(handler, "first-gate");
+                LogOut(handler, "second-gate");
+            }
+        }
+
         [Test]
         public void TscLoginAndCallThroughSimSClientDev()
         {

@@ -228,9 +228,9 @@ namespace MUCCfgMsgHandler
         }
 
         /// <summary>
-        /// One device object per gate name. Each registration also adds handlers to the static
-        /// CommonInterface push events, so each gate registered in this instance adds one more
-        /// handler to those process-wide events.
+        /// One device object per gate name. Each registration also hooks this instance to the
+        /// static CommonInterface push events, unhooking it first, so that an instance with several
+        /// gates still handles each push request once.
         /// </summary>
         private void registerDevIPT(String iptMasterName)
         {
@@ -251,6 +251,9 @@ namespace MUCCfgMsgHandler
 				SimSClientDev.IPTPushChannelOpenResponse += new SimSClientDevIPT.IPTPushChannelOpenResponseDelegate(this.OnPushChannelOpenResponse);
 				SimSClientDev.IPTPushChannelCloseResponse += new SimSClientDevIPT.IPTPushChannelCloseResponseDelegate(this.OnPushChannelCloseResponse);
 
+				CommonInterface.OnIPTPushChannelOpenRequest -= new CommonInterface.IPTPushChannelOpenRequestDelegate(this.PushChannelOpenRequest);
+				CommonInterface.OnIPTPushChannelCloseRequest -= new CommonInterface.IPTPushChannelCloseRequestDelegate(this.PushChannelCloseRequest);
+				CommonInterface.OnIPTPushData -= new CommonInterface.IPTOnPushDataDelegate(this.PushDataTransferReq);
 				CommonInterface.OnIPTPushChannelOpenRequest += new CommonInterface.IPTPushChannelOpenRequestDelegate(this.PushChannelOpenRequest);
 				CommonInterface.OnIPTPushChannelCloseRequest += new CommonInterface.IPTPushChannelCloseRequestDelegate(this.PushChannelCloseRequest);
 
