@@ -242,6 +242,35 @@ namespace Tests.IPT
         }
 
         [Test]
+        public void PushTargetIsDeregisteredWithoutClientLink()
+        {
+            MessageHandler handler;
+            MessagePathTests.ControllerNode app = MessagePathTests.ControllerNode.StartWithHandler(out handler);
+            using (MasterSide master = new MasterSide())
+            {
+                try
+                {
+                    LogIn(handler, master, "dereg-gate", 1);
+                    app.PostMsg(new Msg(eCommandID.Cmd_IPT_PushTargetRegisterRequest) { sData = "dereg-gate", sData1 = "target" }, "handler");
+                    master.Expect("IptPushTargetRegisterRequest");
+                    master.Send("IptPushTargetRegisterResponse 1 response=1 channelNumber=0");
+                    Assert.That(() => CommonInterface.Is_IPTPushTargetRegistered, Is.True.After(5000, 50));
+
+                    app.PostMsg(new Msg(eCommandID.Cmd_IPT_PushTargetDeregisterRequest) { sData = "dereg-gate", sData1 = "target" }, "handler");
+                    Assert.AreEqual("IptPushTargetDeregisterRequest 2 targetName=target", master.Expect("IptPushTargetDeregisterRequest"));
+                    master.Send("IptPushTargetDeregisterResponse 2 response=1 targetName=target");
+                    Assert.That(() => CommonInterface.Is_IPTPushTargetRegistered, Is.False.After(5000, 50));
+                }
+                finally
+                {
+                    LogOut(handler, "dereg-gate");
+                    handler.Stop();
+                    app.Stop();
+                }
+            }
+        }
+
+        [Test]
         public void TscLoginAndCallThroughSimSClientDev()
         {
             TcpListener device = new TcpListener(IPAddress.Loopback, 0);

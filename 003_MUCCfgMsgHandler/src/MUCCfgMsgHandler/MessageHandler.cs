@@ -552,9 +552,8 @@ namespace MUCCfgMsgHandler
 					case eCommandID.Cmd_IPT_PushTargetDeregisterRequest:
 						string deviceName2 = msg.sData;
 						string pushTargetName2 = msg.sData1;
-						// This checks the client link, not the master login. When no client is
-						// connected, success (1) is reported without a request.
-						if (clientConnected)
+						// Without a master login, success (1) is reported without a request.
+						if (masterConnected)
 						{
 							IPT_PushTargetDeRegisterRequest(deviceName2, pushTargetName2);
 						}
@@ -1009,7 +1008,10 @@ namespace MUCCfgMsgHandler
 
 		private void OnIPTPushTargetDeregisterResponse(String sDeviceName, int response, String sPushTargetName)
 		{
-			
+			if (response == 1)
+			{
+				pushTargetRegistered = false;
+			}
 		}
 
 		/// <summary>
