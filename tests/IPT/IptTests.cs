@@ -10,6 +10,7 @@ using System.Threading;
 using NUnit.Framework;
 using CommonData;
 using MUCCfgMsgHandler;
+using SimSClient;
 using Tests.MUCCfgMsgHandler;
 
 namespace Tests.IPT
@@ -220,6 +221,33 @@ namespace Tests.IPT
             handler.IPTClosed += name => { if (name == gate) closed.Set(); };
             handler.IPT_Logout(gate);
             closed.WaitOne(5000);
+        }
+
+        [Test]
+        public void LoginWithoutWatchdogTimeSucceeds()
+        {
+            MessageHandler handler = new MessageHandler();
+            using (MasterSide master = new MasterSide())
+            {
+                LogIn(handler, master, "nowdt-gate", 0);
+                Assert.IsTrue(MessageHandler.Is_IPTMasterConnected());
+                LogOut(handler, "nowdt-gate");
+            }
+        }
+
+        [TestCase(0)]
+        [TestCase(40000)]
+        public void TscLoginSucceedsWithWatchdogTime(int wdt)
+        {
+            using (MasterSide master = new MasterSide())
+            {
+                SimSClientDev device = new SimSClientDev();
+                device.SCD_LogIn("127.0.0.1", master.Port, "tsc-wdt", "pw", "ID");
+                master.Expect("LOGINRQU");
+                master.Send("LOGINRSP 0 SuccessFlag=0 wdt=" + wdt);
+                Assert.That(() => device.opt.bLogInStatus, Is.True.After(5000, 50));
+                device.SCD_LogOutAndClose();
+            }
         }
 
         [Test]

@@ -460,10 +460,13 @@ namespace SimSClient
             {
                 SCD_Log("LogIn:Successful:WDT:" + wdt);
                 // The server's wdt value is in minutes, so a reply of 5 gives 5 * 60 * 1000 =
-                // 300000 ms between keep-alives. A wdt of 0 gives an interval of zero, which
-                // System.Timers.Timer rejects with an exception.
-                WDTSendTimerObj.Interval = wdt * 60 * 1000;
-                WDTSendTimerObj.Start();
+                // 300000 ms between keep-alives. A wdt of 0 starts no keep-alive, and one beyond
+                // the timer's range keeps the longest interval it takes.
+                if (wdt > 0)
+                {
+                    WDTSendTimerObj.Interval = Math.Min(wdt * 60 * 1000.0, int.MaxValue);
+                    WDTSendTimerObj.Start();
+                }
                 opt.bLogInStatus = true;
             }
             else

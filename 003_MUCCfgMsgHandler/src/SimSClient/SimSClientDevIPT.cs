@@ -1302,11 +1302,14 @@ namespace SimSClient
                 // The login response gives the watchdog time in minutes, and the timer wants
                 // milliseconds. The constant equals 1000, so it works as the
                 // milliseconds-per-second factor: a watchdogTime of 5 gives 5 * 60 * 1000 = 300000
-                // ms. A watchdogTime of 0 gives an interval of 0, which System.Timers.Timer
-                // rejects with an ArgumentException.
-                WDT_IPT_SendTimerObj.Interval = watchdogTime * 60 * IPT_PUSH_PACKET_SIZE;
+                // ms. A watchdogTime of 0 starts no watchdog, and one beyond the timer's range
+                // keeps the longest interval it takes.
+                if (watchdogTime > 0)
+                {
+                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * IPT_PUSH_PACKET_SIZE, int.MaxValue);
 
-                WDT_IPT_SendTimerObj.Start();
+                    WDT_IPT_SendTimerObj.Start();
+                }
 
                 opt.bLogInStatus = true;
                 // A successful login is not a data connection. bConnectStatus stays false until a
@@ -1362,9 +1365,12 @@ namespace SimSClient
                 SCD_Log("**********************************");
                 // Same minutes-to-milliseconds conversion as the scrambled login: watchdogTime 2
                 // gives 2 * 60 * 1000 = 120000 ms between watchdog messages.
-                WDT_IPT_SendTimerObj.Interval = watchdogTime * 60 * IPT_PUSH_PACKET_SIZE;
+                if (watchdogTime > 0)
+                {
+                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * IPT_PUSH_PACKET_SIZE, int.MaxValue);
 
-                WDT_IPT_SendTimerObj.Start();
+                    WDT_IPT_SendTimerObj.Start();
+                }
 
                 opt.bLogInStatus = true;
                 opt.bConnectStatus = false;
