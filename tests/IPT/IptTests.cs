@@ -299,6 +299,23 @@ namespace Tests.IPT
         }
 
         [Test]
+        public void IncomingCallIsAcceptedAgainAfterLocalDisconnect()
+        {
+            MessageHandler handler = new MessageHandler();
+            using (MasterSide master = new MasterSide())
+            {
+                LogIn(handler, master, "call-gate", 1);
+                master.Send("IptConnectionOpenRequest 30 number=1001");
+                Assert.AreEqual("IptConnectionOpenResponse 30 response=1", master.Expect("IptConnectionOpenResponse"));
+                handler.IPTDisconnectFromClient("call-gate");
+                master.Expect("IptConnectionCloseRequest");
+                master.Send("IptConnectionOpenRequest 31 number=1001");
+                Assert.AreEqual("IptConnectionOpenResponse 31 response=1", master.Expect("IptConnectionOpenResponse"));
+                LogOut(handler, "call-gate");
+            }
+        }
+
+        [Test]
         public void TscLoginAndCallThroughSimSClientDev()
         {
             TcpListener device = new TcpListener(IPAddress.Loopback, 0);

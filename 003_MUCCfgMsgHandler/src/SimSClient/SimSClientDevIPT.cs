@@ -1767,6 +1767,7 @@ namespace SimSClient
             // The local state is cleared before the close request goes out, and the server's reply
             // is not awaited.
             opt.bConnectStatus = false;
+            device_ref.device_status.LL.connected = false;
             SCD_Log("NO CARRIER");
 
             TscDeviceMsg_IptConnectionCloseRequest msg = new TscDeviceMsg_IptConnectionCloseRequest(device_ref.getNextSeqNo());
