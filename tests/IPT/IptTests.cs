@@ -223,6 +223,16 @@ namespace Tests.IPT
             closed.WaitOne(5000);
         }
 
+        /// <summary>A device object logged in (public login) to the test in the master's place.</summary>
+        private static SimSClientDevIPT LoggedInDevice(MasterSide master)
+        {
+            SimSClientDevIPT device = new SimSClientDevIPT();
+            device.SCD_IPT_Public_LogIn("127.0.0.1", master.Port, "dev-gate", "pw", "ID");
+            master.Expect("IptPublicLoginRequest");
+            master.Send("IptPublicLoginResponse 0 response=1 watchdogTime=1");
+            return device;
+        }
+
         [Test]
         public void LoginWithoutWatchdogTimeSucceeds()
         {
@@ -313,6 +323,26 @@ namespace Tests.IPT
                 Assert.AreEqual("IptConnectionOpenResponse 31 response=1", master.Expect("IptConnectionOpenResponse"));
                 LogOut(handler, "call-gate");
             }
+        }
+
+        [Test]
+        public void FilePushCarriesTheFileBytes()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, new byte[] { 0x41, 0x80, 0xFF });
+            using (MasterSide master = new MasterSide())
+            {
+                SimSClientDevIPT device = LoggedInDevice(master);
+                int seq = 0;
+                device.SCD_IPT_PushChannelOpenRequest("target", "dev-gate", "1", "1.001", "ID", "30", ref seq);
+                master.Expect("IptPushChannelOpenRequest");
+                master.Send("IptPushChannelOpenResponse 1 response=1 targetCount=1 status=0 maxPacketSize=100 maxWindowSize=1 dataSourceId=3 channelNumber=7");
+                Assert.That(() => device.CurrentTargetPaketSize, Is.EqualTo(100).After(5000, 50));
+                device.SCD_IPT_PushDataTransferReq(null, 0, "7", "7", "1", "1", path);
+                StringAssert.Contains(" ArraySize=3 dataBlock=4180FF", master.Expect("IptPushDataTransferRequest"));
+                device.SCD_IPT_LogOutAndClose();
+            }
+            File.Delete(path);
         }
 
         [Test]

@@ -739,10 +739,10 @@ namespace SimSClient
                             return (false);
                         }
 
-                        StreamReader sr = new StreamReader(sPathToFileToSend);
+                        StreamReader sr = new StreamReader(sPathToFileToSend, System.Text.Encoding.GetEncoding(28591), false);
 
-                        // Each char read is narrowed to one byte, so only characters below 256
-                        // come through unchanged. The buffers are one element longer than the
+                        // The file is read as Latin-1, one char per byte, so narrowing each char
+                        // gives back the file's bytes. The buffers are one element longer than the
                         // file, but only file.Length bytes are announced in ArraySize.
                         byte[] bytes = new byte[file.Length + 1];
                         char[] chars = new char[file.Length + 1];
