@@ -346,6 +346,20 @@ namespace Tests.IPT
         }
 
         [Test]
+        public void PushBlockWithBadNumberDoesNotHoldBackLaterBlocks()
+        {
+            using (MasterSide master = new MasterSide())
+            {
+                SimSClientDevIPT device = LoggedInDevice(master);
+                // Block 256 does not fit the byte that carries the block number.
+                device.SendPushDataByInterMsgDelay(new byte[] { 1 }, 1, "7", "7", "1", "256", null, 0);
+                device.SendPushDataByInterMsgDelay(new byte[] { 2 }, 1, "7", "7", "1", "2", null, 0);
+                StringAssert.Contains(" blockNumber=2 ", master.Expect("IptPushDataTransferRequest"));
+                device.SCD_IPT_LogOutAndClose();
+            }
+        }
+
+        [Test]
         public void TscLoginAndCallThroughSimSClientDev()
         {
             TcpListener device = new TcpListener(IPAddress.Loopback, 0);

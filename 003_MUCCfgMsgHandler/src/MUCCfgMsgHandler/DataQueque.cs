@@ -45,7 +45,14 @@ namespace MUCCfgMsgHandler
             while (true)
             {
                 BufferObject bo = PopSendJob();
-                RecvSendJob(bo);
+                // A job that throws must not end the worker, or every later job stays unsent.
+                try
+                {
+                    RecvSendJob(bo);
+                }
+                catch
+                {
+                }
             }
         }
 

@@ -679,9 +679,6 @@ namespace SimSClient
                     }
                     else
                     {
-                        // The window is raised before sending, so that a response handled on
-                        // another thread finds a count to decrement.
-                        PushWindow++;
                         uiSeqNo = device_ref.getNextSeqNo();
 
                         SCD_Log("SCD_IPT_PushDataTransferReq:Len:" + iLen + "SourceID:" + iSourceID + "Status:" + iStatus +
@@ -691,8 +688,7 @@ namespace SimSClient
                         msg.ArraySize.val = iLen;
                         // Convert.ToInt32 and Convert.ToByte throw on non-numeric text, and ToByte
                         // also throws on values outside 0..255. The sequence number has already
-                        // been drawn and the window raised by then, so a throw here leaves the
-                        // window at one.
+                        // been drawn by then, but the window is not yet raised.
                         int i32ChannelNumber = Convert.ToInt32(iChannelNumber);
                         msg.channelNumber.val = i32ChannelNumber;
                         int i32SourceID = Convert.ToInt32(iSourceID);
@@ -702,6 +698,9 @@ namespace SimSClient
                         byte i8BlockNumber = Convert.ToByte(iBlockNumber);
                         msg.blockNumber.val = i8BlockNumber;
                         msg.dataBlock = baPushData;
+                        // The window is raised before sending, so that a response handled on
+                        // another thread finds a count to decrement.
+                        PushWindow++;
                         device_ref.SendMsg(msg);
                         retVal = true;
                     }
