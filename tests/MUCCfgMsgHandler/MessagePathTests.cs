@@ -1,9 +1,17 @@
+using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using NUnit.Framework;
 using CommonData;
 using MUCCfgMsgHandler;
+using SerialTemplate;
+using Tests.IPT;
 
 namespace Tests.MUCCfgMsgHandler
 {
@@ -101,6 +109,61 @@ namespace Tests.MUCCfgMsgHandler
                 app.Stop();
                 listener.Stop();
             }
+        }
+
+        /// <summary>
+        /// The modem job's SerialConnector on one end of a socat pty pair, the test as the modem on
+        /// the other. Mono's SerialPort opens a pty only with the pty shim preloaded, so the
+        /// connector runs in a child process (ModemOnPty), which prints what it sees.
+        /// </summary>
+        [Test]
+        public void RedialAfterCloseReportsBusyAsFailedDial()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mucmodem-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Process socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0}/cuA pty,raw,echo=0,link={0}/cuB", dir)) { UseShellExecute = false });
+            try
+            {
+                for (int i = 0; i < 50 && !File.Exists(dir + "/cuB"); i++) Thread.Sleep(100);
+                Process helper = UdpDiscoveryTests.Start("mono", UdpDiscoveryTests.CompileHelper(dir, "Tests.MUCCfgMsgHandler.MessagePathTests.ModemOnPty") + " " + dir,
+                    Path.Combine(IptTests.Root(), "stubs", "ptyshim", "libptyshim.so"));
+                bool exited = helper.WaitForExit(60000);
+                if (!exited) helper.Kill();
+                Assert.AreEqual("dial ATDT1\nconnected True\ndial ATDT1\nconnected False\n", helper.StandardOutput.ReadToEnd());
+            }
+            finally
+            {
+                socat.Kill();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
+        /// The child process's work: dials twice on dir/cuA, answering CONNECT the first time and,
+        /// after the port was closed and opened again, BUSY.
+        /// </summary>
+        public static int ModemOnPty(string[] args)
+        {
+            SerialConnector connector = new SerialConnector(new ComStructure { PortName = args[0] + "/cuA", BaudRate = 9600, Parity = Parity.None, DataBits = 8, StopBits = StopBits.One, Handshake = Handshake.None, DialNumber = "1" }, null);
+            BlockingCollection<string> events = new BlockingCollection<string>();
+            connector.MODEMConnected += (ok, text, port) => events.Add("connected " + ok);
+            connector.MODEMDisconnected += port => events.Add("disconnected");
+            using (FileStream modem = new FileStream(args[0] + "/cuB", FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1))
+            {
+                foreach (string reply in new[] { "CONNECT\r", "BUSY\r" })
+                {
+                    connector.CreateAndOpenSerialPort();
+                    StringBuilder dial = new StringBuilder();
+                    for (int b = modem.ReadByte(); b != '\n' && b >= 0; b = modem.ReadByte()) dial.Append((char)b);
+                    Console.WriteLine("dial " + dial);
+                    modem.Write(Encoding.ASCII.GetBytes(reply), 0, reply.Length);
+                    modem.Flush();
+                    string seen;
+                    Console.WriteLine(events.TryTake(out seen, 5000) ? seen : "none");
+                    connector.CloseSerialPort();
+                }
+            }
+            return 0;
         }
     }
 }

@@ -50,12 +50,7 @@ namespace Tests.MUCCfgMsgHandler
                     Assert.IsNotNull(line, "socat responder did not start");
                 }
 
-                Directory.CreateDirectory(dir);
-                CompilerParameters options = new CompilerParameters(new[] { GetType().Assembly.Location }, Path.Combine(dir, "UdpHelper.exe")) { GenerateExecutable = true };
-                CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options,
-                    "static class P { static int Main(string[] a) { return Tests.MUCCfgMsgHandler.UdpDiscoveryTests.RunInNamespace(a); } }");
-                Assert.IsFalse(compiled.Errors.HasErrors, "helper did not compile");
-                Process helper = Start("ip", "netns exec " + nsA + " mono " + options.OutputAssembly + " " + nsA);
+                Process helper = Start("ip", "netns exec " + nsA + " mono " + CompileHelper(dir, "Tests.MUCCfgMsgHandler.UdpDiscoveryTests.RunInNamespace") + " " + nsA);
                 bool exited = helper.WaitForExit(30000);
                 if (!exited) helper.Kill();
                 string output = helper.StandardOutput.ReadToEnd();
@@ -119,10 +114,23 @@ namespace Tests.MUCCfgMsgHandler
             return 0;
         }
 
-        private static Process Start(string file, string arguments)
+        /// <summary>Makes dir/Helper.exe, which returns what the given static method of this assembly returns for its arguments.</summary>
+        internal static string CompileHelper(string dir, string method)
+        {
+            Directory.CreateDirectory(dir);
+            CompilerParameters options = new CompilerParameters(new[] { typeof(UdpDiscoveryTests).Assembly.Location }, Path.Combine(dir, "Helper.exe")) { GenerateExecutable = true };
+            CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options,
+                "static class P { static int Main(string[] a) { return " + method + "(a); } }");
+            Assert.IsFalse(compiled.Errors.HasErrors, "helper did not compile");
+            return options.OutputAssembly;
+        }
+
+        /// <summary>Starts the command with this assembly's folder on MONO_PATH and, when given, a library preloaded.</summary>
+        internal static Process Start(string file, string arguments, string preload = null)
         {
             ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             info.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(typeof(UdpDiscoveryTests).Assembly.Location);
+            if (preload != null) info.EnvironmentVariables["LD_PRELOAD"] = preload;
             return Process.Start(info);
         }
 
