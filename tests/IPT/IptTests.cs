@@ -10,6 +10,7 @@ using System.Threading;
 using NUnit.Framework;
 using CommonData;
 using MUCCfgMsgHandler;
+using SimSClient;
 using Tests.MUCCfgMsgHandler;
 
 namespace Tests.IPT
@@ -199,6 +200,162 @@ namespace Tests.IPT
                     handler.Stop();
                     app.Stop();
                 }
+            }
+        }
+
+        /// <summary>Logs the handler in as the gate, with the watchdog time given in the response.</summary>
+        private static void LogIn(MessageHandler handler, MasterSide master, string gate, int watchdogTime)
+        {
+            ManualResetEvent loggedIn = new ManualResetEvent(false);
+            handler.IPTLogedIn += (success, name) => { if (success && name == gate) loggedIn.Set(); };
+            handler.IPT_LogIn(gate, "pw", "127.0.0.1", master.Port, iProtocolUsage.IP_Cmd_SSL, iProtocolUsage.IPT_Public);
+            master.Expect("IptPublicLoginRequest");
+            master.Send("IptPublicLoginResponse 0 response=1 watchdogTime=" + watchdogTime);
+            Assert.IsTrue(loggedIn.WaitOne(5000), gate + " is not logged in");
+        }
+
+        /// <summary>Logs the gate out and waits for its close, which clears MessageHandler's static IP-T flags.</summary>
+        private static void LogOut(MessageHandler handler, string gate)
+        {
+            ManualResetEvent closed = new ManualResetEvent(false);
+            handler.IPTClosed += name => { if (name == gate) closed.Set(); };
+            handler.IPT_Logout(gate);
+            closed.WaitOne(5000);
+        }
+
+        /// <summary>A device object logged in (public login) to the test in the master's place.</summary>
+        private static SimSClientDevIPT LoggedInDevice(MasterSide master)
+        {
+            SimSClientDevIPT device = new SimSClientDevIPT();
+            device.SCD_IPT_Public_LogIn("127.0.0.1", master.Port, "dev-gate", "pw", "ID");
+            master.Expect("IptPublicLoginRequest");
+            master.Send("IptPublicLoginResponse 0 response=1 watchdogTime=1");
+            return device;
+        }
+
+        [Test]
+        public void LoginWithoutWatchdogTimeSucceeds()
+        {
+            MessageHandler handler = new MessageHandler();
+            using (MasterSide master = new MasterSide())
+            {
+                LogIn(handler, master, "nowdt-gate", 0);
+                Assert.IsTrue(MessageHandler.Is_IPTMasterConnected());
+                LogOut(handler, "nowdt-gate");
+            }
+        }
+
+        [TestCase(0)]
+        [TestCase(40000)]
+        public void TscLoginSucceedsWithWatchdogTime(int wdt)
+        {
+            using (MasterSide master = new MasterSide())
+            {
+                SimSClientDev device = new SimSClientDev();
+                device.SCD_LogIn("127.0.0.1", master.Port, "tsc-wdt", "pw", "ID");
+                master.Expect("LOGINRQU");
+                master.Send("LOGINRSP 0 SuccessFlag=0 wdt=" + wdt);
+                Assert.That(() => device.opt.bLogInStatus, Is.True.After(5000, 50));
+                device.SCD_LogOutAndClose();
+            }
+        }
+
+        [Test]
+        public void TwoGatesInOneHandlerOpenThePushChannelOnce()
+        {
+            MessageHandler handler = new MessageHandler();
+            using (MasterSide first = new MasterSide())
+            using (MasterSide second = new MasterSide())
+            {
+                LogIn(handler, first, "first-gate", 1);
+                LogIn(handler, second, "second-gate", 1);
+                CommonInterface.IPTPushChannelOpenRequest("second-gate", "target");
+                second.Expect("IptPushChannelOpenRequest");
+                // The next frame is the answer to this request, not a second open request.
+                second.Send("IptDeviceIdentifierRequest 9");
+                second.Expect("IptDeviceIdentifierResponse");
+                LogOut(handler, "first-gate");
+                LogOut(handler, "second-gate");
+            }
+        }
+
+        [Test]
+        public void PushTargetIsDeregisteredWithoutClientLink()
+        {
+            MessageHandler handler;
+            MessagePathTests.ControllerNode app = MessagePathTests.ControllerNode.StartWithHandler(out handler);
+            using (MasterSide master = new MasterSide())
+            {
+                try
+                {
+                    LogIn(handler, master, "dereg-gate", 1);
+                    app.PostMsg(new Msg(eCommandID.Cmd_IPT_PushTargetRegisterRequest) { sData = "dereg-gate", sData1 = "target" }, "handler");
+                    master.Expect("IptPushTargetRegisterRequest");
+                    master.Send("IptPushTargetRegisterResponse 1 response=1 channelNumber=0");
+                    Assert.That(() => CommonInterface.Is_IPTPushTargetRegistered, Is.True.After(5000, 50));
+
+                    app.PostMsg(new Msg(eCommandID.Cmd_IPT_PushTargetDeregisterRequest) { sData = "dereg-gate", sData1 = "target" }, "handler");
+                    Assert.AreEqual("IptPushTargetDeregisterRequest 2 targetName=target", master.Expect("IptPushTargetDeregisterRequest"));
+                    master.Send("IptPushTargetDeregisterResponse 2 response=1 targetName=target");
+                    Assert.That(() => CommonInterface.Is_IPTPushTargetRegistered, Is.False.After(5000, 50));
+                }
+                finally
+                {
+                    LogOut(handler, "dereg-gate");
+                    handler.Stop();
+                    app.Stop();
+                }
+            }
+        }
+
+        [Test]
+        public void IncomingCallIsAcceptedAgainAfterLocalDisconnect()
+        {
+            MessageHandler handler = new MessageHandler();
+            using (MasterSide master = new MasterSide())
+            {
+                LogIn(handler, master, "call-gate", 1);
+                master.Send("IptConnectionOpenRequest 30 number=1001");
+                Assert.AreEqual("IptConnectionOpenResponse 30 response=1", master.Expect("IptConnectionOpenResponse"));
+                handler.IPTDisconnectFromClient("call-gate");
+                master.Expect("IptConnectionCloseRequest");
+                master.Send("IptConnectionOpenRequest 31 number=1001");
+                Assert.AreEqual("IptConnectionOpenResponse 31 response=1", master.Expect("IptConnectionOpenResponse"));
+                LogOut(handler, "call-gate");
+            }
+        }
+
+        [Test]
+        public void FilePushCarriesTheFileBytes()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, new byte[] { 0x41, 0x80, 0xFF });
+            using (MasterSide master = new MasterSide())
+            {
+                SimSClientDevIPT device = LoggedInDevice(master);
+                int seq = 0;
+                device.SCD_IPT_PushChannelOpenRequest("target", "dev-gate", "1", "1.001", "ID", "30", ref seq);
+                master.Expect("IptPushChannelOpenRequest");
+                master.Send("IptPushChannelOpenResponse 1 response=1 targetCount=1 status=0 maxPacketSize=100 maxWindowSize=1 dataSourceId=3 channelNumber=7");
+                Assert.That(() => device.CurrentTargetPaketSize, Is.EqualTo(100).After(5000, 50));
+                device.SCD_IPT_PushDataTransferReq(null, 0, "7", "7", "1", "1", path);
+                StringAssert.Contains(" ArraySize=3 dataBlock=4180FF", master.Expect("IptPushDataTransferRequest"));
+                device.SCD_IPT_LogOutAndClose();
+            }
+            File.Delete(path);
+        }
+
+        [Test]
+        public void PushBlockWithBadNumberDoesNotHoldBackLaterBlocks()
+        {
+            using (MasterSide master = new MasterSide())
+            {
+                SimSClientDevIPT device = LoggedInDevice(master);
+                // Block 256 does not fit the byte that carries the block number.
+                device.SendPushDataByInterMsgDelay(new byte[] { 1 }, 1, "7", "7", "1", "256", null, 0);
+                device.SendPushDataByInterMsgDelay(new byte[] { 2 }, 1, "7", "7", "1", "2", null, 0);
+                StringAssert.Contains(" blockNumber=2 ", master.Expect("IptPushDataTransferRequest"));
+                device.SCD_IPT_LogOutAndClose();
             }
         }
 

@@ -2,6 +2,8 @@ using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Microsoft.CSharp;
@@ -48,12 +50,7 @@ namespace Tests.MUCCfgMsgHandler
                     Assert.IsNotNull(line, "socat responder did not start");
                 }
 
-                Directory.CreateDirectory(dir);
-                CompilerParameters options = new CompilerParameters(new[] { GetType().Assembly.Location }, Path.Combine(dir, "UdpHelper.exe")) { GenerateExecutable = true };
-                CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options,
-                    "static class P { static int Main(string[] a) { return Tests.MUCCfgMsgHandler.UdpDiscoveryTests.RunInNamespace(a); } }");
-                Assert.IsFalse(compiled.Errors.HasErrors, "helper did not compile");
-                Process helper = Start("ip", "netns exec " + nsA + " mono " + options.OutputAssembly + " " + nsA);
+                Process helper = Start("ip", "netns exec " + nsA + " mono " + CompileHelper(dir, "Tests.MUCCfgMsgHandler.UdpDiscoveryTests.RunInNamespace") + " " + nsA);
                 bool exited = helper.WaitForExit(30000);
                 if (!exited) helper.Kill();
                 string output = helper.StandardOutput.ReadToEnd();
@@ -68,6 +65,18 @@ namespace Tests.MUCCfgMsgHandler
                 Run("ip", "netns del " + nsB);
                 Run("ip", "netns del " + nsA);
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+
+        [Test, Timeout(20000)]
+        public void TakenReceivePortFailsTheConstruction()
+        {
+            // Another program holds the port without sharing it. The receive port is bound before
+            // any adapter is looked at, so nothing else is bound.
+            using (Socket taken = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                taken.Bind(new IPEndPoint(IPAddress.Loopback, 7259));
+                Assert.Throws<SocketException>(() => new UDP_Broadcast());
             }
         }
 
@@ -105,10 +114,23 @@ namespace Tests.MUCCfgMsgHandler
             return 0;
         }
 
-        private static Process Start(string file, string arguments)
+        /// <summary>Makes dir/Helper.exe, which returns what the given static method of this assembly returns for its arguments.</summary>
+        internal static string CompileHelper(string dir, string method)
+        {
+            Directory.CreateDirectory(dir);
+            CompilerParameters options = new CompilerParameters(new[] { typeof(UdpDiscoveryTests).Assembly.Location }, Path.Combine(dir, "Helper.exe")) { GenerateExecutable = true };
+            CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options,
+                "static class P { static int Main(string[] a) { return " + method + "(a); } }");
+            Assert.IsFalse(compiled.Errors.HasErrors, "helper did not compile");
+            return options.OutputAssembly;
+        }
+
+        /// <summary>Starts the command with this assembly's folder on MONO_PATH and, when given, a library preloaded.</summary>
+        internal static Process Start(string file, string arguments, string preload = null)
         {
             ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             info.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(typeof(UdpDiscoveryTests).Assembly.Location);
+            if (preload != null) info.EnvironmentVariables["LD_PRELOAD"] = preload;
             return Process.Start(info);
         }
 

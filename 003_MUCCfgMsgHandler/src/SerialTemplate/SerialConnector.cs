@@ -141,6 +141,12 @@ namespace SerialTemplate
             System.Threading.ParameterizedThreadStart starter = new
                System.Threading.ParameterizedThreadStart(methode);
 
+            // An open worker still dialing is aborted, so that it neither meets the port while it is
+            // closed nor opens it again after the close.
+            if (thread != null)
+            {
+                thread.Abort();
+            }
             thread = new System.Threading.Thread(starter);
             thread.Start("Close");
         }
@@ -153,8 +159,8 @@ namespace SerialTemplate
                 serialPort.Dispose();
                 serialPort = null;
             }
-            // Setting ConnectionLost makes a later NO CARRIER, ERROR or BUSY reply count as a
-            // hang-up rather than a failed dial.
+            // ConnectionLost tells that a live connection was closed, until the next open clears
+            // it.
             if (Connected)
             {
                 ConnectionLost = true;
@@ -210,6 +216,8 @@ namespace SerialTemplate
                 serialPort.Close();
                 serialPort.Dispose();
             }
+            // A new dial does not count a reply as the hang-up of an earlier session.
+            ConnectionLost = false;
             // Erstelle Port
             try
             {
@@ -222,7 +230,8 @@ namespace SerialTemplate
             }
             catch (Exception ex)
             {
-                
+                MODEM_Dev_OnConnected(false, ex.StackTrace);
+                return;
             }
             serialPort.Handshake = comStructure.Handshake;
             // DTR stays asserted for the whole session.

@@ -679,9 +679,6 @@ namespace SimSClient
                     }
                     else
                     {
-                        // The window is raised before sending, so that a response handled on
-                        // another thread finds a count to decrement.
-                        PushWindow++;
                         uiSeqNo = device_ref.getNextSeqNo();
 
                         SCD_Log("SCD_IPT_PushDataTransferReq:Len:" + iLen + "SourceID:" + iSourceID + "Status:" + iStatus +
@@ -691,8 +688,7 @@ namespace SimSClient
                         msg.ArraySize.val = iLen;
                         // Convert.ToInt32 and Convert.ToByte throw on non-numeric text, and ToByte
                         // also throws on values outside 0..255. The sequence number has already
-                        // been drawn and the window raised by then, so a throw here leaves the
-                        // window at one.
+                        // been drawn by then, but the window is not yet raised.
                         int i32ChannelNumber = Convert.ToInt32(iChannelNumber);
                         msg.channelNumber.val = i32ChannelNumber;
                         int i32SourceID = Convert.ToInt32(iSourceID);
@@ -702,6 +698,9 @@ namespace SimSClient
                         byte i8BlockNumber = Convert.ToByte(iBlockNumber);
                         msg.blockNumber.val = i8BlockNumber;
                         msg.dataBlock = baPushData;
+                        // The window is raised before sending, so that a response handled on
+                        // another thread finds a count to decrement.
+                        PushWindow++;
                         device_ref.SendMsg(msg);
                         retVal = true;
                     }
@@ -739,10 +738,10 @@ namespace SimSClient
                             return (false);
                         }
 
-                        StreamReader sr = new StreamReader(sPathToFileToSend);
+                        StreamReader sr = new StreamReader(sPathToFileToSend, System.Text.Encoding.GetEncoding(28591), false);
 
-                        // Each char read is narrowed to one byte, so only characters below 256
-                        // come through unchanged. The buffers are one element longer than the
+                        // The file is read as Latin-1, one char per byte, so narrowing each char
+                        // gives back the file's bytes. The buffers are one element longer than the
                         // file, but only file.Length bytes are announced in ArraySize.
                         byte[] bytes = new byte[file.Length + 1];
                         char[] chars = new char[file.Length + 1];
@@ -1302,11 +1301,14 @@ namespace SimSClient
                 // The login response gives the watchdog time in minutes, and the timer wants
                 // milliseconds. The constant equals 1000, so it works as the
                 // milliseconds-per-second factor: a watchdogTime of 5 gives 5 * 60 * 1000 = 300000
-                // ms. A watchdogTime of 0 gives an interval of 0, which System.Timers.Timer
-                // rejects with an ArgumentException.
-                WDT_IPT_SendTimerObj.Interval = watchdogTime * 60 * IPT_PUSH_PACKET_SIZE;
+                // ms. A watchdogTime of 0 starts no watchdog, and one beyond the timer's range
+                // keeps the longest interval it takes.
+                if (watchdogTime > 0)
+                {
+                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * IPT_PUSH_PACKET_SIZE, int.MaxValue);
 
-                WDT_IPT_SendTimerObj.Start();
+                    WDT_IPT_SendTimerObj.Start();
+                }
 
                 opt.bLogInStatus = true;
                 // A successful login is not a data connection. bConnectStatus stays false until a
@@ -1362,9 +1364,12 @@ namespace SimSClient
                 SCD_Log("**********************************");
                 // Same minutes-to-milliseconds conversion as the scrambled login: watchdogTime 2
                 // gives 2 * 60 * 1000 = 120000 ms between watchdog messages.
-                WDT_IPT_SendTimerObj.Interval = watchdogTime * 60 * IPT_PUSH_PACKET_SIZE;
+                if (watchdogTime > 0)
+                {
+                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * IPT_PUSH_PACKET_SIZE, int.MaxValue);
 
-                WDT_IPT_SendTimerObj.Start();
+                    WDT_IPT_SendTimerObj.Start();
+                }
 
                 opt.bLogInStatus = true;
                 opt.bConnectStatus = false;
@@ -1761,6 +1766,7 @@ namespace SimSClient
             // The local state is cleared before the close request goes out, and the server's reply
             // is not awaited.
             opt.bConnectStatus = false;
+            device_ref.device_status.LL.connected = false;
             SCD_Log("NO CARRIER");
 
             TscDeviceMsg_IptConnectionCloseRequest msg = new TscDeviceMsg_IptConnectionCloseRequest(device_ref.getNextSeqNo());
