@@ -100,9 +100,10 @@ namespace CommunicationUnit.Drivers
       // the second wait needs a new Set.
       AutoResetEvent responseReceivedEvent = new AutoResetEvent(false);
       bool responseReceived = false;
+      bool loggedIn = false;
 
-      // Signals on any login response, whatever the success flag says.
-      MUCCfgMsgHandler.MessageHandler.IPTLogedInDelegate iptConnected = (success, clientName) => responseReceivedEvent.Set();
+      // Signals on any login response; loggedIn keeps its success flag.
+      MUCCfgMsgHandler.MessageHandler.IPTLogedInDelegate iptConnected = (success, clientName) => { loggedIn = success; responseReceivedEvent.Set(); };
       msgHandler.IPTLogedIn += iptConnected;
       Logger.Log.DebugFormat("IP-T Driver # IPTLogIn # Gate : {0}", iptGateName);
       Logger.Log.DebugFormat("IP-T Driver # IPTLogIn # IP : {0}", iptMasterIP);
@@ -116,7 +117,7 @@ namespace CommunicationUnit.Drivers
       // The handler is detached whether or not the response arrived, so a late login reply cannot
       // signal the dial wait below.
       msgHandler.IPTLogedIn -= iptConnected;
-      if (!responseReceived) { 
+      if (!responseReceived || !loggedIn) { 
           Logger.Log.Warn("IP-T Driver: Not connected");
           deInit();
           throw new Exception(string.Format("CommunicationUnit cannot connect to IP-T server with address {0}", iptMasterIP));
