@@ -135,8 +135,11 @@ namespace CommunicationUnit.Drivers
       state = PortState.Connected;
 
       responseReceived = false;
+      bool opened = false;
       MUCCfgMsgHandler.MessageHandler.IPTClientOpenResponseDelegate clientResponce = (clientName, sNumberToCall, openState) =>
         {
+          // Only state 1 is an open call, as in MessageHandler.
+          opened = openState == 1;
           responseReceivedEvent.Set();
         };
       msgHandler.IPTClientOpenResponse += clientResponce;
@@ -149,7 +152,7 @@ namespace CommunicationUnit.Drivers
       responseReceived = responseReceivedEvent.WaitOne(connectionTimeout);
       msgHandler.IPTClientOpenResponse -= clientResponce;
 
-      if (!responseReceived)
+      if (!responseReceived || !opened)
       {
         Logger.Log.Warn("IP-T Driver: Not answered");
         DeInit();
