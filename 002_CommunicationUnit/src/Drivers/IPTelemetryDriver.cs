@@ -177,7 +177,7 @@ namespace CommunicationUnit.Drivers
     public void DeInit()
     {
       // Does nothing when Closed, so repeated calls are harmless. Each of the two steps below
-      // waits up to receiveTimeout, and a missed reply is only logged.
+      // waits up to receiveTimeout, and a missed reply is only logged; the state is Closed after.
       if (state == PortState.Opened || state == PortState.Connected)
       {
         AutoResetEvent responseReceivedEvent = new AutoResetEvent(false);
@@ -222,6 +222,7 @@ namespace CommunicationUnit.Drivers
         {
           Logger.Log.Warn(string.Format("IP-T Driver # Unsuccessful"));
         }
+        deInit();
       }
     }
 
