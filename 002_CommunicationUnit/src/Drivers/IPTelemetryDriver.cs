@@ -81,7 +81,7 @@ namespace CommunicationUnit.Drivers
       this.connectionTimeout = connectionTimeout;
       this.readInterval = readInterval;
 
-      // Subscribed once per instance. connectionLostHandler is the only place it is removed.
+      // connectionLostHandler removes it; Init attaches it again for the next call.
       msgHandler.IPTDevReceiveDataWrite += DataReceived; 
 
     }
@@ -163,8 +163,11 @@ namespace CommunicationUnit.Drivers
 
       // Drops lines left over from an earlier session before new data is accepted.
       receivedMessages.Clear();
+      // Removed first, so the handler is attached once whether or not a lost connection removed it.
+      msgHandler.IPTDevReceiveDataWrite -= DataReceived;
+      msgHandler.IPTDevReceiveDataWrite += DataReceived;
       // Loss and close handlers are attached only after the call is answered, so a failed dial
-      // does not raise ConnectionLost.
+      // does not raise ConnectionLost. deInit removes them again.
       msgHandler.IPTClosed += connectionLostHandler;
       msgHandler.IPTClientCloseRequest += clientDisconnectedHandler;
       state = PortState.Opened;
@@ -451,6 +454,8 @@ namespace CommunicationUnit.Drivers
     {
       // Local cleanup only. Nothing is sent to the gateway.
       receivedMessages.Clear();
+      msgHandler.IPTClosed -= connectionLostHandler;
+      msgHandler.IPTClientCloseRequest -= clientDisconnectedHandler;
       state = PortState.Closed; 
     }
     
