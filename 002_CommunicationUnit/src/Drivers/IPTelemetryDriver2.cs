@@ -244,7 +244,10 @@ namespace CommunicationUnit.Drivers
 
                 // A failed login returns to Initial, which wakes Init's waiter with isSuccessful
                 // still false.
-                changeState(State.Initial);
+                lock (this)
+                {
+                    changeState(State.Initial);
+                }
 
                 return;
             }
@@ -650,6 +653,8 @@ namespace CommunicationUnit.Drivers
                 {
                     Logger.Log.Debug("IP-TelemetryDriver2 # Receive # Message is not received. Timeout");
 
+                    MessagesChanged -= messageReceived;
+                    State2Initial -= initialStateHandler;
                     throw new TimeoutException();
                 }
 
