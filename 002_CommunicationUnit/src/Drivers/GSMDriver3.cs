@@ -517,8 +517,7 @@ namespace CommunicationUnit.Drivers
             serialDriver.Send(modemResetString + "\r\n");
           }
 
-          // If the reset already dropped to Initial, the method returns here and the port is not
-          // closed.
+          // If the reset already dropped to Initial, the method closes the port and returns here.
           if (state != State.Initial)
           {
             isSuccessful = waiter.WaitOne(modemResetTimeout);
@@ -530,6 +529,7 @@ namespace CommunicationUnit.Drivers
           }
           else
           {
+            serialDriver.DeInit();
             return;
           }
         }
