@@ -113,6 +113,9 @@ namespace CommunicationUnit.Drivers
                 // The index decides the outcome: 0 "OK" and 2 "SYSSTART" both count as success,
                 // and 1 "NO CARRIER" is a failure.
                 int index = this.readUntilContains(new string[] { "OK", "NO CARRIER","SYSSTART" });
+                // A failed step closes the serial port again before it throws.
+                if (index == -1 || index == 1)
+                    this.serialDriver.DeInit();
                 if (index < 0)
                     throw new Exception("No modem answer was received on reset command");
                 else if (index == 1)
@@ -126,6 +129,8 @@ namespace CommunicationUnit.Drivers
                 // in the exception message.
                 string[] phoneStates = new string[] { "CONNECT", "NO CARRIER", "NO DIALTONE", "ERROR", "NO ANSWER", "BUSY", "VOICE" };
                 index = this.readUntilContains(phoneStates);
+                if (index != 0)
+                    this.serialDriver.DeInit();
                 if (index < 0)
                     throw new Exception("No modem answer was received on call command");
                 else if (index >= 1)
@@ -135,8 +140,8 @@ namespace CommunicationUnit.Drivers
                 // Switching to readTimeout only after the connect applies it to data traffic.
                 this.serialDriver.ReadTimeout = this.readTimeout;
 
-                // The state is set to Opened only after a successful CONNECT, so a failed Init
-                // leaves the driver closed while the serial port stays initialized.
+                // The state is set to Opened only after a successful CONNECT; a failed Init has
+                // closed the serial port again.
                 state = PortState.Opened;
 
                 return new DriverOperationResult(true);
