@@ -115,6 +115,7 @@ namespace CommunicationUnit.Drivers
             CommonResources.modemInitDelay = 5000;
 
             AutoResetEvent modemConnected = new AutoResetEvent(false);
+            bool connected = false;
 
             // Each call to Init adds one more handler to MODEMConnected and none is ever removed,
             // so repeated calls leave older handlers attached.
@@ -122,18 +123,28 @@ namespace CommunicationUnit.Drivers
             {
                 if (responseText.Contains("CONNECT"))
                 {
+                    connected = true;
                     modemConnected.Set();
                     Logger.Log.Info("SUT connected");
+                }
+                else if (!success)
+                {
+                    modemConnected.Set();
                 }
             };
 
             // Establish connection with modem.
             msgHandler.MODEM_Connect(comPort, baudRate, dataBits, parity, stopBits, handshake, dialNumber);
 
-            // Blocks with no timeout until a "CONNECT" answer arrives, so Init never returns if
-            // the modem answers otherwise or not at all.
+            // Blocks with no timeout until the modem reports a "CONNECT" answer or a failed dial,
+            // so Init never returns if the modem does not answer at all.
             modemConnected.WaitOne();
             modemConnected.Reset();
+
+            if (!connected)
+            {
+                return new DriverOperationResult(false) { Message = "Connection failed" };
+            }
 
             return new DriverOperationResult(true);
         }
