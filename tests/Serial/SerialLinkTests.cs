@@ -40,6 +40,15 @@ namespace Tests.Serial
             StringAssert.EndsWith("Message=Connection failed", output.Trim(), output);
         }
 
+        [Test]
+        public void GsmModemRefusingTheCallGivesTheConnectionError()
+        {
+            string output = Run("GSM", "NO CARRIER", "--read-date");
+
+            StringAssert.Contains("Error=The connection could not be established.", output);
+            StringAssert.EndsWith("Message=Connection failed", output.Trim(), output);
+        }
+
         /// <summary>
         /// Runs the CU console with the given commands against the device stand-in, behind a modem
         /// answering the dial with the given result unless it is null, and returns what it printed.
