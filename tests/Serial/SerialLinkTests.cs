@@ -49,6 +49,14 @@ namespace Tests.Serial
             StringAssert.EndsWith("Message=Connection failed", output.Trim(), output);
         }
 
+        [Test]
+        public void GsmDeviceNotAnsweringGivesTheNoAnswerError()
+        {
+            string output = Run("GSM", "CONNECT", "DeviceAddress=99999999 --read-date");
+
+            StringAssert.Contains("Error=The device did not answer the request.", output);
+        }
+
         /// <summary>
         /// Runs the CU console with the given commands against the device stand-in, behind a modem
         /// answering the dial with the given result unless it is null, and returns what it printed.

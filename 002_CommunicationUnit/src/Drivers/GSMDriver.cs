@@ -166,11 +166,13 @@ namespace CommunicationUnit.Drivers
         {
             string data = string.Empty;
 
-            // Waits with no timeout, so Receive blocks until the handler has kept data from this
-            // port.
+            // Waits up to readTimeout for the handler to keep data from this port.
             while (data.Length == 0)
             {
-                dataReceived.WaitOne();
+                if (!dataReceived.WaitOne(readTimeout))
+                {
+                    throw new TimeoutException();
+                }
                 lock (receivedData)
                 {
                     data = receivedData.ToString();
