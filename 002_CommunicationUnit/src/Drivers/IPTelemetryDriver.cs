@@ -81,7 +81,7 @@ namespace CommunicationUnit.Drivers
       this.connectionTimeout = connectionTimeout;
       this.readInterval = readInterval;
 
-      // Subscribed once per instance. connectionLostHandler is the only place it is removed.
+      // connectionLostHandler removes it; Init attaches it again for the next call.
       msgHandler.IPTDevReceiveDataWrite += DataReceived; 
 
     }
@@ -100,9 +100,10 @@ namespace CommunicationUnit.Drivers
       // the second wait needs a new Set.
       AutoResetEvent responseReceivedEvent = new AutoResetEvent(false);
       bool responseReceived = false;
+      bool loggedIn = false;
 
-      // Signals on any login response, whatever the success flag says.
-      MUCCfgMsgHandler.MessageHandler.IPTLogedInDelegate iptConnected = (success, clientName) => responseReceivedEvent.Set();
+      // Signals on any login response; loggedIn keeps its success flag.
+      MUCCfgMsgHandler.MessageHandler.IPTLogedInDelegate iptConnected = (success, clientName) => { loggedIn = success; responseReceivedEvent.Set(); };
       msgHandler.IPTLogedIn += iptConnected;
       Logger.Log.DebugFormat("IP-T Driver # IPTLogIn # Gate : {0}", iptGateName);
       Logger.Log.DebugFormat("IP-T Driver # IPTLogIn # IP : {0}", iptMasterIP);
@@ -116,7 +117,7 @@ namespace CommunicationUnit.Drivers
       // The handler is detached whether or not the response arrived, so a late login reply cannot
       // signal the dial wait below.
       msgHandler.IPTLogedIn -= iptConnected;
-      if (!responseReceived) { 
+      if (!responseReceived || !loggedIn) { 
           Logger.Log.Warn("IP-T Driver: Not connected");
           deInit();
           throw new Exception(string.Format("CommunicationUnit cannot connect to IP-T server with address {0}", iptMasterIP));
@@ -134,8 +135,11 @@ namespace CommunicationUnit.Drivers
       state = PortState.Connected;
 
       responseReceived = false;
+      bool opened = false;
       MUCCfgMsgHandler.MessageHandler.IPTClientOpenResponseDelegate clientResponce = (clientName, sNumberToCall, openState) =>
         {
+          // Only state 1 is an open call, as in MessageHandler.
+          opened = openState == 1;
           responseReceivedEvent.Set();
         };
       msgHandler.IPTClientOpenResponse += clientResponce;
@@ -148,7 +152,7 @@ namespace CommunicationUnit.Drivers
       responseReceived = responseReceivedEvent.WaitOne(connectionTimeout);
       msgHandler.IPTClientOpenResponse -= clientResponce;
 
-      if (!responseReceived)
+      if (!responseReceived || !opened)
       {
         Logger.Log.Warn("IP-T Driver: Not answered");
         DeInit();
@@ -159,8 +163,11 @@ namespace CommunicationUnit.Drivers
 
       // Drops lines left over from an earlier session before new data is accepted.
       receivedMessages.Clear();
+      // Removed first, so the handler is attached once whether or not a lost connection removed it.
+      msgHandler.IPTDevReceiveDataWrite -= DataReceived;
+      msgHandler.IPTDevReceiveDataWrite += DataReceived;
       // Loss and close handlers are attached only after the call is answered, so a failed dial
-      // does not raise ConnectionLost.
+      // does not raise ConnectionLost. deInit removes them again.
       msgHandler.IPTClosed += connectionLostHandler;
       msgHandler.IPTClientCloseRequest += clientDisconnectedHandler;
       state = PortState.Opened;
@@ -173,7 +180,7 @@ namespace CommunicationUnit.Drivers
     public void DeInit()
     {
       // Does nothing when Closed, so repeated calls are harmless. Each of the two steps below
-      // waits up to receiveTimeout, and a missed reply is only logged.
+      // waits up to receiveTimeout, and a missed reply is only logged; the state is Closed after.
       if (state == PortState.Opened || state == PortState.Connected)
       {
         AutoResetEvent responseReceivedEvent = new AutoResetEvent(false);
@@ -218,6 +225,7 @@ namespace CommunicationUnit.Drivers
         {
           Logger.Log.Warn(string.Format("IP-T Driver # Unsuccessful"));
         }
+        deInit();
       }
     }
 
@@ -235,10 +243,10 @@ namespace CommunicationUnit.Drivers
       {
         string currentData = Receive();
         builder.Append(currentData);
-        // Only the latest chunk is searched, not the accumulated text. If several entries match,
-        // index is the first match in the order of entries. The loop ends only on a match or when
-        // Receive throws.
-        ind = entries.Select((entry, entryIndex) => currentData.Contains(entry) ? (int?)entryIndex : null)
+        // The accumulated text is searched, so an entry split across chunks is found. If several
+        // entries match, index is the first match in the order of entries. The loop ends only on
+        // a match or when Receive throws.
+        ind = entries.Select((entry, entryIndex) => builder.ToString().Contains(entry) ? (int?)entryIndex : null)
                            .Where(it => it.HasValue).Select(it => it.Value);
         if (ind.Count() > 0)
         {
@@ -446,6 +454,8 @@ namespace CommunicationUnit.Drivers
     {
       // Local cleanup only. Nothing is sent to the gateway.
       receivedMessages.Clear();
+      msgHandler.IPTClosed -= connectionLostHandler;
+      msgHandler.IPTClientCloseRequest -= clientDisconnectedHandler;
       state = PortState.Closed; 
     }
     
