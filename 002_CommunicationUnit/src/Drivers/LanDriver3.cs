@@ -132,7 +132,7 @@ namespace CommunicationUnit.Drivers
 				{
 					Logger.Log.Debug("Lan driver # Checking connection... Disconnected");
 
-					// DeInit aborts this very thread, so nothing after this call is reached.
+					// DeInit leaves this thread running; the loop ends at its next state check.
 					DeInit();
 				}
 				else
@@ -437,7 +437,7 @@ namespace CommunicationUnit.Drivers
 				listenThread.Abort();
 			}
 
-			if (checkConnectionThread != null)
+			if (checkConnectionThread != null && checkConnectionThread != Thread.CurrentThread)
 			{
 				checkConnectionThread.Abort();
 			}
