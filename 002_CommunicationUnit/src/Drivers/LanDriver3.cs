@@ -247,7 +247,14 @@ namespace CommunicationUnit.Drivers
 							client.SendTimeout = receiveTimeout;
 							Thread.Sleep(refreshInterval);
 
-							continue;
+							// The connection is closed or broken and no more data can come, so the
+							// loss is reported and the listener ends.
+							if (ConnectionLost != null)
+							{
+								ConnectionLost("Connection lost");
+							}
+
+							break;
 						}
 
 						if (firstTime)

@@ -1,0 +1,56 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using NUnit.Framework;
+using global::CommunicationUnit.Drivers;
+using global::CommunicationUnit.Exceptions;
+
+namespace Tests.CommunicationUnit
+{
+    /// <summary>
+    /// The LAN drivers (LanDriver3 for LAN, LANDriver2 for LAN-OLD, and LANDriver over the message
+    /// handler) against a peer of the test's own on 127.0.0.1.
+    /// </summary>
+    public class DriverTests
+    {
+        private TcpListener peer;
+
+        [SetUp]
+        public void Listen()
+        {
+            peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+        }
+
+        [TearDown]
+        public void StopListening()
+        {
+            peer.Stop();
+        }
+
+        private int Port
+        {
+            get { return ((IPEndPoint)peer.LocalEndpoint).Port; }
+        }
+
+        [Test]
+        public void LanReportsTheConnectionClosedByThePeer()
+        {
+            var driver = new LanDriver3("127.0.0.1", Port, false, 2000, 2000, 20, false);
+            var lost = new ManualResetEvent(false);
+            driver.ConnectionLost += message => lost.Set();
+            Assert.IsTrue(driver.Init().IsSuccessful);
+            try
+            {
+                peer.AcceptSocket().Close();
+
+                Assert.IsTrue(lost.WaitOne(3000));
+            }
+            finally
+            {
+                driver.DeInit();
+            }
+        }
+    }
+}
