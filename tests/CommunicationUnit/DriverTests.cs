@@ -52,5 +52,30 @@ namespace Tests.CommunicationUnit
                 driver.DeInit();
             }
         }
+
+        [Test]
+        public void LanOldSendOverABrokenConnectionReportsTheLoss()
+        {
+            LANDriver2 driver = LanOldWithBrokenConnection();
+            string lost = null;
+            driver.ConnectionLost += message => lost = message;
+
+            driver.Send("/?!\r\n");
+
+            Assert.IsNotNull(lost);
+            driver.DeInit();
+        }
+
+        /// <summary>A LAN-OLD driver whose peer has reset the connection.</summary>
+        private LANDriver2 LanOldWithBrokenConnection()
+        {
+            var driver = new LANDriver2("127.0.0.1", Port, false, 2000, 2000, 20, false);
+            Assert.IsTrue(driver.Init().IsSuccessful);
+            Socket accepted = peer.AcceptSocket();
+            accepted.LingerState = new LingerOption(true, 0);
+            accepted.Close();
+            Thread.Sleep(200);
+            return driver;
+        }
     }
 }

@@ -224,6 +224,8 @@ namespace CommunicationUnit.Drivers
             catch(SocketException)
             {
                 //connection closed
+                if (this.ConnectionLost != null)
+                    this.ConnectionLost("Connection lost");
             }
         }
 
