@@ -66,6 +66,16 @@ namespace Tests.CommunicationUnit
             driver.DeInit();
         }
 
+        [Test]
+        public void LanOldDeInitAfterASendOverABrokenConnectionCloses()
+        {
+            LANDriver2 driver = LanOldWithBrokenConnection();
+            driver.Send("/?!\r\n");
+
+            Assert.DoesNotThrow(driver.DeInit);
+            Assert.IsFalse(driver.Connected);
+        }
+
         /// <summary>A LAN-OLD driver whose peer has reset the connection.</summary>
         private LANDriver2 LanOldWithBrokenConnection()
         {

@@ -83,7 +83,8 @@ namespace CommunicationUnit.Drivers
              if (this.checkConnectionThread != null)
                 this.checkConnectionThread.Abort();
  
-             client.Shutdown(SocketShutdown.Both);
+             if (client.Connected)
+                client.Shutdown(SocketShutdown.Both);
              client.Close();
              this.state = PortState.Closed;
         }
