@@ -87,5 +87,20 @@ namespace Tests.CommunicationUnit
             Thread.Sleep(200);
             return driver;
         }
+
+        [Test]
+        public void HandlerLanDeInitRaisesNoConnectionLost()
+        {
+            var driver = new LANDriver("127.0.0.1", Port, false, 2000, 2000);
+            string lost = null;
+            driver.ConnectionLost += message => lost = message;
+            Assert.IsTrue(driver.Init().IsSuccessful);
+            using (Socket accepted = peer.AcceptSocket())
+            {
+                driver.DeInit();
+            }
+
+            Assert.IsNull(lost);
+        }
     }
 }

@@ -121,6 +121,8 @@ namespace CommunicationUnit.Drivers
                 connected.Set();
             };
 
+            // OnDisconnected is removed first, so closing on purpose raises no ConnectionLost.
+            this.msgHandler.LANDisconnected -= OnDisconnected;
             this.msgHandler.LANDisconnected += wait;
             this.msgHandler.LAN_Disconnect(this.serverIP, this.serverPort);
             
