@@ -102,5 +102,41 @@ namespace Tests.CommunicationUnit
 
             Assert.IsNull(lost);
         }
+
+        [Test]
+        public void HandlerLanReceiveUntilContainsEndsWhenTheConnectionDrops()
+        {
+            var driver = new LANDriver("127.0.0.1", Port, false, 2000, 2000);
+            Assert.IsTrue(driver.Init().IsSuccessful);
+            using (Socket accepted = peer.AcceptSocket())
+            {
+                accepted.Send(new byte[] { (byte)'/', (byte)'A' });
+            }
+            for (int i = 0; i < 50 && driver.Connected; i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Exception thrown = null;
+            int index;
+            var reader = new Thread(() =>
+            {
+                try
+                {
+                    driver.ReceiveUntilContains(new[] { "!" }, out index);
+                }
+                catch (Exception e)
+                {
+                    thrown = e;
+                }
+            });
+            reader.Start();
+            if (!reader.Join(3000))
+            {
+                reader.Abort();
+                Assert.Fail("ReceiveUntilContains still runs after the connection dropped");
+            }
+            Assert.IsInstanceOf<DriverUninitializedException>(thrown);
+        }
     }
 }

@@ -54,6 +54,9 @@ namespace CommunicationUnit.Drivers
             IEnumerable<int> ret;
             do
             {
+                if (this.state != PortState.Opened)
+                    throw new Exceptions.DriverUninitializedException();
+
                 string currentData = this.Receive();
                 data.Append(currentData);
                 // The index is that of the first matching entry in the entries array, not of the
