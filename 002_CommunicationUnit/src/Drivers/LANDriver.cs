@@ -170,7 +170,7 @@ namespace CommunicationUnit.Drivers
 
             // The state is checked on each step so a disconnect ends the wait early, reported as a
             // timeout as well.
-            if (i == count || !data)
+            if (this.receivedMessages.Count == 0 || !data)
                 throw new TimeoutException();
 
             //read and return data from received queue 
@@ -238,8 +238,11 @@ namespace CommunicationUnit.Drivers
         private void deInit()
         {
             this.msgHandler.LANDisconnected -= OnDisconnected;
-            this.receivedMessages.Clear();
-            this.state = PortState.Closed;
+            lock (this.receivedMessages)
+            {
+                this.receivedMessages.Clear();
+                this.state = PortState.Closed;
+            }
         }
 
         public bool Connected 
