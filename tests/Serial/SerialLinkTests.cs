@@ -40,6 +40,14 @@ namespace Tests.Serial
             StringAssert.EndsWith("Message=Connection failed", output.Trim(), output);
         }
 
+        [Test]
+        public void ModemRefusingTheCallTwiceGivesTheConnectionErrorTwice()
+        {
+            string output = Run("Modem", "NO CARRIER", "--connect --connect");
+
+            Assert.AreEqual(2, Regex.Matches(output, "Message=Connection failed").Count, output);
+        }
+
         /// <summary>
         /// Runs the CU console with the given commands against the device stand-in, behind a modem
         /// answering the dial with the given result unless it is null, and returns what it printed.

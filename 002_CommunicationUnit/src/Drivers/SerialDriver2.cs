@@ -224,6 +224,8 @@ namespace CommunicationUnit.Drivers
 
                 port.Open();
                 state = PortState.Opened;
+                // A thread runs only once, so each Init starts a new listener.
+                listenThread = new Thread(listener);
                 listenThread.Start();
 
                 Logger.Log.DebugFormat("SerialDriver # Initialized");
