@@ -150,10 +150,12 @@ namespace CommunicationUnit.Drivers
                             }
 
                             // Subscribers are raised after the enqueue, so a woken Receive can
-                            // find the message in the queue.
-                            if (_messageReceived != null)
+                            // find the message in the queue. The field is read once, as Receive
+                            // may remove its handler meanwhile.
+                            MessageReceivedHandler messageReceived = _messageReceived;
+                            if (messageReceived != null)
                             {
-                                _messageReceived(messageIOException);
+                                messageReceived(messageIOException);
                             }
                         }
 
@@ -194,9 +196,10 @@ namespace CommunicationUnit.Drivers
                             messageQueue.Enqueue(message);
                         }
 
-                        if (_messageReceived != null)
+                        MessageReceivedHandler messageReceived = _messageReceived;
+                        if (messageReceived != null)
                         {
-                            _messageReceived(message);
+                            messageReceived(message);
                         }
                     }
 
