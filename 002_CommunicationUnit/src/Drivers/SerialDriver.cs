@@ -250,11 +250,12 @@ namespace CommunicationUnit.Drivers
 				}
 				catch (System.IO.IOException)
 				{
-					// On an IOException the remaining slots stay zero, so the result is still
-					// length characters long, padded with NUL characters.
+					// On an IOException reading stops, and only the bytes read so far are
+					// returned.
 					break;
 				}
 			}
+			Array.Resize(ref answer, i);
 
 			var byteArray = answer.Select(bt => (byte)(bt % 128)).ToArray();
 			
