@@ -222,6 +222,10 @@ namespace CommunicationUnit.Drivers
         {
             if (state == PortState.Closed)
             {
+                // The listener of an earlier session may still be closing the port in DeInit.
+                if (listenThread.IsAlive)
+                    listenThread.Join();
+
                 // Messages left from an earlier session are discarded before opening.
                 messageQueue.Clear();
 
