@@ -54,6 +54,9 @@ namespace CommunicationUnit.Drivers
             IEnumerable<int> ret;
             do
             {
+                if (this.state != PortState.Opened)
+                    throw new Exceptions.DriverUninitializedException();
+
                 string currentData = this.Receive();
                 data.Append(currentData);
                 // The index is that of the first matching entry in the entries array, not of the
@@ -121,6 +124,8 @@ namespace CommunicationUnit.Drivers
                 connected.Set();
             };
 
+            // OnDisconnected is removed first, so closing on purpose raises no ConnectionLost.
+            this.msgHandler.LANDisconnected -= OnDisconnected;
             this.msgHandler.LANDisconnected += wait;
             this.msgHandler.LAN_Disconnect(this.serverIP, this.serverPort);
             
@@ -165,7 +170,7 @@ namespace CommunicationUnit.Drivers
 
             // The state is checked on each step so a disconnect ends the wait early, reported as a
             // timeout as well.
-            if (i == count || !data)
+            if (this.receivedMessages.Count == 0 || !data)
                 throw new TimeoutException();
 
             //read and return data from received queue 
@@ -233,8 +238,11 @@ namespace CommunicationUnit.Drivers
         private void deInit()
         {
             this.msgHandler.LANDisconnected -= OnDisconnected;
-            this.receivedMessages.Clear();
-            this.state = PortState.Closed;
+            lock (this.receivedMessages)
+            {
+                this.receivedMessages.Clear();
+                this.state = PortState.Closed;
+            }
         }
 
         public bool Connected 

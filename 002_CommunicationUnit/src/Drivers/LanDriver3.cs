@@ -132,7 +132,7 @@ namespace CommunicationUnit.Drivers
 				{
 					Logger.Log.Debug("Lan driver # Checking connection... Disconnected");
 
-					// DeInit aborts this very thread, so nothing after this call is reached.
+					// DeInit leaves this thread running; the loop ends at its next state check.
 					DeInit();
 				}
 				else
@@ -247,7 +247,14 @@ namespace CommunicationUnit.Drivers
 							client.SendTimeout = receiveTimeout;
 							Thread.Sleep(refreshInterval);
 
-							continue;
+							// The connection is closed or broken and no more data can come, so the
+							// loss is reported and the listener ends.
+							if (ConnectionLost != null)
+							{
+								ConnectionLost("Connection lost");
+							}
+
+							break;
 						}
 
 						if (firstTime)
@@ -437,7 +444,7 @@ namespace CommunicationUnit.Drivers
 				listenThread.Abort();
 			}
 
-			if (checkConnectionThread != null)
+			if (checkConnectionThread != null && checkConnectionThread != Thread.CurrentThread)
 			{
 				checkConnectionThread.Abort();
 			}
