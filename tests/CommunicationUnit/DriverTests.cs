@@ -99,6 +99,9 @@ namespace Tests.CommunicationUnit
             {
                 driver.DeInit();
             }
+            // The closed link's late close events come in meanwhile, so they are seen here and do
+            // not reach the next test's link through the handler's static LAN flag.
+            Thread.Sleep(500);
 
             Assert.IsNull(lost);
         }
