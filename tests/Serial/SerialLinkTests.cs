@@ -40,10 +40,11 @@ namespace Tests.Serial
             StringAssert.EndsWith("Message=Connection failed", output.Trim(), output);
         }
 
-        [Test]
-        public void GsmModemRefusingTheCallGivesTheConnectionError()
+        [TestCase("NO CARRIER")]
+        [TestCase("NO ANSWER")]
+        public void GsmModemRefusingTheCallGivesTheConnectionError(string modem)
         {
-            string output = Run("GSM", "NO CARRIER", "--read-date");
+            string output = Run("GSM", modem, "--read-date");
 
             StringAssert.Contains("Error=The connection could not be established.", output);
             StringAssert.EndsWith("Message=Connection failed", output.Trim(), output);

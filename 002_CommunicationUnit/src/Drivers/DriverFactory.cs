@@ -108,11 +108,17 @@ namespace CommunicationUnit.Drivers
                 {
                     throw new DriverFactoryException( "DataBits" );
                 }
+
+                int connectionTimeout;
+                if( !int.TryParse( Settings.Default.ConnectionTimeout, out connectionTimeout ) )
+                {
+                    throw new DriverFactoryException( "ConnectionTimeout" );
+                }
                 return new GSMDriver(
                     Settings.Default.SerialPort,
                     BaudRate,
                     readTimeout, dataBits, Settings.Default.ModemDialNumber,
-                    Settings.Default.ModemInitString );
+                    Settings.Default.ModemInitString, connectionTimeout );
             }
 
             // Modem builds GSMDriver3; Modem-OLD takes the same settings and builds GSMDriver2.

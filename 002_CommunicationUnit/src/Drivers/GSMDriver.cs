@@ -48,6 +48,11 @@ namespace CommunicationUnit.Drivers
         private string modemInitString;
 
         /// <summary>
+        /// Longest wait in milliseconds for the modem to report the dial's outcome.
+        /// </summary>
+        private int connectionTimeout;
+
+        /// <summary>
         /// Read interval: kept for Communicator, the modem link does not use it.
         /// </summary>
         private int readInterval;
@@ -76,7 +81,8 @@ namespace CommunicationUnit.Drivers
         /// <param name="readTimeout">Read timeout.</param>
         /// <param name="dataBits">Data bits.</param>
         /// <param name="dialNumber">Dial number.</param>
-        public GSMDriver(string comPort, int baudRate, int readTimeout, int dataBits, string dialNumber, string modemInitString)
+        /// <param name="connectionTimeout">Connection timeout.</param>
+        public GSMDriver(string comPort, int baudRate, int readTimeout, int dataBits, string dialNumber, string modemInitString, int connectionTimeout)
         {
             this.comPort = comPort;
             this.baudRate = baudRate;
@@ -84,6 +90,7 @@ namespace CommunicationUnit.Drivers
             this.dataBits = dataBits;
             this.dialNumber = dialNumber;
             this.modemInitString = modemInitString;
+            this.connectionTimeout = connectionTimeout;
 
             // Modem messages handler.
             msgHandler.MODEMReceiveDataWrite +=
@@ -136,9 +143,9 @@ namespace CommunicationUnit.Drivers
             // Establish connection with modem.
             msgHandler.MODEM_Connect(comPort, baudRate, dataBits, parity, stopBits, handshake, dialNumber);
 
-            // Blocks with no timeout until the modem reports a "CONNECT" answer or a failed dial,
-            // so Init never returns if the modem does not answer at all.
-            modemConnected.WaitOne();
+            // Blocks until the modem reports a "CONNECT" answer or a failed dial, or until the
+            // connection timeout, which counts as a failed dial too.
+            modemConnected.WaitOne(connectionTimeout);
             modemConnected.Reset();
 
             if (!connected)
