@@ -243,10 +243,11 @@ namespace CommunicationUnit.Drivers
       {
         string currentData = Receive();
         builder.Append(currentData);
+        string received = builder.ToString();
         // The accumulated text is searched, so an entry split across chunks is found. If several
         // entries match, index is the first match in the order of entries. The loop ends only on
         // a match or when Receive throws.
-        ind = entries.Select((entry, entryIndex) => builder.ToString().Contains(entry) ? (int?)entryIndex : null)
+        ind = entries.Select((entry, entryIndex) => received.Contains(entry) ? (int?)entryIndex : null)
                            .Where(it => it.HasValue).Select(it => it.Value);
         if (ind.Count() > 0)
         {
