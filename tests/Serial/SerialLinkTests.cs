@@ -30,21 +30,13 @@ namespace Tests.Serial
             StringAssert.EndsWith("Date=25.02.06", output.Trim(), output);
         }
 
-        [TestCase("NO CARRIER")]
-        [TestCase("NO ANSWER")]
-        public void ModemRefusingTheCallGivesTheConnectionError(string modem)
+        [TestCase("Modem", "NO CARRIER")]
+        [TestCase("Modem", "NO ANSWER")]
+        [TestCase("GSM", "NO CARRIER")]
+        [TestCase("GSM", "NO ANSWER")]
+        public void ModemRefusingTheCallGivesTheConnectionError(string type, string modem)
         {
-            string output = Run("Modem", modem, "--read-date");
-
-            StringAssert.Contains("Error=The connection could not be established.", output);
-            StringAssert.EndsWith("Message=Connection failed", output.Trim(), output);
-        }
-
-        [TestCase("NO CARRIER")]
-        [TestCase("NO ANSWER")]
-        public void GsmModemRefusingTheCallGivesTheConnectionError(string modem)
-        {
-            string output = Run("GSM", modem, "--read-date");
+            string output = Run(type, modem, "--read-date");
 
             StringAssert.Contains("Error=The connection could not be established.", output);
             StringAssert.EndsWith("Message=Connection failed", output.Trim(), output);
