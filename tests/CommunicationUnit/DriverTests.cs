@@ -141,5 +141,27 @@ namespace Tests.CommunicationUnit
             }
             Assert.IsInstanceOf<DriverUninitializedException>(thrown);
         }
+
+        [Test]
+        public void HandlerLanFindsAnEntrySplitAcrossTwoChunks()
+        {
+            var driver = new LANDriver("127.0.0.1", Port, false, 2000, 2000);
+            Assert.IsTrue(driver.Init().IsSuccessful);
+            try
+            {
+                using (Socket accepted = peer.AcceptSocket())
+                {
+                    accepted.Send(new byte[] { (byte)'A', (byte)'B' });
+                    Thread.Sleep(300);
+                    accepted.Send(new byte[] { (byte)'C', (byte)'D' });
+                    int index;
+                    Assert.AreEqual("ABCD", driver.ReceiveUntilContains(new[] { "BC" }, out index));
+                }
+            }
+            finally
+            {
+                driver.DeInit();
+            }
+        }
     }
 }

@@ -59,9 +59,11 @@ namespace CommunicationUnit.Drivers
 
                 string currentData = this.Receive();
                 data.Append(currentData);
-                // The index is that of the first matching entry in the entries array, not of the
+                string received = data.ToString();
+                // The accumulated text is searched, so an entry split across messages is found. The
+                // index is that of the first matching entry in the entries array, not of the
                 // earliest position in the text.
-                ret = entries.Select((entry, ind) => currentData.Contains(entry) ? (int?)ind : null).Where(ind => ind.HasValue).Select(ind => ind.Value);
+                ret = entries.Select((entry, ind) => received.Contains(entry) ? (int?)ind : null).Where(ind => ind.HasValue).Select(ind => ind.Value);
             } while (ret.Count() <= 0);
 
             index = ret.ElementAt(0);
