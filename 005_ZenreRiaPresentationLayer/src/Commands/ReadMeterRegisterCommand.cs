@@ -17,7 +17,7 @@ namespace ZenreRia.PresentationLayer.Commands
   public sealed class ReadMeterRegisterCommand : ModelCommandBase
   {
 		private string _deviceAddress = string.Empty;
-		private string _output = string.Empty;
+		private string _meterOutput = string.Empty;
     private string _path = string.Empty;
 		private DateTime _to;
 		private DateTime _from;
@@ -27,7 +27,7 @@ namespace ZenreRia.PresentationLayer.Commands
     protected override void Execute()
     {
 			var output = DataProvider.Instance.Get<IOutputProvider>(this);
-      var configurationReader = DataProvider.Instance.Get<IFileReader>(this);
+      var fileReader = DataProvider.Instance.Get<IFileReader>(this);
 
 			// The register answers are materialized once so the error check and the output loop
 			// share them.
@@ -38,7 +38,7 @@ namespace ZenreRia.PresentationLayer.Commands
 
       // A single NoRequestAnswerErrorAnswer leaves the no-data text in place and suppresses the
       // event.
-      if (result.Where(kvp => kvp is NoRequestAnswerErrorAnswer).Count() == 0)
+      if (result.Where(answer => answer is NoRequestAnswerErrorAnswer).Count() == 0)
       {
         // The event is raised on the view thread, so handlers may touch UI objects.
         ThreadManager.Instance.InvokeView((System.Action<List<Answer>>)OnAnswersRecieved, result);
@@ -53,12 +53,12 @@ namespace ZenreRia.PresentationLayer.Commands
         }
       }
 
-	    var output1 = outputContent.ToString();
+	    var outputText = outputContent.ToString();
 	    // This writes MeterOutput, the property value, not the answer text built above.
 	    ThreadManager.Instance.InvokeView((Action<string>) output.Write, this.MeterOutput);
-      ThreadManager.Instance.InvokeView(() => configurationReader.Title = Key.Read_Register_meter);
-      ThreadManager.Instance.InvokeView(() => configurationReader.MenuHeader = Key.Save_register_meter);
-      ThreadManager.Instance.InvokeView((System.Action<string, string>)configurationReader.ReadFile, output1, this.Path);
+      ThreadManager.Instance.InvokeView(() => fileReader.Title = Key.Read_Register_meter);
+      ThreadManager.Instance.InvokeView(() => fileReader.MenuHeader = Key.Save_register_meter);
+      ThreadManager.Instance.InvokeView((System.Action<string, string>)fileReader.ReadFile, outputText, this.Path);
     }
 
 		public string MetterAddress
@@ -81,8 +81,8 @@ namespace ZenreRia.PresentationLayer.Commands
 
 		public string MeterOutput
 		{
-			get { return this._output; }
-			set { this._output = value; }
+			get { return this._meterOutput; }
+			set { this._meterOutput = value; }
 		}
 
     public string Path
