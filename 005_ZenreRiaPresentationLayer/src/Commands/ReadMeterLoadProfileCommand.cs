@@ -72,10 +72,10 @@ namespace ZenreRia.PresentationLayer.Commands
 			// With no usable answers the operator sees the no-data text instead of an empty file.
 			output = string.IsNullOrEmpty(output) ? Variable.Nodata : output;
 
-			var configurationReader = DataProvider.Instance.Get<IFileReader>(this);
-			ThreadManager.Instance.InvokeView(() => configurationReader.Title = Key.Read_Load_Profile_meter);
-			ThreadManager.Instance.InvokeView(() => configurationReader.MenuHeader = Key.Save_profile_meter);
-      ThreadManager.Instance.InvokeView((System.Action<string, string>)configurationReader.ReadFile, output, this.Path);
+			var fileReader = DataProvider.Instance.Get<IFileReader>(this);
+			ThreadManager.Instance.InvokeView(() => fileReader.Title = Key.Read_Load_Profile_meter);
+			ThreadManager.Instance.InvokeView(() => fileReader.MenuHeader = Key.Save_profile_meter);
+      ThreadManager.Instance.InvokeView((System.Action<string, string>)fileReader.ReadFile, output, this.Path);
 		}
 		
 		private XmlDocument GenerateProfileXml(DateTime from, DateTime to, string address)

@@ -26,7 +26,7 @@ namespace ZenreRia.PresentationLayer.Commands
 
         protected override void Execute()
         {
-            var configurationReader = DataProvider.Instance.Get<IFileReader>(this, false);
+            var fileReader = DataProvider.Instance.Get<IFileReader>(this, false);
             var outputProvider = DataProvider.Instance.Get<IOutputProvider>(this, false);
 
             if (progressDialog == null)
@@ -34,16 +34,16 @@ namespace ZenreRia.PresentationLayer.Commands
 
             var settings = DataProvider.Instance.Get<IUnitConfigurationReader>(this, false);
 
-            string save_path = settings.UnitReadSettingByName(Key.GetRegisterPath);
+            string saveDirectory = settings.UnitReadSettingByName(Key.GetRegisterPath);
             // An empty setting skips directory creation, so the log path becomes relative to the
             // working directory.
-            if (!String.IsNullOrEmpty(save_path) && !Directory.Exists(save_path))
+            if (!String.IsNullOrEmpty(saveDirectory) && !Directory.Exists(saveDirectory))
             {
-                Directory.CreateDirectory(save_path);
+                Directory.CreateDirectory(saveDirectory);
             }
             // The setting is concatenated directly, so it must end with a path separator; for
             // example "C:\logs\" gives "C:\logs\REG_2024_01_31_142530123.log".
-            Path = save_path + "REG_" + System.DateTime.Now.ToString("yyyy_MM_dd_HHmmssfff") + ".log";
+            Path = saveDirectory + "REG_" + System.DateTime.Now.ToString("yyyy_MM_dd_HHmmssfff") + ".log";
 
             // BeginInvokeView is used so the progress dialog is shown without blocking this thread
             // on the view.
@@ -57,15 +57,15 @@ namespace ZenreRia.PresentationLayer.Commands
             // in place of register data.
             if (answers[0] is ReadMeterRegisterAnswer)
             {
-                ThreadManager.Instance.InvokeView(new Action(() => configurationReader.Title = Resources.Key.Read_Register_ZDUE));
-                ThreadManager.Instance.InvokeView(new Action(() => configurationReader.MenuHeader = Resources.Key.Save_register_ZDUE));
-                ThreadManager.Instance.InvokeView(new Action<string, string>(configurationReader.ReadFile), ((ReadMeterRegisterAnswer)answers[0]).Data, Path);
+                ThreadManager.Instance.InvokeView(new Action(() => fileReader.Title = Resources.Key.Read_Register_ZDUE));
+                ThreadManager.Instance.InvokeView(new Action(() => fileReader.MenuHeader = Resources.Key.Save_register_ZDUE));
+                ThreadManager.Instance.InvokeView(new Action<string, string>(fileReader.ReadFile), ((ReadMeterRegisterAnswer)answers[0]).Data, Path);
             }
             else
             {
-                ThreadManager.Instance.InvokeView(new Action(() => configurationReader.Title = Resources.Key.Read_Register_ZDUE));
-                ThreadManager.Instance.InvokeView(new Action(() => configurationReader.MenuHeader = Resources.Key.Save_register_ZDUE));
-                ThreadManager.Instance.InvokeView(new Action<string, string>(configurationReader.ReadFile), Variable.Nodata, Path);
+                ThreadManager.Instance.InvokeView(new Action(() => fileReader.Title = Resources.Key.Read_Register_ZDUE));
+                ThreadManager.Instance.InvokeView(new Action(() => fileReader.MenuHeader = Resources.Key.Save_register_ZDUE));
+                ThreadManager.Instance.InvokeView(new Action<string, string>(fileReader.ReadFile), Variable.Nodata, Path);
             }
         }
     }
