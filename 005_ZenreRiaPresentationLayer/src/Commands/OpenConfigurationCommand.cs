@@ -52,8 +52,8 @@ namespace ZenreRia.PresentationLayer.Commands
         // reader gets the same form as an xml file.
         var answers = Importer.Import(path);
 
-        var stringBuild = new StringWriter();
-        using (var xmlWriter = new XmlTextWriter(stringBuild))
+        var stringWriter = new StringWriter();
+        using (var xmlWriter = new XmlTextWriter(stringWriter))
         {
           xmlWriter.Formatting = Formatting.Indented;
           xmlWriter.WriteStartDocument();
@@ -69,7 +69,7 @@ namespace ZenreRia.PresentationLayer.Commands
           xmlWriter.WriteEndElement();
           xmlWriter.WriteEndDocument();
         }
-        string xml = stringBuild.ToString();
+        string xml = stringWriter.ToString();
         ThreadManager.Instance.InvokeView((System.Action<string, string>)configReader.ReadConfiguration, xml, path);
       }
 
@@ -105,11 +105,11 @@ namespace ZenreRia.PresentationLayer.Commands
       }
 
       XmlSchemaSet schemaSet = new XmlSchemaSet();
-      using (var xmlString = new StringReader(Validation.Xsd1))
-      using (var xmlSchema = XmlReader.Create(xmlString))
+      using (var schemaText = new StringReader(Validation.Xsd1))
+      using (var schemaReader = XmlReader.Create(schemaText))
       {
         // Schema read warnings and errors are ignored by the empty handler.
-        schemaSet.Add(XmlSchema.Read(xmlSchema, (sender, e) => { }));
+        schemaSet.Add(XmlSchema.Read(schemaReader, (sender, e) => { }));
       }
       var document = XDocument.Parse(xDocument.ToString());
       // Only errors mark the file invalid; warnings are ignored.

@@ -103,9 +103,9 @@ namespace ZenreRia.PresentationLayer.Commands
         protected XmlDocument GetXmlFromPar(String path)
         {
             IEnumerable<Answer> answers = Importer.Import(path);
-            var streamWriterToStrBuilder = new StringWriter();
+            var stringWriter = new StringWriter();
 
-            using (var xmlWriter = new XmlTextWriter(streamWriterToStrBuilder))
+            using (var xmlWriter = new XmlTextWriter(stringWriter))
             {
                 xmlWriter.Formatting = Formatting.Indented;
 
@@ -126,7 +126,7 @@ namespace ZenreRia.PresentationLayer.Commands
                 var xml = new XmlDocument();
                 // Round-tripping through a string gives an XmlDocument that Runner accepts; an
                 // empty import yields just the root element.
-                xml.LoadXml(streamWriterToStrBuilder.ToString());
+                xml.LoadXml(stringWriter.ToString());
 
                 return xml;
             }

@@ -20,17 +20,17 @@ namespace ZenreRia.PresentationLayer.Commands
 
         protected override void WriteDataToDevice()
         {
-            CommunicationUnitCommandData commandData_date = new CommunicationUnitCommandData("", "write-date");
+            CommunicationUnitCommandData dateCommandData = new CommunicationUnitCommandData("", "write-date");
 
             // Two-digit year format; for example 31 January 2024 14:05:09 gives "24.01.31" and
             // "14:05:09".
-            commandData_date.AddProperty("Date", String.Format("{0:yy.MM.dd}", dateTime));
+            dateCommandData.AddProperty("Date", String.Format("{0:yy.MM.dd}", dateTime));
 
-            CommunicationUnitCommandData commandData_time = new CommunicationUnitCommandData("", "write-time");
+            CommunicationUnitCommandData timeCommandData = new CommunicationUnitCommandData("", "write-time");
 
-            commandData_time.AddProperty("Time", String.Format("{0:HH\\:mm\\:ss}", dateTime));
+            timeCommandData.AddProperty("Time", String.Format("{0:HH\\:mm\\:ss}", dateTime));
 
-            Runner.Instance.Execute(CommunicationUnitCommandData.CreateXml(new List<CommunicationUnitCommandData>() { commandData_date, commandData_time }));
+            Runner.Instance.Execute(CommunicationUnitCommandData.CreateXml(new List<CommunicationUnitCommandData>() { dateCommandData, timeCommandData }));
         }
     }
 }
