@@ -21,7 +21,7 @@ namespace ZenreRia.PresentationLayer.Commands
 		{
 		  // Every command instance subscribes to the shared device state, so CanExecuteChanged
 		  // fires whenever IsDeviceEnabled changes.
-		  DeviceStateUtils.Instance.PropertyChanged += OnComPortPropertyChanged;
+		  DeviceStateUtils.Instance.PropertyChanged += OnDeviceStatePropertyChanged;
 		}
 
 		/// <summary>
@@ -39,7 +39,7 @@ namespace ZenreRia.PresentationLayer.Commands
 		/// </summary>
     protected abstract void Execute();
 
-    private void OnComPortPropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void OnDeviceStatePropertyChanged(object sender, PropertyChangedEventArgs e)
     {
       if (e.PropertyName == "IsDeviceEnabled")
       {

@@ -66,11 +66,11 @@ namespace ZenreRia.PresentationLayer.DataProviding
         /// <returns>Object of given type.</returns>
         public T Get<T>(object recipient, bool forceInstantiation = false, params object[] constructorArgs)
         {
-            var dataContext = new RepositoryResultWrapper<T>();
+            var resultWrapper = new RepositoryResultWrapper<T>();
             // Runs synchronously on the UI thread; the wrapper carries the result back, because
             // the delegate cannot return a value through the dispatcher call.
-            ZenreRia.PresentationLayer.DataProviding.Threading.ThreadManager.Instance.InvokeView(new RepositoryDelegate<T>(this.InvokeGet<T>), dataContext, recipient, forceInstantiation, constructorArgs);
-            return dataContext.Result;
+            ZenreRia.PresentationLayer.DataProviding.Threading.ThreadManager.Instance.InvokeView(new RepositoryDelegate<T>(this.InvokeGet<T>), resultWrapper, recipient, forceInstantiation, constructorArgs);
+            return resultWrapper.Result;
         }
 
         #endregion
