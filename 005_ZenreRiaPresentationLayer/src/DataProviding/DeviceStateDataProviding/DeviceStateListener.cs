@@ -34,9 +34,9 @@ namespace ZenreRia.PresentationLayer.DataProviding.DeviceStateDataProviding
 
         private string _version;
 
-        private EventHandler<DeviceEnabledEventArgs> DeviceEnabledEvent;
+        private EventHandler<DeviceEnabledEventArgs> _deviceEnabledHandlers;
 
-        private DeviceDisabledHandler DeviceDisabledEvent;
+        private DeviceDisabledHandler _deviceDisabledHandlers;
 
         private IOutputProvider outputProvider;
 
@@ -54,14 +54,14 @@ namespace ZenreRia.PresentationLayer.DataProviding.DeviceStateDataProviding
 
         public event EventHandler<DeviceEnabledEventArgs> DeviceEnabled
         {
-            add { this.DeviceEnabledEvent += value; }
-            remove { this.DeviceEnabledEvent -= value; }
+            add { this._deviceEnabledHandlers += value; }
+            remove { this._deviceEnabledHandlers -= value; }
         }
 
         public event DeviceDisabledHandler DeviceDisabled
         {
-            add { this.DeviceDisabledEvent += value; }
-            remove { this.DeviceDisabledEvent -= value; }
+            add { this._deviceDisabledHandlers += value; }
+            remove { this._deviceDisabledHandlers -= value; }
         }
 
         #endregion
@@ -214,14 +214,14 @@ namespace ZenreRia.PresentationLayer.DataProviding.DeviceStateDataProviding
         {
             // Throws NullReferenceException if nothing subscribed; DeviceStateUtils subscribes in
             // its constructor.
-            this.DeviceEnabledEvent(this, new DeviceEnabledEventArgs(version));
+            this._deviceEnabledHandlers(this, new DeviceEnabledEventArgs(version));
         }
 
         private void OnDeviceDisabled()
         {
             // disconnect is always false here, so DeviceStateUtils does not stop listening on this
             // path.
-            this.DeviceDisabledEvent(this, new EventArgs(), false);
+            this._deviceDisabledHandlers(this, new EventArgs(), false);
         }
 
         #endregion
