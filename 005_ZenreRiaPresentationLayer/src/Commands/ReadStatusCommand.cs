@@ -13,9 +13,9 @@ namespace ZenreRia.PresentationLayer.Commands
         /// The script is fixed at construction; a true flag selects the status read that includes a
         /// reset.
         /// </summary>
-        public ReadStatusCommand(Boolean IsReset)
+        public ReadStatusCommand(Boolean isReset)
         {
-            if (IsReset)
+            if (isReset)
             {
                 _path = XML_FILE_NAME_RESET;
             }

@@ -28,9 +28,9 @@ namespace ZenreRia.PresentationLayer.Commands.WriteSettingsCommand
         /// Replaces any existing entries for the class with the given dictionary, which is stored
         /// by reference.
         /// </summary>
-        public void AddClass(string className, Dictionary<string, string> propetyDescription)
+        public void AddClass(string className, Dictionary<string, string> propertyDescription)
         {
-            _data[className] = propetyDescription;
+            _data[className] = propertyDescription;
         }
         
         public void AddPropertyInfo(string className, string propertyName, string propertyValue)
