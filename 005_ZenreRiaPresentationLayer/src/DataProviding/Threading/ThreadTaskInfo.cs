@@ -22,7 +22,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
         private readonly Delegate _finishUiDelegate;
         private readonly object[] _delegateArgs;
         private readonly bool _hasParameter;
-        private readonly bool _stopOnParentFailure;
+        private readonly bool _ownerCanceledAtCreation;
 
         private ThreadStart _threadStart;
         private ParameterizedThreadStart _threadStartParam;
@@ -42,7 +42,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             Owner = owner;
             // Records whether the owner was already cancelled at creation; TaskMethod then skips
             // the finish delegate.
-            _stopOnParentFailure = IsOwnerCanceled(owner);
+            _ownerCanceledAtCreation = IsOwnerCanceled(owner);
         }
 
         public Task(IModelCommand owner, ThreadStart start, TextWriter outputWriter = null, bool isListening = false)
@@ -52,7 +52,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             _hasParameter = false;
             IsListening = isListening;
             Owner = owner;
-            _stopOnParentFailure = IsOwnerCanceled(owner);
+            _ownerCanceledAtCreation = IsOwnerCanceled(owner);
         }
 
         public Task(IModelCommand owner, ParameterizedThreadStart start, object parameter, TextWriter outputWriter = null, bool isListening = false)
@@ -63,7 +63,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             _hasParameter = true;
             IsListening = isListening;
             Owner = owner;
-            _stopOnParentFailure = IsOwnerCanceled(owner);
+            _ownerCanceledAtCreation = IsOwnerCanceled(owner);
         }
 		
 		public Task(IModelCommand owner, ParameterizedThreadStart start, object parameter, Delegate finishDelegate, TextWriter outputWriter = null,
@@ -77,7 +77,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
             IsListening = isListening;
             _delegateArgs = delegateArgs;
             Owner = owner;
-            _stopOnParentFailure = IsOwnerCanceled(owner);
+            _ownerCanceledAtCreation = IsOwnerCanceled(owner);
         }
 
         public event EventHandler Finished;
@@ -159,7 +159,7 @@ namespace ZenreRia.PresentationLayer.DataProviding.Threading
 
             // The finish delegate runs on the UI thread only for ownerless tasks or ones whose
             // owner was never cancelled.
-            if (_finishUiDelegate != null && (Owner == null || !_stopOnParentFailure && !IsOwnerCanceled(Owner)))
+            if (_finishUiDelegate != null && (Owner == null || !_ownerCanceledAtCreation && !IsOwnerCanceled(Owner)))
                 ThreadManager.Instance.InvokeView(_finishUiDelegate, _delegateArgs);
 
             // Raised last so the queue starts the next task only after output closing and the UI
