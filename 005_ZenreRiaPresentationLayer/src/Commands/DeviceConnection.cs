@@ -12,7 +12,7 @@ namespace ZenreRia.PresentationLayer.Commands
     public DeviceConnection()
     {
       // The constructor connects straight away; Dispose disconnects.
-      var result = Runner.Instance.Execute(new[] { "--connect" });
+      Runner.Instance.Execute(new[] { "--connect" });
     }
 
     public void Dispose()
@@ -22,7 +22,7 @@ namespace ZenreRia.PresentationLayer.Commands
 
     private void Disconnect()
     {
-      var result = Runner.Instance.Execute(new[] { "--disconnect" })
+      Runner.Instance.Execute(new[] { "--disconnect" })
         .ToList();
     }
   }

@@ -14,7 +14,7 @@ namespace ZenreRia.PresentationLayer.Commands
   {
     protected override void Execute()
     {
-      var result = Runner.Instance.Execute(new[] { "--disconnect" });
+      Runner.Instance.Execute(new[] { "--disconnect" });
     }
 		/// <summary>
 		/// Informs if device is enabled

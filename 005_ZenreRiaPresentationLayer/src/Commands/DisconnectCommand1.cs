@@ -11,7 +11,7 @@ namespace ZenreRia.PresentationLayer.Commands
   {
     protected override void Execute()
     {
-      var result = Runner.Instance.Execute(new[] { "--disconnect" });
+      Runner.Instance.Execute(new[] { "--disconnect" });
     }
 
     /// <summary>
