@@ -21,9 +21,9 @@ namespace CommonData
             {
                 if (item is byte[])
                 {
-                    byte[] array = (byte[])item;
-                    if (array != null)
-                        actualStreamSize += array.Length;
+                    byte[] bytes = (byte[])item;
+                    if (bytes != null)
+                        actualStreamSize += bytes.Length;
                     else
                         return null;
                 }
@@ -33,24 +33,24 @@ namespace CommonData
                 }
             }
 
-            byte[] rChipCardByteStream = new byte[actualStreamSize];
+            byte[] concatenated = new byte[actualStreamSize];
             actualStreamSize = 0;
 
             foreach (object item in byteStream)
             {
                 if (item is byte[])
                 {
-                    byte[] array = (byte[])item;
-                    for (int i = 0; i < array.Length; i++)
-                        rChipCardByteStream[actualStreamSize++] = array[i];
+                    byte[] bytes = (byte[])item;
+                    for (int i = 0; i < bytes.Length; i++)
+                        concatenated[actualStreamSize++] = bytes[i];
 
                 }
                 else if (item is byte)
                 {
-                    rChipCardByteStream[actualStreamSize++] = (byte)item;
+                    concatenated[actualStreamSize++] = (byte)item;
                 }
             }
-            return rChipCardByteStream;
+            return concatenated;
         }
 
         public static uint DateTimeUintUTC( string longtime)
@@ -115,10 +115,10 @@ namespace CommonData
 
             //11644473600L: the difference (in seconds) between 
             //the two epochs (1601 and 1970).
-            Int64 l = (time_t * 10000000L) + 116444736000000000L;
+            Int64 fileTime = (time_t * 10000000L) + 116444736000000000L;
 
 
-            DateTime dt = DateTime.FromFileTimeUtc(l);
+            DateTime dt = DateTime.FromFileTimeUtc(fileTime);
 
             return dt;
         }
@@ -128,10 +128,10 @@ namespace CommonData
 
 			//11644473600L: the difference (in seconds) between 
 			//the two epochs (1601 and 1970).
-			Int64 l = (time_t * 10000000L) + 116444736000000000L;
+			Int64 fileTime = (time_t * 10000000L) + 116444736000000000L;
 
 
-			DateTime dt = DateTime.FromFileTimeUtc(l);
+			DateTime dt = DateTime.FromFileTimeUtc(fileTime);
 
 			return dt.ToString();
 		}
@@ -162,7 +162,7 @@ namespace CommonData
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			byte[] strBytes = null;
 			System.Text.Encoding encoding;
-			if ((int)VersionInfo.ToolType == 0 || VersionInfo.ToolType == eToolType.AMM)
+			if (VersionInfo.ToolType == eToolType.SCM || VersionInfo.ToolType == eToolType.AMM)
 			{
 				encoding = new System.Text.ASCIIEncoding();
 			}
@@ -235,7 +235,7 @@ namespace CommonData
 			System.Text.Encoding encoding;
 			if (encoder == null)
 			{
-				if ((int)VersionInfo.ToolType == 0 || VersionInfo.ToolType == eToolType.AMM)
+				if (VersionInfo.ToolType == eToolType.SCM || VersionInfo.ToolType == eToolType.AMM)
 				{
 					encoding = new System.Text.ASCIIEncoding();
 				}
@@ -255,7 +255,7 @@ namespace CommonData
         public static string ByteArrayToString(byte[] arr)
         {
             System.Text.Encoding encoding;
-			if ((int)VersionInfo.ToolType == 0 || VersionInfo.ToolType == eToolType.AMM)
+			if (VersionInfo.ToolType == eToolType.SCM || VersionInfo.ToolType == eToolType.AMM)
 			{
                 encoding = new System.Text.ASCIIEncoding();
             }
@@ -271,7 +271,7 @@ namespace CommonData
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             for (int i = 0; i < arr.Length; i++)
             {
-                sb.Append(((int)arr[i]).ToString("X").PadLeft(2, '0'));
+                sb.Append(arr[i].ToString("X").PadLeft(2, '0'));
             }
 
             return sb.ToString();
@@ -368,7 +368,7 @@ namespace CommonData
             System.Text.StringBuilder sbResult = new System.Text.StringBuilder();
 
             System.Text.Encoding encoding;
-            if ((int)VersionInfo.ToolType == 0 || VersionInfo.ToolType == eToolType.AMM)
+            if (VersionInfo.ToolType == eToolType.SCM || VersionInfo.ToolType == eToolType.AMM)
             {
                 encoding = System.Text.Encoding.ASCII;
             }
@@ -468,8 +468,8 @@ namespace CommonData
 
         public static string HexStrDotNotationToUlongStrIPAdress(string hexStrDotNotation)
         {
-            string littleEdianHexStr = msbToLsbDotNotation(hexStrDotNotation);
-            return HexStringToULong(littleEdianHexStr).ToString();
+            string littleEndianHexStr = msbToLsbDotNotation(hexStrDotNotation);
+            return HexStringToULong(littleEndianHexStr).ToString();
         }
 
 		public static string HexStringToHexStringDotNotation(string str)
@@ -503,7 +503,7 @@ namespace CommonData
 			return hexStringDotNotation.ToString();
 		}
 
-        #endregion IP Calculationsp
+        #endregion IP Calculations
         #region Search in byte array
 
         public static int IndexOf(byte[] arrayToSearchThrough, byte[] patternToFind, int begin)
