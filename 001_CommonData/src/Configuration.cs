@@ -63,10 +63,10 @@ namespace CommonData
                     {
                         _row = _table.NewRow();
 
-                        int ii = 0;
+                        int cellIndex = 0;
                         foreach (DataGridViewCell cell in row.Cells)
                         {
-                            switch (ii)
+                            switch (cellIndex)
                             {
                                 case 0:
                                     // A null cell leaves the column as DBNull, so the XML omits
@@ -89,7 +89,7 @@ namespace CommonData
                                 default: break;
                             }
 
-                            ii++;
+                            cellIndex++;
                         }
 
                         _table.Rows.Add(_row);
@@ -245,11 +245,11 @@ namespace CommonData
 
                     ds.Tables.Add(tableLanguage);
 
-                    DataRow rowTimeout = tableLanguage.NewRow();
+                    DataRow rowLanguage = tableLanguage.NewRow();
 
-                    rowTimeout["LanguageId"] = CommonResources.CurrentLanguageID;
+                    rowLanguage["LanguageId"] = CommonResources.CurrentLanguageID;
 
-                    tableLanguage.Rows.Add(rowTimeout);
+                    tableLanguage.Rows.Add(rowLanguage);
                 }
                 catch { }
 
@@ -430,21 +430,21 @@ namespace CommonData
                 try
                 {
                     // File-Upload
-                    DataTable tableOffline = new DataTable("Upload");
-                    tableOffline.Columns.Add("WindowSize", typeof(int));
-                    tableOffline.Columns.Add("InternMsgDelay", typeof(int));
-                    tableOffline.Columns.Add("Retries_Max", typeof(int));
-                    tableOffline.Columns.Add("Timeout", typeof(int));
+                    DataTable tableUpload = new DataTable("Upload");
+                    tableUpload.Columns.Add("WindowSize", typeof(int));
+                    tableUpload.Columns.Add("InternMsgDelay", typeof(int));
+                    tableUpload.Columns.Add("Retries_Max", typeof(int));
+                    tableUpload.Columns.Add("Timeout", typeof(int));
 
-                    ds.Tables.Add(tableOffline);
+                    ds.Tables.Add(tableUpload);
 
-                    DataRow rowOffline = tableOffline.NewRow();
-                    rowOffline["WindowSize"] = CommonResources.fileUpload_windowSize;
-                    rowOffline["InternMsgDelay"] = CommonResources.fileUpload_internMsgDelay;
-                    rowOffline["Retries_Max"] = CommonResources.fileUpload_retries_max;
-                    rowOffline["Timeout"] = CommonResources.fileUpload_timeout;
+                    DataRow rowUpload = tableUpload.NewRow();
+                    rowUpload["WindowSize"] = CommonResources.fileUpload_windowSize;
+                    rowUpload["InternMsgDelay"] = CommonResources.fileUpload_internMsgDelay;
+                    rowUpload["Retries_Max"] = CommonResources.fileUpload_retries_max;
+                    rowUpload["Timeout"] = CommonResources.fileUpload_timeout;
 
-                    tableOffline.Rows.Add(rowOffline);
+                    tableUpload.Rows.Add(rowUpload);
                 }
                 catch { }
 
@@ -544,7 +544,7 @@ namespace CommonData
                         if (rowLanguage.Table.Columns.Contains("LanguageId"))
                         {
                             // save the last choosen Language-Version
-                            CommonResources.CurrentLanguageID = (String)rowLanguage["LanguageId"].ToString();
+                            CommonResources.CurrentLanguageID = rowLanguage["LanguageId"].ToString();
                         }
                     }
                     catch { }
@@ -775,23 +775,23 @@ namespace CommonData
 
                     try
                     {
-                        DataTable tableOffline = ds.Tables["Upload"];
-                        DataRow rowOffline = tableOffline.Rows[0];
-                        if (rowOffline.Table.Columns.Contains("WindowSize"))
+                        DataTable tableUpload = ds.Tables["Upload"];
+                        DataRow rowUpload = tableUpload.Rows[0];
+                        if (rowUpload.Table.Columns.Contains("WindowSize"))
                         {
-                            CommonResources.fileUpload_windowSize = (int)rowOffline["WindowSize"];
+                            CommonResources.fileUpload_windowSize = (int)rowUpload["WindowSize"];
                         }
-                        if (rowOffline.Table.Columns.Contains("InternMsgDelay"))
+                        if (rowUpload.Table.Columns.Contains("InternMsgDelay"))
                         {
-                            CommonResources.fileUpload_internMsgDelay = (int)rowOffline["InternMsgDelay"];
+                            CommonResources.fileUpload_internMsgDelay = (int)rowUpload["InternMsgDelay"];
                         }
-                        if (rowOffline.Table.Columns.Contains("Retries_Max"))
+                        if (rowUpload.Table.Columns.Contains("Retries_Max"))
                         {
-                            CommonResources.fileUpload_retries_max = (int)rowOffline["Retries_Max"];
+                            CommonResources.fileUpload_retries_max = (int)rowUpload["Retries_Max"];
                         }
-                        if (rowOffline.Table.Columns.Contains("Timeout"))
+                        if (rowUpload.Table.Columns.Contains("Timeout"))
                         {
-                            CommonResources.fileUpload_timeout = (int)rowOffline["Timeout"];
+                            CommonResources.fileUpload_timeout = (int)rowUpload["Timeout"];
                         }
                     }
                     catch { }
