@@ -64,7 +64,7 @@ namespace CommonData
             {
                 foreach (string key in result.Requests.Keys)
                 {
-                    NameToTID nTid = (NameToTID)result.Requests[key].Copy();
+                    NameToTID nTid = result.Requests[key].Copy();
 
                     if (Requests.ContainsKey(key) == false)
                     {
@@ -348,16 +348,14 @@ namespace CommonData
             // leave this mirror's collectors alone.
             foreach (int key in this.Collectors.Keys)
             {
-                DataCollector c = new DataCollector();
-                c = Collectors[key].Copy();
+                DataCollector c = Collectors[key].Copy();
 
                 dm.Collectors.Add(key, c);
             }
 
             foreach (int key in this.CollectorRemoveList.Keys)
             {
-                DataCollector c = new DataCollector();
-                c = CollectorRemoveList[key].Copy();
+                DataCollector c = CollectorRemoveList[key].Copy();
 
                 dm.CollectorRemoveList.Add(key, c);
             }

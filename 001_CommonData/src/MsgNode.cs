@@ -109,11 +109,11 @@ namespace CommonData
 		private void recvQ_Worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
 			MsgNodeReadyEvent.Set();
-			System.ComponentModel.BackgroundWorker bW = (System.ComponentModel.BackgroundWorker)sender;
-			while (!bW.CancellationPending)
+			System.ComponentModel.BackgroundWorker worker = (System.ComponentModel.BackgroundWorker)sender;
+			while (!worker.CancellationPending)
 			{
 				Msg item = PopMsg();
-				if (!bW.CancellationPending)
+				if (!worker.CancellationPending)
 				{
 					RecvMsg(item);
 				}

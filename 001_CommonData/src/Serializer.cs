@@ -76,7 +76,7 @@ namespace CommonData
                     {
                         BinaryFormatter formatter = new BinaryFormatter();
                         formatter.Binder = new DataTypesBinder();
-                        obj = formatter.Deserialize(fs) as object;
+                        obj = formatter.Deserialize(fs);
                         if (obj != null)
                             retVal = true;
                     }

@@ -127,9 +127,9 @@ namespace CommonData
 					}
 					if (q.First != null)
 					{
-						T q1 = q.First.Value;
+						T item = q.First.Value;
 						q.RemoveFirst();
-						return q1;
+						return item;
 					}
 					Evt.Reset();
 				}
