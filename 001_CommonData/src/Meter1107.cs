@@ -161,7 +161,7 @@ namespace CommonData
 			if (parts.Length == 2)
 			{
 				// Scaler is minus the count of fraction digits, e.g. "12.345" gives -3.
-				iScaler = -Convert.ToInt32(parts[1].Length);
+				iScaler = -parts[1].Length;
 			}
 
 			System.Globalization.NumberFormatInfo nfi = new System.Globalization.NumberFormatInfo();
@@ -196,7 +196,7 @@ namespace CommonData
 						tval = Convert.ToDecimal(this.Value);
 						// The factor passes through double, so it may not be an exact power of
 						// ten.
-						tval = tval * (decimal)Math.Pow(10.0, (double)scalerVal);
+						tval = tval * (decimal)Math.Pow(10.0, scalerVal);
 					}
 				}
 			}

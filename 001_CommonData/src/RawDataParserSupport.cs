@@ -102,7 +102,7 @@ namespace CommonData
 					}
 					if (ValidFile == false)
 					{
-						DeliverysheetData ds = new DeliverysheetData();
+						DeliverysheetData entry = new DeliverysheetData();
 						Boolean Found = false;
 
 						// Short rows fill only the columns they reach; a row reaching none is
@@ -110,36 +110,36 @@ namespace CommonData
 						if (iServerId >= 0 && Parts.Length > iServerId)
 						{
 							// Dashes are removed, e.g. "0A-01-23" becomes "0A0123".
-							ds.ServerId = Parts[iServerId].Replace("-", "");
+							entry.ServerId = Parts[iServerId].Replace("-", "");
 							Found = true;
 						}
 						if (iUserName >= 0 && Parts.Length > iUserName)
 						{
-							ds.User = Parts[iUserName];
+							entry.User = Parts[iUserName];
 							Found = true;
 						}
 						if (iUserPasswort >= 0 && Parts.Length > iUserPasswort)
 						{
-							ds.Password = Parts[iUserPasswort];
+							entry.Password = Parts[iUserPasswort];
 							Found = true;
 						}
 
 						if (iCallingID >= 0 && Parts.Length > iCallingID)
 						{
-							ds.CallingId = Parts[iCallingID];
+							entry.CallingId = Parts[iCallingID];
 							Found = true;
 						}
 
                         if (iComment >= 0 && Parts.Length > iComment)
                         {
-                            ds.Comment = Parts[iComment];
+                            entry.Comment = Parts[iComment];
                             Found = true;
                         }
 
 
 						if (Found)
 						{
-							Rows.Add(ds);
+							Rows.Add(entry);
 						}
 					}
 				}
@@ -249,20 +249,20 @@ namespace CommonData
             // No resolver, so external entities and DTDs in the file are not fetched.
             reader.XmlResolver = null;
 
-            String eg3020String = "";
+            String mapXml = "";
             // ReadOuterXml advances the reader itself, so elements are concatenated without
             // skipping.
             while (reader.Read())
             {
-                eg3020String += reader.ReadOuterXml();
+                mapXml += reader.ReadOuterXml();
             }
             reader.Close();
 
-            XmlDocument docgp = new XmlDocument();
-            docgp.XmlResolver = null;
-            docgp.LoadXml(eg3020String);
+            XmlDocument mapDoc = new XmlDocument();
+            mapDoc.XmlResolver = null;
+            mapDoc.LoadXml(mapXml);
 
-            XmlNodeList mapelements = docgp.GetElementsByTagName("UserMapping");
+            XmlNodeList mapelements = mapDoc.GetElementsByTagName("UserMapping");
             if (mapelements.Count > 0)
             {
                 // Takes name and version by attribute position, so their order in UserMapping
@@ -272,50 +272,50 @@ namespace CommonData
             }
 
 
-            XmlNodeList usemelements = docgp.GetElementsByTagName("Method");
+            XmlNodeList methodElements = mapDoc.GetElementsByTagName("Method");
 
             this.Methods.Clear();
-            foreach (XmlNode use in usemelements)
+            foreach (XmlNode methodNode in methodElements)
             {
-                GenerationMethod ugs = new GenerationMethod();
+                GenerationMethod method = new GenerationMethod();
 
                 // Every Method element needs a methodname attribute, otherwise this throws.
-                ugs.methodname = use.Attributes["methodname"].Value.ToString();
+                method.methodname = methodNode.Attributes["methodname"].Value.ToString();
 
-                foreach (XmlNode des in use.ChildNodes)
+                foreach (XmlNode child in methodNode.ChildNodes)
                 {
 
-                    if (des.Name == "friendly")
+                    if (child.Name == "friendly")
                     {
-                        ugs.friendly = des.InnerText;
+                        method.friendly = child.InnerText;
                     }
-                    else if (des.Name == "ValidProducts")
+                    else if (child.Name == "ValidProducts")
                     {
-                        foreach (XmlNode validpro in des.ChildNodes)
+                        foreach (XmlNode product in child.ChildNodes)
                         {
-                            if (validpro.Name == "Product")
+                            if (product.Name == "Product")
                             {
                                 // Product values add up; "ALL" sets all four flags and unknown
                                 // values are ignored.
-                                switch (validpro.InnerText)
+                                switch (product.InnerText)
                                 {
                                     case "ALL":
-                                        ugs.DC_GPRS = true;
-                                        ugs.GPRS = true;
-                                        ugs.PLC = true;
-                                        ugs.LANDSL = true;
+                                        method.DC_GPRS = true;
+                                        method.GPRS = true;
+                                        method.PLC = true;
+                                        method.LANDSL = true;
                                         break;
                                     case "MUC-DC":
-                                        ugs.DC_GPRS = true;
+                                        method.DC_GPRS = true;
                                         break;
                                     case "MUC-GPRS":
-                                        ugs.GPRS = true;
+                                        method.GPRS = true;
                                         break;
                                     case "MUC-PLC":
-                                        ugs.PLC = true;
+                                        method.PLC = true;
                                         break;
                                     case "MUC-DSL":
-                                        ugs.LANDSL = true;
+                                        method.LANDSL = true;
                                         break;
                                     default:
                                         break;
@@ -327,7 +327,7 @@ namespace CommonData
                 }
 
                 // Add throws on a repeated methodname.
-                this.Methods.Add(ugs.methodname, ugs);
+                this.Methods.Add(method.methodname, method);
             }
         }
     }
