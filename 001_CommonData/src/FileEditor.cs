@@ -90,7 +90,7 @@ namespace CommonData
 
 		public static void WriteLine(string sFilename, int iLine, string sLines, bool bReplace)
         {
-            string[] sLInes = new string[] { "\r\n" };
+            string[] lineBreak = new string[] { "\r\n" };
             string sResult = "";
             if (File.Exists(sFilename))
             {
@@ -100,7 +100,7 @@ namespace CommonData
                     sr.Close();
                 }
             }
-            string[] result = sResult.Split(sLInes, StringSplitOptions.None);
+            string[] result = sResult.Split(lineBreak, StringSplitOptions.None);
             if (result.Length >= iLine)
             {
                 if (bReplace == false)

@@ -63,7 +63,7 @@ namespace CommonData
                         break;
 
                     case eToolType.AMM:
-                        retString += " (AMM Simulation " + "V0.007" + ")";
+                        retString += " (AMM Simulation " + version + ")";
                         break;
 
                     case eToolType.MUC:

@@ -46,7 +46,6 @@ namespace Parser
         /// </summary>
         public static void getCSVFormat(ref string str)
         {
-            StringBuilder sb = new StringBuilder();
             bool double_qt = false;
             if (str != null && str.Length > 0)
             {
@@ -59,11 +58,11 @@ namespace Parser
                 // field that contains quotes or semicolons.
                 if (str.Contains(";") || double_qt)
                 {
-                    str = str = "\"" + str + "\"";
+                    str = "\"" + str + "\"";
                     return;
                 }
 
-                bool is_date = false;
+                bool wrapAsText = false;
                 // Only 19-character strings are tried as date-times. A match is rewritten as
                 // yyyy.MM.dd HH:mm:ss, using the current culture to parse.
                 if (str.Length == 19)
@@ -73,21 +72,21 @@ namespace Parser
                     {
                         dt = DateTime.Parse(str);
                         str = dt.ToString("yyyy.MM.dd HH:mm:ss");                        
-                        is_date = true;
+                        wrapAsText = true;
                     }
                     catch { }
                 }
 
                 // Numbers with a leading zero, such as 007, are wrapped as ="007" so a spreadsheet
                 // keeps the zeros. A lone 0 is left bare because of the length check.
-                if (!is_date && str[0] == '0' && str.Length > 1 && isANumber(str))
+                if (!wrapAsText && str[0] == '0' && str.Length > 1 && isANumber(str))
                 {
-                    is_date = true;
+                    wrapAsText = true;
                 }
 
-                if (is_date)
+                if (wrapAsText)
                 {
-                    str = str = "=\"" + str + "\"";
+                    str = "=\"" + str + "\"";
                     return;
                 }                
             }
@@ -122,7 +121,7 @@ namespace Parser
         public static string[] getCSVParts(string str)
         {
             StringBuilder sb = new StringBuilder();
-            int double_qt = 0, pos, len, tmp1, start = 0, pre_semi = 0;
+            int double_qt = 0, pos, len, markerPos, start = 0, pre_semi = 0;
             List<string> parts = new List<string>();
             char chr;
             len = str.Length;
@@ -173,9 +172,9 @@ namespace Parser
                 {
                     // Each inner ;=" is rewritten as ;" in sb, so later stages only have to deal
                     // with ordinary quoted fields.
-                    if ((tmp1 = str.IndexOf(";=\"", pos, len - pos)) > -1)
+                    if ((markerPos = str.IndexOf(";=\"", pos, len - pos)) > -1)
                     {
-                        pos = tmp1 + 3;
+                        pos = markerPos + 3;
                         if (pos < len)
                         {
                             if (str[pos] != '"')
