@@ -118,9 +118,7 @@ namespace CommonData
             Int64 fileTime = (time_t * 10000000L) + 116444736000000000L;
 
 
-            DateTime dt = DateTime.FromFileTimeUtc(fileTime);
-
-            return dt;
+            return DateTime.FromFileTimeUtc(fileTime);
         }
 
 		public static string UintUTCToTimeString(uint time_t)
@@ -365,7 +363,7 @@ namespace CommonData
                 return null;
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            System.Text.StringBuilder sbResult = new System.Text.StringBuilder();
+            System.Text.StringBuilder sbPair = new System.Text.StringBuilder();
 
             System.Text.Encoding encoding;
             if (VersionInfo.ToolType == eToolType.SCM || VersionInfo.ToolType == eToolType.AMM)
@@ -386,12 +384,12 @@ namespace CommonData
 
 				for (int i = 0; i < str.Length; i++)
                 {
-                    sbResult.Append(str[i]);
+                    sbPair.Append(str[i]);
 
-                    if (sbResult.Length == 2)
+                    if (sbPair.Length == 2)
                     {
-                        byteList.Add((byte)HexStringToUInt(sbResult.ToString()));
-                        sbResult = new System.Text.StringBuilder();
+                        byteList.Add((byte)HexStringToUInt(sbPair.ToString()));
+                        sbPair = new System.Text.StringBuilder();
                     }
 
                 }
@@ -546,8 +544,7 @@ namespace CommonData
 				uint ip1 = uint.Parse(ipParts[1]);
 				uint ip2 = uint.Parse(ipParts[2]);
 				uint ip3 = uint.Parse(ipParts[3]);
-				uint deviceIpUInt32 = (ip3 * 256 * 256 * 256) + (ip2 * 256 * 256) + (ip1 * 256) + ip0;
-				return deviceIpUInt32;
+				return (ip3 * 256 * 256 * 256) + (ip2 * 256 * 256) + (ip1 * 256) + ip0;
 			}
 			return 0;
 		}
