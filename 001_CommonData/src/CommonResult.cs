@@ -37,9 +37,9 @@ namespace CommonData
             errorReport.Append(SUBITEM_SPACE + Languages.noticeEmptyLine(lineNumber) + "\n");
         }
 
-        public void noticeEmptyColumn(long lineNumber, string columName)
+        public void noticeEmptyColumn(long lineNumber, string columnName)
         {
-            errorReport.Append(SUBITEM_SPACE + Languages.noticeEmptyColumn(lineNumber, columName) + "\n");
+            errorReport.Append(SUBITEM_SPACE + Languages.noticeEmptyColumn(lineNumber, columnName) + "\n");
         }
 
     }

@@ -1298,13 +1298,13 @@ namespace CommonData
         /// A null column name leaves out the quoted part. An empty string still prints the empty
         /// quotes. Example: (3, "Port") gives "Empty entry \"Port\" at line 3!".
         /// </summary>
-        public static string noticeEmptyColumn(Int64 lineNumber, String columName)
+        public static string noticeEmptyColumn(Int64 lineNumber, String columnName)
         {
             String xRetStr = null;
             switch (language)
             {
-                case eLanguages.German: xRetStr = "Leerer Eintrag " + (columName == null ? "" : ("\"" + columName + "\"")) + " in Zeilennummer " + lineNumber + "!"; break;
-                case eLanguages.English: xRetStr = "Empty entry " + (columName == null ? "" : ("\"" + columName + "\"")) + " at line " + lineNumber + "!"; break;
+                case eLanguages.German: xRetStr = "Leerer Eintrag " + (columnName == null ? "" : ("\"" + columnName + "\"")) + " in Zeilennummer " + lineNumber + "!"; break;
+                case eLanguages.English: xRetStr = "Empty entry " + (columnName == null ? "" : ("\"" + columnName + "\"")) + " at line " + lineNumber + "!"; break;
                 default: break;
             }
             return xRetStr;
