@@ -272,7 +272,7 @@ namespace xSocket
 			}
 			
 			int count;
-			int count2 =0;
+			int drainedCount =0;
 			int total_bytes=0;
 			
 			try {
@@ -289,11 +289,11 @@ namespace xSocket
 					// With a 3072-byte buffer and 5000 bytes available, 3071 are read, giving
 					// count 3072, and the rest waits for the next BeginRead.
 					if(total_bytes < myClient.recb.Length)
-						count2 =  myClient.Channel.Read(myClient.recb, 1, total_bytes);
+						drainedCount =  myClient.Channel.Read(myClient.recb, 1, total_bytes);
 					else
-						count2 =  myClient.Channel.Read(myClient.recb, 1, myClient.recb.Length - 1);
+						drainedCount =  myClient.Channel.Read(myClient.recb, 1, myClient.recb.Length - 1);
 				}
-				count = count + count2;
+				count = count + drainedCount;
 					
 			} catch (Exception e) {
 				catchException(e, "OnReadCallback");
@@ -455,9 +455,9 @@ namespace xSocket
 				try{
 					// A zero-length BeginWrite only starts the chain. OnWriteCallback then takes
 					// the real data from the queue on a pool thread.
-					byte[] buff2 = new byte[0];
+					byte[] emptyBuff = new byte[0];
 					Interlocked.Increment (ref BeginWriteCounter);
-					Channel.BeginWrite(buff2, 0, buff2.Length, wcb, this);
+					Channel.BeginWrite(emptyBuff, 0, emptyBuff.Length, wcb, this);
 				}
 				catch(Exception ex){
 					catchException(ex, "WriteQueued");
@@ -697,7 +697,7 @@ namespace xSocket
 		}
 			
 		/// <summary>
-		/// s1art listening for incoming clients
+		/// start listening for incoming clients
 		/// </summary>
 		public void Start (bool useBufferedRecv)
 		{
@@ -775,7 +775,7 @@ namespace xSocket
 				T Client = new T ();
 				Client.AttachChannel (clt, this);	// xserver und xclienttcp sind bekannnt
 				Client.trace = trace;
-				bool init = Client.OnInit ();
+				Client.OnInit ();
 				if (E_OnClientConnect != null)            
 					E_OnClientConnect (Client);
 				// AddClient comes before BeginRead, so a read that fails at once removes a client
@@ -798,7 +798,7 @@ namespace xSocket
 
             IAsyncResult ar;
             int count;
-            int count2;
+            int drainedCount;
             int total_bytes;
 
             while (!w.CancellationPending)
@@ -815,7 +815,7 @@ namespace xSocket
 
                 T myClient = (T)ar.AsyncState;
 
-                count2 = 0;
+                drainedCount = 0;
                 total_bytes = 0;
 
                 try
@@ -830,11 +830,11 @@ namespace xSocket
                         total_bytes = myClient.socket.Available;
 
                         if (total_bytes < myClient.recb.Length)
-                            count2 = myClient.Channel.Read(myClient.recb, 1, total_bytes);
+                            drainedCount = myClient.Channel.Read(myClient.recb, 1, total_bytes);
                         else
-                            count2 = myClient.Channel.Read(myClient.recb, 1, myClient.recb.Length - 1);
+                            drainedCount = myClient.Channel.Read(myClient.recb, 1, myClient.recb.Length - 1);
                     }
-                    count = count + count2;
+                    count = count + drainedCount;
 
                 }
                 catch (Exception)
@@ -908,7 +908,6 @@ namespace xSocket
 		
 		public override string ToString ()
 		{
-			bool special = name == "DEVCTRL" || name =="DCTRL";
 			return "name="+name+", count="+q.Count; 
 		}
 
