@@ -9,7 +9,7 @@ using System.Timers;
 
 namespace MUCCfgMsgHandler
 {
-    public class Lan : DataQueque
+    public class Lan : DataQueue
     {
         public delegate void LANConnectDelegate(bool success, TscDevice device);
         public event LANConnectDelegate LANConnected;

@@ -14,7 +14,7 @@ namespace SerialTemplate
     /// Dials a modem with AT commands, reads its text replies until a connect result arrives, and
     /// then forwards raw bytes in both directions.
     /// </summary>
-    public class SerialConnector : DataQueque
+    public class SerialConnector : DataQueue
     {
         public delegate void MODEMConnectDelegate(bool success,
             string responseTest, string comPort);

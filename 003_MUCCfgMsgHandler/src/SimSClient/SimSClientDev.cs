@@ -13,7 +13,7 @@ using xSocket;
 
 namespace SimSClient
 {
-    public class SimSClientDev : MUCCfgMsgHandler.DataQueque
+    public class SimSClientDev : MUCCfgMsgHandler.DataQueue
     {
         public delegate void LogDelegate(string Msg);
 

@@ -18,7 +18,7 @@ namespace SimSClient
     /// local handlers, and raises its own events for the user interface. opt.bLogInStatus and
     /// opt.bConnectStatus gate which requests may be sent.
     /// </summary>
-    public class SimSClientDevIPT : DataQueque
+    public class SimSClientDevIPT : DataQueue
     {
         public Options opt = new Options();     // Optionen
         public IptOptions IPTOptionsObj = new IptOptions();

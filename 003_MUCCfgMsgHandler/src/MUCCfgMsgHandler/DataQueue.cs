@@ -3,14 +3,14 @@ using System.ComponentModel;
 
 namespace MUCCfgMsgHandler
 {
-    public abstract class DataQueque : System.IDisposable
+    public abstract class DataQueue : System.IDisposable
     {
         private SyncQueue<BufferObject> recvQ = new SyncQueue<BufferObject>("BufferObject");
         private BackgroundWorker recvQ_Worker = new BackgroundWorker();
 
         private object lockObj = new object();
 
-        public DataQueque(string name)
+        public DataQueue(string name)
         {
             recvQ.SetName(name);
 
@@ -35,9 +35,7 @@ namespace MUCCfgMsgHandler
 
         public BufferObject PopSendJob()
         {
-            BufferObject bo = recvQ.Pop();
-
-            return bo;
+            return recvQ.Pop();
         }
 
         void recvQ_Worker_DoWork(object sender, DoWorkEventArgs e)
