@@ -17,7 +17,7 @@ namespace SerialTemplate
     public class SerialConnector : DataQueue
     {
         public delegate void MODEMConnectDelegate(bool success,
-            string responseTest, string comPort);
+            string responseText, string comPort);
 
         public delegate void MODEMDataReceivedDelegate(byte[] buff, int count,
             string comPort);
@@ -85,7 +85,7 @@ namespace SerialTemplate
         /// A modem reply counts as complete once a carriage return has arrived.
         /// </summary>
         static private readonly string breakCondition = "\r";
-        private string dataToRecieve = String.Empty;
+        private string dataToReceive = String.Empty;
 
         MsgController msgCtrl = null;
 
@@ -139,7 +139,7 @@ namespace SerialTemplate
         public void CloseSerialPort_ASynch()
         {
             System.Threading.ParameterizedThreadStart starter = new
-               System.Threading.ParameterizedThreadStart(methode);
+               System.Threading.ParameterizedThreadStart(openOrCloseSerialPort);
 
             // An open worker still dialing is aborted, so that it neither meets the port while it is
             // closed nor opens it again after the close.
@@ -171,7 +171,7 @@ namespace SerialTemplate
         public void CreateAndOpenSerialPort_ASynch()
         {
             System.Threading.ParameterizedThreadStart starter = new 
-                System.Threading.ParameterizedThreadStart(methode);
+                System.Threading.ParameterizedThreadStart(openOrCloseSerialPort);
             
             // Any open or close worker still running is aborted before a new open starts.
             if (thread != null)
@@ -186,7 +186,7 @@ namespace SerialTemplate
         /// Worker-thread entry point. Exceptions are swallowed here, so callers learn of failures
         /// only through the events.
         /// </summary>
-        private void methode(object parameter)
+        private void openOrCloseSerialPort(object parameter)
         {
             try
             {
@@ -329,11 +329,11 @@ namespace SerialTemplate
                 // interprets modem replies.
                 if (Connected)
                 {
-                    int recieveBufferSize = serialPort.BytesToRead;
-                    byte[] dataBuff = new byte[(recieveBufferSize)];
-                    serialPort.Read(dataBuff, 0, recieveBufferSize);
+                    int receiveBufferSize = serialPort.BytesToRead;
+                    byte[] dataBuff = new byte[(receiveBufferSize)];
+                    serialPort.Read(dataBuff, 0, receiveBufferSize);
                     if (modemDataReceived != null)
-                        modemDataReceived(dataBuff, recieveBufferSize,
+                        modemDataReceived(dataBuff, receiveBufferSize,
                             comStructure.PortName);
                 }
                 // Warte kurz
@@ -343,34 +343,34 @@ namespace SerialTemplate
                     // read.
                     System.Threading.Thread.Sleep(
                         CommonResources.modemConnectDelay);
-                    dataToRecieve += serialPort.ReadExisting();
+                    dataToReceive += serialPort.ReadExisting();
 
                     // Partial replies accumulate across events until a CR is seen.
-                    if (dataToRecieve.Contains(breakCondition))
+                    if (dataToReceive.Contains(breakCondition))
                     {
                         // CR recieved
                         string connectResp = string.Empty;
                         #region remove CRLF
                         // Only one trailing CR, or one trailing CRLF, is stripped. For example,
                         // "\r\nCONNECT 9600\r" becomes "\r\nCONNECT 9600".
-                        if ((dataToRecieve.Length >= 1) && 
-                            (dataToRecieve[dataToRecieve.Length - 1] == '\r'))
+                        if ((dataToReceive.Length >= 1) && 
+                            (dataToReceive[dataToReceive.Length - 1] == '\r'))
                         {
                             // remove CRLF
-                            connectResp = dataToRecieve.Substring(0,
-                                (dataToRecieve.Length - 1));
+                            connectResp = dataToReceive.Substring(0,
+                                (dataToReceive.Length - 1));
                         }
-                        else if ((dataToRecieve.Length >= 2) && 
-                            (dataToRecieve[dataToRecieve.Length - 2] == '\r') &&
-                             (dataToRecieve[dataToRecieve.Length - 1] == '\n'))
+                        else if ((dataToReceive.Length >= 2) && 
+                            (dataToReceive[dataToReceive.Length - 2] == '\r') &&
+                             (dataToReceive[dataToReceive.Length - 1] == '\n'))
                             {
                                 // remove CRLF
-                                connectResp = dataToRecieve.Substring(0,
-                                    (dataToRecieve.Length - 2));
+                                connectResp = dataToReceive.Substring(0,
+                                    (dataToReceive.Length - 2));
                             }
                             else
                             {
-                                connectResp = dataToRecieve;
+                                connectResp = dataToReceive;
                             }
                         #endregion
                         // Each run of CR/LF starts a new "->" console line. Continuing the
@@ -421,7 +421,7 @@ namespace SerialTemplate
                                 MODEM_Dev_OnConnected(false, connectResp);
                         }
                         // The buffer is cleared after every complete reply, recognised or not.
-                        dataToRecieve = String.Empty;
+                        dataToReceive = String.Empty;
                     }
                 }
             }
@@ -532,7 +532,6 @@ namespace SerialTemplate
             if (Connected)
             {
                 serialPort.Write(dataToSendBuffer, 0, len);
-                string a = UnsignedByteArrayToHexString(dataToSendBuffer);
             }
             else
             {
@@ -552,7 +551,7 @@ namespace SerialTemplate
         /// State changes only when a connect handler is subscribed. With no subscriber, Connected
         /// and ConnectionLost stay as they are.
         /// </summary>
-        private void MODEM_Dev_OnConnected(bool success, string responsText)
+        private void MODEM_Dev_OnConnected(bool success, string responseText)
         {
             if (modemConnected != null)
             {
@@ -560,7 +559,7 @@ namespace SerialTemplate
                 // Every connect result, success or not, clears the lost flag left over from an
                 // earlier session.
                 ConnectionLost = false;
-                modemConnected(success, responsText, comStructure.PortName);
+                modemConnected(success, responseText, comStructure.PortName);
             }
 
         }
