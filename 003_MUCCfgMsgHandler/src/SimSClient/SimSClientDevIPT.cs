@@ -110,7 +110,7 @@ namespace SimSClient
         /// <summary>
         /// Remembers the login type, so that the reconnect repeats it.
         /// </summary>
-        private bool scramledLogin = true;
+        private bool scrambledLogin = true;
 
         private bool bWDTDisabled = false;
         private bool bDevIdRespDisabled = false;
@@ -129,7 +129,7 @@ namespace SimSClient
         private bool bCS_accept = true;
 
         private long lPushChannelNumber = 0;
-        private string new_Adress = "";
+        private string new_Address = "";
         private int iProtocolVersion = 0;
         private int iCurrentTargetPaketSize = 0;
 
@@ -228,7 +228,7 @@ namespace SimSClient
 
         void ReconnectTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            string sAdress = "";
+            string sAddress = "";
            
             // Disabling the timer at once makes the reconnect a single shot, even though AutoReset
             // is on.
@@ -241,35 +241,35 @@ namespace SimSClient
             // A new address announced by a maintenance request or a login response takes priority
             // over the configured server IP, but only for this one attempt: got_newAddress is
             // cleared before logging in again.
-            if(got_newAddress && new_Adress != "" )
+            if(got_newAddress && new_Address != "" )
             {
-               sAdress = new_Adress;      
-               SCD_Log("NEW ADDRESS ==> reconnect to " + sAdress);
+               sAddress = new_Address;      
+               SCD_Log("NEW ADDRESS ==> reconnect to " + sAddress);
             }
             else
             {
-               sAdress = sServerIP;       
-               SCD_Log("RECONNECT ==> reconnect to " + sAdress);
+               sAddress = sServerIP;       
+               SCD_Log("RECONNECT ==> reconnect to " + sAddress);
             }
 
             // The reconnect repeats whichever login type was used last, with the credentials
             // stored by the public login methods.
-            if (scramledLogin)
+            if (scrambledLogin)
             {
                 got_newAddress = false;
-                SCD_Log("SCD_IPT_Scrambled_LogIn:Server-IP:" + sAdress + "Port:" + iServerPort + "User:" + sDeviceName + "Pass:***" + "ID:" + DevId);
+                SCD_Log("SCD_IPT_Scrambled_LogIn:Server-IP:" + sAddress + "Port:" + iServerPort + "User:" + sDeviceName + "Pass:***" + "ID:" + DevId);
                 IPTOptionsObj.useScrambledLogin = true;
                 // SCD_LogIn refuses to run while opt.bLogInStatus is still true. The reconnect
                 // therefore relies on the close handler having cleared that flag after the
                 // maintenance close.
-                SCD_LogIn(sAdress, iServerPort, sDeviceName, sPassword, DevId);
+                SCD_LogIn(sAddress, iServerPort, sDeviceName, sPassword, DevId);
             }
             else
             {
                 got_newAddress = false;
-                SCD_Log("SCD_IPT_Public_LogIn:Server-IP:" + sAdress + "Port:" + iServerPort + "User:" + sDeviceName + "Pass:***" + "ID:" + DevId);
+                SCD_Log("SCD_IPT_Public_LogIn:Server-IP:" + sAddress + "Port:" + iServerPort + "User:" + sDeviceName + "Pass:***" + "ID:" + DevId);
                 IPTOptionsObj.useScrambledLogin = false;
-                SCD_LogIn(sAdress, iServerPort, sDeviceName, sPassword, DevId);
+                SCD_LogIn(sAddress, iServerPort, sDeviceName, sPassword, DevId);
             }
         }
 
@@ -292,13 +292,13 @@ namespace SimSClient
 
             if (newAddress != "")
             {
-                // An empty newAddress does not set the flag, but new_Adress is still overwritten.
+                // An empty newAddress does not set the flag, but new_Address is still overwritten.
                 // The reconnect then falls back to the stored server IP, because it also checks
                 // for an empty string.
                 got_newAddress = true;
             }
 
-            new_Adress = newAddress;
+            new_Address = newAddress;
 
             // idleTime is in minutes. For example, 3 gives 3 * 60000 = 180000 ms before the
             // reconnect timer fires. An idleTime of 0 or less is rejected by System.Timers.Timer
@@ -360,9 +360,9 @@ namespace SimSClient
 
             // Each byte becomes one char with the same code, so the text shown for binary data is
             // one char per byte, with no decoding.
-            for (int L = 0; L < count; L++)
+            for (int i = 0; i < count; i++)
             {
-                str = str + (char)(buff[L]);
+                str = str + (char)(buff[i]);
             }
 
             SCD_ReceiveDataWrite(str, buff, count, device);
@@ -587,22 +587,19 @@ namespace SimSClient
 
         public bool SCD_IPT_Scrambled_LogIn(string ip_, int port_, string user_, string pwd_, string devid_)
         {
-            bool retVal = false;
-
             sServerIP = ip_;
             iServerPort = port_;
             sDeviceName = user_;
             sPassword = pwd_;
             DevId = devid_;
 
-            scramledLogin = true;
+            scrambledLogin = true;
             got_newAddress = false;
 
             SCD_Log("SCD_IPT_Scrambled_LogIn:Server-IP:" + ip_ + "Port:" + port_ + "User:" + user_ + "Pass:***" + "ID:" + devid_);
             
             IPTOptionsObj.useScrambledLogin = true;
-            retVal = SCD_LogIn(ip_, port_, user_, pwd_, devid_);
-            return (retVal);
+            return SCD_LogIn(ip_, port_, user_, pwd_, devid_);
         }
 
         public bool SCD_SendFile(string sPathToFileToSend)
@@ -621,8 +618,7 @@ namespace SimSClient
                 if (File.Exists(sPathToFileToSend))
                 {
                     SCD_Log("File:" + sPathToFileToSend + ":Exist");
-                    FileInfo file = null;
-                    file = new FileInfo(sPathToFileToSend);
+                    FileInfo file = new FileInfo(sPathToFileToSend);
                     SCD_Log("File Length:" + file.Length);
 
                     byte[] bytes = File.ReadAllBytes(sPathToFileToSend);
@@ -646,8 +642,8 @@ namespace SimSClient
             return (retVal);
         }
 
-        public bool SCD_IPT_PushDataTransferReq(byte[] baPushData, int iLen, string iChannelNumber, string iSourceID, string iStatus,
-            string iBlockNumber, string sPathToFileToSend)
+        public bool SCD_IPT_PushDataTransferReq(byte[] baPushData, int iLen, string sChannelNumber, string sSourceID, string sStatus,
+            string sBlockNumber, string sPathToFileToSend)
         {
 
             bool retVal = false;
@@ -669,10 +665,10 @@ namespace SimSClient
                         pushdata newEntry = new pushdata();
                         newEntry.MyByteArray = baPushData;
                         newEntry.TextLength = iLen;
-                        newEntry.ChannelNumberText = iChannelNumber;
-                        newEntry.SourceIDText = iSourceID;
-                        newEntry.StatusText = iStatus;
-                        newEntry.BlockNumberText = iBlockNumber;
+                        newEntry.ChannelNumberText = sChannelNumber;
+                        newEntry.SourceIDText = sSourceID;
+                        newEntry.StatusText = sStatus;
+                        newEntry.BlockNumberText = sBlockNumber;
                         PushDataQueue.Enqueue(newEntry);
                         SCD_Log("WINDOW>0 --> Pushdata Queued");
                         retVal = true;
@@ -681,21 +677,21 @@ namespace SimSClient
                     {
                         uiSeqNo = device_ref.getNextSeqNo();
 
-                        SCD_Log("SCD_IPT_PushDataTransferReq:Len:" + iLen + "SourceID:" + iSourceID + "Status:" + iStatus +
-                            "BlockNumber:" + iBlockNumber + "SeqNum:" + uiSeqNo);
+                        SCD_Log("SCD_IPT_PushDataTransferReq:Len:" + iLen + "SourceID:" + sSourceID + "Status:" + sStatus +
+                            "BlockNumber:" + sBlockNumber + "SeqNum:" + uiSeqNo);
 
                         msg = new TscDeviceMsg_IptPushDataTransferRequest(uiSeqNo);
                         msg.ArraySize.val = iLen;
                         // Convert.ToInt32 and Convert.ToByte throw on non-numeric text, and ToByte
                         // also throws on values outside 0..255. The sequence number has already
                         // been drawn by then, but the window is not yet raised.
-                        int i32ChannelNumber = Convert.ToInt32(iChannelNumber);
+                        int i32ChannelNumber = Convert.ToInt32(sChannelNumber);
                         msg.channelNumber.val = i32ChannelNumber;
-                        int i32SourceID = Convert.ToInt32(iSourceID);
+                        int i32SourceID = Convert.ToInt32(sSourceID);
                         msg.dataSourceId.val = i32SourceID;
-                        byte i8Status = Convert.ToByte(iStatus);
+                        byte i8Status = Convert.ToByte(sStatus);
                         msg.status.val = i8Status;
-                        byte i8BlockNumber = Convert.ToByte(iBlockNumber);
+                        byte i8BlockNumber = Convert.ToByte(sBlockNumber);
                         msg.blockNumber.val = i8BlockNumber;
                         msg.dataBlock = baPushData;
                         // The window is raised before sending, so that a response handled on
@@ -725,8 +721,7 @@ namespace SimSClient
                     {
                         SCD_Log("File:" + sPathToFileToSend + ":Exist");
 
-                        FileInfo file = null;
-                        file = new FileInfo(sPathToFileToSend);
+                        FileInfo file = new FileInfo(sPathToFileToSend);
                         SCD_Log("File Length:" + file.Length);
 
                         // A file push must fit in one packet of the size the server gave in the
@@ -754,17 +749,17 @@ namespace SimSClient
 
                         sr.Close();
 
-                        SCD_Log("PushDataTransferReq:Len:" + file.Length + "SourceID:" + iSourceID + "Status:" + iStatus +
-                                "BlockNumber:" + iBlockNumber + "SeqNum:" + uiSeqNo);
+                        SCD_Log("PushDataTransferReq:Len:" + file.Length + "SourceID:" + sSourceID + "Status:" + sStatus +
+                                "BlockNumber:" + sBlockNumber + "SeqNum:" + uiSeqNo);
                         msg = new TscDeviceMsg_IptPushDataTransferRequest(uiSeqNo);
                         msg.ArraySize.val = (int)file.Length;
-                        int i32ChannelNumber = Convert.ToInt32(iChannelNumber);
+                        int i32ChannelNumber = Convert.ToInt32(sChannelNumber);
                         msg.channelNumber.val = i32ChannelNumber;
-                        int i32SourceID = Convert.ToInt32(iSourceID);
+                        int i32SourceID = Convert.ToInt32(sSourceID);
                         msg.dataSourceId.val = i32SourceID;
-                        byte i8Status = Convert.ToByte(iStatus);
+                        byte i8Status = Convert.ToByte(sStatus);
                         msg.status.val = i8Status;
-                        byte i8BlockNumber = Convert.ToByte(iBlockNumber);
+                        byte i8BlockNumber = Convert.ToByte(sBlockNumber);
                         msg.blockNumber.val = i8BlockNumber;
                         msg.dataBlock = bytes;
                         device_ref.SendMsg(msg);
@@ -787,22 +782,19 @@ namespace SimSClient
         public bool SCD_IPT_Public_LogIn(string ip_, int port_, string user_, string pwd_, string devid_)
         {
 
-            bool retVal = false;
-
             sServerIP = ip_;
             iServerPort = port_;
             sDeviceName = user_;
             sPassword = pwd_;
             DevId = devid_;
 
-            scramledLogin = false;
+            scrambledLogin = false;
             got_newAddress = false;
 
             SCD_Log("SCD_IPT_Public_LogIn:Server-IP:" + ip_ + "Port:" + port_ + "User:" + user_ + "Pass:***" + "ID:" + devid_);
             
             IPTOptionsObj.useScrambledLogin = false;
-            retVal = SCD_LogIn(ip_, port_, user_, pwd_, devid_);
-            return (retVal);
+            return SCD_LogIn(ip_, port_, user_, pwd_, devid_);
         }
 
         public bool SCD_IPT_PushChannelOpenRequest(string TargetName, string Account, string Number, string Version, string DevID,
@@ -1299,13 +1291,12 @@ namespace SimSClient
             {
                 SCD_Log("LogIn:Successful:WDT:" + watchdogTime);
                 // The login response gives the watchdog time in minutes, and the timer wants
-                // milliseconds. The constant equals 1000, so it works as the
-                // milliseconds-per-second factor: a watchdogTime of 5 gives 5 * 60 * 1000 = 300000
+                // milliseconds: a watchdogTime of 5 gives 5 * 60 * 1000 = 300000
                 // ms. A watchdogTime of 0 starts no watchdog, and one beyond the timer's range
                 // keeps the longest interval it takes.
                 if (watchdogTime > 0)
                 {
-                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * IPT_PUSH_PACKET_SIZE, int.MaxValue);
+                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * 1000, int.MaxValue);
 
                     WDT_IPT_SendTimerObj.Start();
                 }
@@ -1329,11 +1320,11 @@ namespace SimSClient
                 opt.bConnectStatus = false;
 
                     got_newAddress = true;
-                    new_Adress = newAddress;
+                    new_Address = newAddress;
 
                     if (IPTLogedIn != null)
                     {
-                        IPTLogedIn(false, true, new_Adress, device);
+                        IPTLogedIn(false, true, new_Address, device);
                     }
             }
             else
@@ -1366,7 +1357,7 @@ namespace SimSClient
                 // gives 2 * 60 * 1000 = 120000 ms between watchdog messages.
                 if (watchdogTime > 0)
                 {
-                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * IPT_PUSH_PACKET_SIZE, int.MaxValue);
+                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * 1000, int.MaxValue);
 
                     WDT_IPT_SendTimerObj.Start();
                 }
@@ -1387,11 +1378,11 @@ namespace SimSClient
                 opt.bConnectStatus = false;
 
                 got_newAddress = true;
-                new_Adress = newAddress;
+                new_Address = newAddress;
 
                 if (IPTLogedIn != null)
                 {
-                    IPTLogedIn(false, true, new_Adress, device);
+                    IPTLogedIn(false, true, new_Address, device);
                 }
             }
             else
@@ -1624,12 +1615,11 @@ namespace SimSClient
             // keeps a single block in flight.
             if (PushDataQueue.Count > 0 && PushWindow == 0)
             {
-                pushdata QueEntry = new pushdata();
-                QueEntry = PushDataQueue.Dequeue();
+                pushdata queueEntry = PushDataQueue.Dequeue();
 
                 SCD_Log("PDQ:send push data from queue");
-                SCD_IPT_PushDataTransferReq(QueEntry.MyByteArray, QueEntry.TextLength, QueEntry.ChannelNumberText, QueEntry.SourceIDText,
-                    QueEntry.StatusText, QueEntry.BlockNumberText, null);
+                SCD_IPT_PushDataTransferReq(queueEntry.MyByteArray, queueEntry.TextLength, queueEntry.ChannelNumberText, queueEntry.SourceIDText,
+                    queueEntry.StatusText, queueEntry.BlockNumberText, null);
             }
         }
 
@@ -1729,10 +1719,10 @@ namespace SimSClient
 
             SCD_Log("Found Entrys in Push Target Name List: Count:" + msg.nameList.TargetList.Count);
 
-            foreach (PushTargetNameListEntry QueEntry in msg.nameList.TargetList)
+            foreach (PushTargetNameListEntry targetEntry in msg.nameList.TargetList)
             {
-                SCD_Log(":TargetName:" + QueEntry.targetName + ":Account:" + QueEntry.account + ":Version:" +
-                    QueEntry.version + ":Number:" + QueEntry.number + ":DeviceId:" + QueEntry.deviceId + ":TransferStatus:" + QueEntry.transferStatus);
+                SCD_Log(":TargetName:" + targetEntry.targetName + ":Account:" + targetEntry.account + ":Version:" +
+                    targetEntry.version + ":Number:" + targetEntry.number + ":DeviceId:" + targetEntry.deviceId + ":TransferStatus:" + targetEntry.transferStatus);
             }
 
         }
