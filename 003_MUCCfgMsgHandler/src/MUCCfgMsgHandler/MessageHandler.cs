@@ -236,20 +236,20 @@ namespace MUCCfgMsgHandler
         {
             if (!IPTClientDevObjs.ContainsKey(iptMasterName))
             {
-                SimSClientDevIPT SimSClientDev = new SimSClientDevIPT();
-                IPTClientDevObjs.Add(iptMasterName, SimSClientDev);
-                SimSClientDev.LogIPT += new SimSClientDevIPT.LogDelegate(this.IPTLogWrite);
-                SimSClientDev.ReceiveDataWrite += new SimSClientDevIPT.ReceiveDataWriteDelegate(this.IPTReceiveDataWrite);
-                SimSClientDev.IPTLogedIn += new SimSClientDevIPT.IPTLogedInDelegate(this.OnIptLogeIn);
-                SimSClientDev.IPTClosed += new SimSClientDevIPT.IPTDevClosedDelegate(this.OnIptClosed);
-                SimSClientDev.IPTClientOpenResponse += new SimSClientDevIPT.IPTClientOpenResponseDelegate(this.OnIPTClientOpenResponse);
-                SimSClientDev.IPTClientCloseRequest += new SimSClientDevIPT.IPTClientCloseRequestDelegate(this.OnIPTClientCloseRequest);
-                SimSClientDev.IPTClientCloseResponse += new SimSClientDevIPT.IPTClientCloseResponseDelegate(this.OnIPTClientCloseResponse);
-				SimSClientDev.IPTPushTargetRegisterResponse += new SimSClientDevIPT.IPTOnPushTargetRegisterResponseDelegate(this.OnIPTPushTargetRegisterResponse);
-				SimSClientDev.IPTPushTargetDeregisterResponse += new SimSClientDevIPT.IPTOnPushTargetDeregisterResponseDelegate(this.OnIPTPushTargetDeregisterResponse);
-				SimSClientDev.SetPushData += new SimSClientDevIPT.SetPushDataDelegate(this.OnPushDataReceived);
-				SimSClientDev.IPTPushChannelOpenResponse += new SimSClientDevIPT.IPTPushChannelOpenResponseDelegate(this.OnPushChannelOpenResponse);
-				SimSClientDev.IPTPushChannelCloseResponse += new SimSClientDevIPT.IPTPushChannelCloseResponseDelegate(this.OnPushChannelCloseResponse);
+                SimSClientDevIPT iptDev = new SimSClientDevIPT();
+                IPTClientDevObjs.Add(iptMasterName, iptDev);
+                iptDev.LogIPT += new SimSClientDevIPT.LogDelegate(this.IPTLogWrite);
+                iptDev.ReceiveDataWrite += new SimSClientDevIPT.ReceiveDataWriteDelegate(this.IPTReceiveDataWrite);
+                iptDev.IPTLogedIn += new SimSClientDevIPT.IPTLogedInDelegate(this.OnIptLoggedIn);
+                iptDev.IPTClosed += new SimSClientDevIPT.IPTDevClosedDelegate(this.OnIptClosed);
+                iptDev.IPTClientOpenResponse += new SimSClientDevIPT.IPTClientOpenResponseDelegate(this.OnIPTClientOpenResponse);
+                iptDev.IPTClientCloseRequest += new SimSClientDevIPT.IPTClientCloseRequestDelegate(this.OnIPTClientCloseRequest);
+                iptDev.IPTClientCloseResponse += new SimSClientDevIPT.IPTClientCloseResponseDelegate(this.OnIPTClientCloseResponse);
+				iptDev.IPTPushTargetRegisterResponse += new SimSClientDevIPT.IPTOnPushTargetRegisterResponseDelegate(this.OnIPTPushTargetRegisterResponse);
+				iptDev.IPTPushTargetDeregisterResponse += new SimSClientDevIPT.IPTOnPushTargetDeregisterResponseDelegate(this.OnIPTPushTargetDeregisterResponse);
+				iptDev.SetPushData += new SimSClientDevIPT.SetPushDataDelegate(this.OnPushDataReceived);
+				iptDev.IPTPushChannelOpenResponse += new SimSClientDevIPT.IPTPushChannelOpenResponseDelegate(this.OnPushChannelOpenResponse);
+				iptDev.IPTPushChannelCloseResponse += new SimSClientDevIPT.IPTPushChannelCloseResponseDelegate(this.OnPushChannelCloseResponse);
 
 				CommonInterface.OnIPTPushChannelOpenRequest -= new CommonInterface.IPTPushChannelOpenRequestDelegate(this.PushChannelOpenRequest);
 				CommonInterface.OnIPTPushChannelCloseRequest -= new CommonInterface.IPTPushChannelCloseRequestDelegate(this.PushChannelCloseRequest);
@@ -257,7 +257,7 @@ namespace MUCCfgMsgHandler
 				CommonInterface.OnIPTPushChannelOpenRequest += new CommonInterface.IPTPushChannelOpenRequestDelegate(this.PushChannelOpenRequest);
 				CommonInterface.OnIPTPushChannelCloseRequest += new CommonInterface.IPTPushChannelCloseRequestDelegate(this.PushChannelCloseRequest);
 
-				SimSClientDev.IPTPushChannelDevCloseRequest += new SimSClientDevIPT.IPTPushChannelDevCloseRequestDelegate(this.OnPushChannelDevCloseRequest);
+				iptDev.IPTPushChannelDevCloseRequest += new SimSClientDevIPT.IPTPushChannelDevCloseRequestDelegate(this.OnPushChannelDevCloseRequest);
 				CommonInterface.OnIPTPushData += new CommonInterface.IPTOnPushDataDelegate(this.PushDataTransferReq);
             }
         }
@@ -267,26 +267,26 @@ namespace MUCCfgMsgHandler
         /// </summary>
         private void deregisterDevIPT(String iptMasterName)
         {
-            SimSClientDevIPT SimSClientDev;
-            if (IPTClientDevObjs.TryGetValue(iptMasterName, out SimSClientDev))
+            SimSClientDevIPT iptDev;
+            if (IPTClientDevObjs.TryGetValue(iptMasterName, out iptDev))
             {
-                SimSClientDev.LogIPT -= new SimSClientDevIPT.LogDelegate(this.IPTLogWrite);
-                SimSClientDev.ReceiveDataWrite -= new SimSClientDevIPT.ReceiveDataWriteDelegate(this.IPTReceiveDataWrite);
-                SimSClientDev.IPTLogedIn -= new SimSClientDevIPT.IPTLogedInDelegate(this.OnIptLogeIn);
-                SimSClientDev.IPTClosed -= new SimSClientDevIPT.IPTDevClosedDelegate(this.OnIptClosed);
-                SimSClientDev.IPTClientOpenResponse -= new SimSClientDevIPT.IPTClientOpenResponseDelegate(this.OnIPTClientOpenResponse);
-                SimSClientDev.IPTClientCloseRequest -= new SimSClientDevIPT.IPTClientCloseRequestDelegate(this.OnIPTClientCloseRequest);
-                SimSClientDev.IPTClientCloseResponse -= new SimSClientDevIPT.IPTClientCloseResponseDelegate(this.OnIPTClientCloseResponse);
-				SimSClientDev.IPTPushTargetRegisterResponse -= new SimSClientDevIPT.IPTOnPushTargetRegisterResponseDelegate(this.OnIPTPushTargetRegisterResponse);
-				SimSClientDev.IPTPushTargetDeregisterResponse -= new SimSClientDevIPT.IPTOnPushTargetDeregisterResponseDelegate(this.OnIPTPushTargetDeregisterResponse);
-				SimSClientDev.SetPushData -= new SimSClientDevIPT.SetPushDataDelegate(this.OnPushDataReceived);
-				SimSClientDev.IPTPushChannelOpenResponse -= new SimSClientDevIPT.IPTPushChannelOpenResponseDelegate(this.OnPushChannelOpenResponse);
-				SimSClientDev.IPTPushChannelCloseResponse -= new SimSClientDevIPT.IPTPushChannelCloseResponseDelegate(this.OnPushChannelCloseResponse);
+                iptDev.LogIPT -= new SimSClientDevIPT.LogDelegate(this.IPTLogWrite);
+                iptDev.ReceiveDataWrite -= new SimSClientDevIPT.ReceiveDataWriteDelegate(this.IPTReceiveDataWrite);
+                iptDev.IPTLogedIn -= new SimSClientDevIPT.IPTLogedInDelegate(this.OnIptLoggedIn);
+                iptDev.IPTClosed -= new SimSClientDevIPT.IPTDevClosedDelegate(this.OnIptClosed);
+                iptDev.IPTClientOpenResponse -= new SimSClientDevIPT.IPTClientOpenResponseDelegate(this.OnIPTClientOpenResponse);
+                iptDev.IPTClientCloseRequest -= new SimSClientDevIPT.IPTClientCloseRequestDelegate(this.OnIPTClientCloseRequest);
+                iptDev.IPTClientCloseResponse -= new SimSClientDevIPT.IPTClientCloseResponseDelegate(this.OnIPTClientCloseResponse);
+				iptDev.IPTPushTargetRegisterResponse -= new SimSClientDevIPT.IPTOnPushTargetRegisterResponseDelegate(this.OnIPTPushTargetRegisterResponse);
+				iptDev.IPTPushTargetDeregisterResponse -= new SimSClientDevIPT.IPTOnPushTargetDeregisterResponseDelegate(this.OnIPTPushTargetDeregisterResponse);
+				iptDev.SetPushData -= new SimSClientDevIPT.SetPushDataDelegate(this.OnPushDataReceived);
+				iptDev.IPTPushChannelOpenResponse -= new SimSClientDevIPT.IPTPushChannelOpenResponseDelegate(this.OnPushChannelOpenResponse);
+				iptDev.IPTPushChannelCloseResponse -= new SimSClientDevIPT.IPTPushChannelCloseResponseDelegate(this.OnPushChannelCloseResponse);
 
         		CommonInterface.OnIPTPushChannelOpenRequest -= new CommonInterface.IPTPushChannelOpenRequestDelegate(this.PushChannelOpenRequest);
 				CommonInterface.OnIPTPushChannelCloseRequest -= new CommonInterface.IPTPushChannelCloseRequestDelegate(this.PushChannelCloseRequest);
 
-				SimSClientDev.IPTPushChannelDevCloseRequest -= new SimSClientDevIPT.IPTPushChannelDevCloseRequestDelegate(this.OnPushChannelDevCloseRequest);
+				iptDev.IPTPushChannelDevCloseRequest -= new SimSClientDevIPT.IPTPushChannelDevCloseRequestDelegate(this.OnPushChannelDevCloseRequest);
 				CommonInterface.OnIPTPushData -= new CommonInterface.IPTOnPushDataDelegate(this.PushDataTransferReq);
             }
         }
@@ -295,22 +295,22 @@ namespace MUCCfgMsgHandler
         {
             if (!LANClientDevObjs.ContainsKey(serverIP))
             {
-                Lan Lan = new Lan();
-                LANClientDevObjs.Add(serverIP, Lan);
-                Lan.LANConnected += new Lan.LANConnectDelegate(this.OnLanConnected);
-                Lan.LANDisconnected += new Lan.LANDisconnectedDelegate(this.OnLanClosed);
-                Lan.LANDataReceived += new Lan.LANDataReceivedDelegate(this.OnLANClient_LANDataReceived);
+                Lan lan = new Lan();
+                LANClientDevObjs.Add(serverIP, lan);
+                lan.LANConnected += new Lan.LANConnectDelegate(this.OnLanConnected);
+                lan.LANDisconnected += new Lan.LANDisconnectedDelegate(this.OnLanClosed);
+                lan.LANDataReceived += new Lan.LANDataReceivedDelegate(this.OnLANClient_LANDataReceived);
             }
         }
 
         private void deregisterDevLAN(String lanServerIP)
         {
-            Lan Lan;
-            if (LANClientDevObjs.TryGetValue(lanServerIP, out Lan))
+            Lan lan;
+            if (LANClientDevObjs.TryGetValue(lanServerIP, out lan))
             {
-                Lan.LANConnected -= new Lan.LANConnectDelegate(this.OnLanConnected);
-                Lan.LANDisconnected -= new Lan.LANDisconnectedDelegate(this.OnLanClosed);
-                Lan.LANDataReceived -= new Lan.LANDataReceivedDelegate(this.OnLANClient_LANDataReceived);
+                lan.LANConnected -= new Lan.LANConnectDelegate(this.OnLanConnected);
+                lan.LANDisconnected -= new Lan.LANDisconnectedDelegate(this.OnLanClosed);
+                lan.LANDataReceived -= new Lan.LANDataReceivedDelegate(this.OnLANClient_LANDataReceived);
             }
         }
 
@@ -462,9 +462,9 @@ namespace MUCCfgMsgHandler
                     case eCommandID.Cmd_Connect_LAN:
                         {
                             String sServerIP = msg.IP;
-                            int sServerPort = msg.Port;
+                            int iServerPort = msg.Port;
                             bool useSSL = msg.bData;
-                            LAN_Connect(sServerIP, sServerPort, useSSL);
+                            LAN_Connect(sServerIP, iServerPort, useSSL);
                             break;
                         }
                     case eCommandID.Cmd_Connect_MODEM:
@@ -596,8 +596,8 @@ namespace MUCCfgMsgHandler
             this.iProtocolUsages = iProtocolUsages;
             this.iLogInUsage = iLogInUsage;
             bool login;
-            SimSClientDevIPT SimSClientDev;
-            if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+            SimSClientDevIPT iptDev;
+            if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
             {
 
                 switch (iProtocolUsages)
@@ -617,7 +617,7 @@ namespace MUCCfgMsgHandler
                         {
                             case iProtocolUsage.IPT_Public:
 
-                                login = SimSClientDev.SCD_IPT_Public_LogIn(sServerIP, iServerPort, sDeviceName, sPassword, DEVICEID);
+                                login = iptDev.SCD_IPT_Public_LogIn(sServerIP, iServerPort, sDeviceName, sPassword, DEVICEID);
 								if (login != true)
 								{
 									return;
@@ -626,7 +626,7 @@ namespace MUCCfgMsgHandler
 
                             case iProtocolUsage.IPT_Scrambled:
 
-                                login = SimSClientDev.SCD_IPT_Scrambled_LogIn(sServerIP, iServerPort, sDeviceName, sPassword, DEVICEID);
+                                login = iptDev.SCD_IPT_Scrambled_LogIn(sServerIP, iServerPort, sDeviceName, sPassword, DEVICEID);
 								if (login != true)
 								{
 									return;
@@ -642,7 +642,7 @@ namespace MUCCfgMsgHandler
 		/// The flag is updated before any event fires, so handlers that query Is_IPTMasterConnected
 		/// see the new state.
 		/// </summary>
-		private void OnIptLogeIn(bool success, bool newAddress, String newAddressString, TSC3.TscDevice device) {
+		private void OnIptLoggedIn(bool success, bool newAddress, String newAddressString, TSC3.TscDevice device) {
 			if (success)
 			{
 				masterConnected = true;
@@ -705,8 +705,8 @@ namespace MUCCfgMsgHandler
 		{
             bool ok = false;
 
-            SimSClientDevIPT SimSClientDev;
-            if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+            SimSClientDevIPT iptDev;
+            if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
             {
                 switch (iProtocolUsages)
                 {
@@ -718,7 +718,7 @@ namespace MUCCfgMsgHandler
 						}
                         break;
                     case iProtocolUsage.IP_Cmd_SSL:
-                        ok = SimSClientDev.SCD_IPT_LogOutAndClose();
+                        ok = iptDev.SCD_IPT_LogOutAndClose();
 
 						if (!ok)
 						{
@@ -734,12 +734,12 @@ namespace MUCCfgMsgHandler
 		public void IPTSendData(String sDeviceName, Object data, int delay)
 		{
             CommonInterface.DataSendNotify();
-            SimSClientDevIPT SimSClientDev;
+            SimSClientDevIPT iptDev;
             Object nextChunk = data;
             Object dataRest = null;
             try
             {
-                if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+                if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
                 {
                     try
                     {
@@ -781,16 +781,16 @@ namespace MUCCfgMsgHandler
                                         {
                                             buff[i] = (byte)((String)nextChunk)[i];
                                         }
-                                        SimSClientDev.SendDataByInterMsgDelay(buff, buff.Length, delay);
+                                        iptDev.SendDataByInterMsgDelay(buff, buff.Length, delay);
                                     }
                                     else if (nextChunk is byte[])
                                     {
                                         byte[] buff = (byte[])nextChunk;
-                                        SimSClientDev.SendDataByInterMsgDelay(buff, buff.Length, delay);
+                                        iptDev.SendDataByInterMsgDelay(buff, buff.Length, delay);
                                     }
                                     else if (data is ArrayList)
                                     {
-                                        SimSClientDev.SendDataByInterMsgDelay((ArrayList)data, delay);
+                                        iptDev.SendDataByInterMsgDelay((ArrayList)data, delay);
                                     }
                                     break;
                             }
@@ -812,8 +812,8 @@ namespace MUCCfgMsgHandler
 
 		public void IPTConnectToClient(String sDeviceName, String clientName, String sNumberToCall)
 		{
-            SimSClientDevIPT SimSClientDev;
-            if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+            SimSClientDevIPT iptDev;
+            if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
             {
 
                 switch (iProtocolUsages)
@@ -827,7 +827,7 @@ namespace MUCCfgMsgHandler
                         break;
 
                     case iProtocolUsage.IP_Cmd_SSL:
-                        ok = SimSClientDev.SCD_ConnectRequest(clientName, sNumberToCall);
+                        ok = iptDev.SCD_ConnectRequest(clientName, sNumberToCall);
                         break;
                 }
             }
@@ -835,8 +835,8 @@ namespace MUCCfgMsgHandler
 
 		public void IPTDisconnectFromClient(String sDeviceName)
 		{
-            SimSClientDevIPT SimSClientDev;
-            if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+            SimSClientDevIPT iptDev;
+            if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
             {
 
                 switch (iProtocolUsages)
@@ -850,7 +850,7 @@ namespace MUCCfgMsgHandler
                         break;
 
                     case iProtocolUsage.IP_Cmd_SSL:
-                        ok = SimSClientDev.SCD_DisconnectRequest();
+                        ok = iptDev.SCD_DisconnectRequest();
                         break;
                 }
             }
@@ -950,9 +950,8 @@ namespace MUCCfgMsgHandler
 
 		private void IPT_PushTargetRegisterRequest(String sDeviceName, String sPushTargetName)
 		{
-            bool ok = false;
-            SimSClientDevIPT SimSClientDev;
-            if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+            SimSClientDevIPT iptDev;
+            if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
             {
                 switch (iProtocolUsages)
                 {
@@ -962,7 +961,7 @@ namespace MUCCfgMsgHandler
                     case iProtocolUsage.IP_Cmd_SSL:
                         // Registration is only possible over SSL. The plain-text branch returns
                         // without a request and without a response.
-                        ok = SimSClientDev.SCD_IPT_PushTargetRegisterRequest(sPushTargetName, "1", "65500");
+                        iptDev.SCD_IPT_PushTargetRegisterRequest(sPushTargetName, "1", "65500");
                         break;
                 }
             }
@@ -990,9 +989,8 @@ namespace MUCCfgMsgHandler
 
 		private void IPT_PushTargetDeRegisterRequest(String sDeviceName, String sPushTargetName)
 		{
-            bool ok = false;
-            SimSClientDevIPT SimSClientDev;
-            if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+            SimSClientDevIPT iptDev;
+            if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
             {
                 switch (iProtocolUsages)
                 {
@@ -1000,7 +998,7 @@ namespace MUCCfgMsgHandler
                         return;
 
                     case iProtocolUsage.IP_Cmd_SSL:
-                        ok = SimSClientDev.SCD_IPT_PushTargetDeRegisterRequest(sPushTargetName);
+                        iptDev.SCD_IPT_PushTargetDeRegisterRequest(sPushTargetName);
                         break;
                 }
             }
@@ -1035,9 +1033,8 @@ namespace MUCCfgMsgHandler
 
 		public void PushChannelOpenRequest(String sDeviceName, String sPushTargetName)
 		{
-            bool ok = false;
-            SimSClientDevIPT SimSClientDev;
-            if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+            SimSClientDevIPT iptDev;
+            if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
             {
                 switch (iProtocolUsages)
                 {
@@ -1047,7 +1044,7 @@ namespace MUCCfgMsgHandler
                     case iProtocolUsage.IP_Cmd_SSL:
                         int status = 0;
                         // DEVICEID is sent as the device identity, the same value used at login.
-                        ok = SimSClientDev.SCD_IPT_PushChannelOpenRequest(sPushTargetName, sDeviceName, "1", "1.001", DEVICEID, "30", ref status);
+                        iptDev.SCD_IPT_PushChannelOpenRequest(sPushTargetName, sDeviceName, "1", "1.001", DEVICEID, "30", ref status);
                         break;
                 }
             }
@@ -1072,9 +1069,8 @@ namespace MUCCfgMsgHandler
 
 		public void PushChannelCloseRequest(String sDeviceName)
 		{
-            bool ok = false;
-            SimSClientDevIPT SimSClientDev;
-            if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+            SimSClientDevIPT iptDev;
+            if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
             {
                 switch (iProtocolUsages)
                 {
@@ -1084,8 +1080,8 @@ namespace MUCCfgMsgHandler
                     case iProtocolUsage.IP_Cmd_SSL:
                         // The channel to close is the one the device object currently holds, not a
                         // value passed in.
-                        string channelNumber = SimSClientDev.PushChannelNumber.ToString();
-                        ok = SimSClientDev.SCD_IPT_PushChannelCloseRequest(channelNumber);
+                        string channelNumber = iptDev.PushChannelNumber.ToString();
+                        iptDev.SCD_IPT_PushChannelCloseRequest(channelNumber);
                         break;
                 }
             }
@@ -1137,8 +1133,8 @@ namespace MUCCfgMsgHandler
             Object dataRest = null;
             try
             {
-                SimSClientDevIPT SimSClientDev;
-                if (IPTClientDevObjs.TryGetValue(sDeviceName, out SimSClientDev))
+                SimSClientDevIPT iptDev;
+                if (IPTClientDevObjs.TryGetValue(sDeviceName, out iptDev))
                 {
                     switch (iProtocolUsages)
                     {
@@ -1183,7 +1179,7 @@ namespace MUCCfgMsgHandler
 
                             if (buff != null)
                             {
-                                int packetSize = SimSClientDev.CurrentTargetPaketSize;
+                                int packetSize = iptDev.CurrentTargetPaketSize;
                                 // With a packet size of zero or less, nothing is sent and dataRest
                                 // stays null, so the payload is dropped without notice.
                                 if (packetSize > 0)
@@ -1207,14 +1203,14 @@ namespace MUCCfgMsgHandler
                                     if (buff != null)
                                     {
                                         int length = actual.Length;
-                                        String channelNumber = SimSClientDev.PushChannelNumber.ToString();
+                                        String channelNumber = iptDev.PushChannelNumber.ToString();
                                         // The source field carries the channel number, the same
                                         // value as channelNumber.
-                                        String source = SimSClientDev.PushChannelNumber.ToString();
+                                        String source = iptDev.PushChannelNumber.ToString();
                                         String ackRequest = "1";
                                         String block = blockNumber.ToString();
                                         String sequence = null;
-                                        SimSClientDev.SendPushDataByInterMsgDelay(actual, length, channelNumber, source, ackRequest, block, sequence, delay);
+                                        iptDev.SendPushDataByInterMsgDelay(actual, length, channelNumber, source, ackRequest, block, sequence, delay);
                                     }
                                 }
                             }
@@ -1245,24 +1241,22 @@ namespace MUCCfgMsgHandler
             this.deregisterDevLAN(sServerIP);
             LANClientDevObjs.Remove(sServerIP);
             this.registerDevLAN(sServerIP, useSSL);
-            Lan Lan;
-            if (LANClientDevObjs.TryGetValue(sServerIP, out Lan))
+            Lan lan;
+            if (LANClientDevObjs.TryGetValue(sServerIP, out lan))
             {
-                if (!Lan.Connected)
+                if (!lan.Connected)
             	{
-                    bool ok = false;
-                    ok = Lan.LAN_ConnectToTcpServer(sServerIP, iServerPort, useSSL);
+                    lan.LAN_ConnectToTcpServer(sServerIP, iServerPort, useSSL);
                 }
             }
         }
 
         public void LAN_Disconnect(String sServerIP, int iServerPort)
         {
-            Lan Lan;
-            if (LANClientDevObjs.TryGetValue(sServerIP, out Lan))
+            Lan lan;
+            if (LANClientDevObjs.TryGetValue(sServerIP, out lan))
             {
-                bool ok = false;
-                ok = Lan.LAN_DisconnectFromTcpServer(sServerIP, iServerPort);
+                lan.LAN_DisconnectFromTcpServer(sServerIP, iServerPort);
             }
         }
         
@@ -1316,12 +1310,12 @@ namespace MUCCfgMsgHandler
         public void LANSendData(String serverIP, Object data, int delay)
         {
             CommonInterface.DataSendNotify();
-            Lan Lan;
-            if (LANClientDevObjs.TryGetValue(serverIP, out Lan))
+            Lan lan;
+            if (LANClientDevObjs.TryGetValue(serverIP, out lan))
             {
                 try
                 {
-                    if (Lan.Connected)
+                    if (lan.Connected)
                     {
                         if (data is String)
                         {
@@ -1330,16 +1324,16 @@ namespace MUCCfgMsgHandler
                             {
                                 buff[i] = (byte)((String)data)[i];
                             }
-                            Lan.SendDataByInterMsgDelay(buff, buff.Length, delay);
+                            lan.SendDataByInterMsgDelay(buff, buff.Length, delay);
                         }
                         else if (data is byte[])
                         {
                             byte[] buff = (byte[])data;
-                            Lan.SendDataByInterMsgDelay(buff, buff.Length, delay);
+                            lan.SendDataByInterMsgDelay(buff, buff.Length, delay);
                         }
                         else if (data is ArrayList)
                         {
-                            Lan.SendDataByInterMsgDelay((ArrayList)data, delay);
+                            lan.SendDataByInterMsgDelay((ArrayList)data, delay);
                         }
                     }
                 }
@@ -1371,7 +1365,7 @@ namespace MUCCfgMsgHandler
         
         /// <summary>
         /// The connector is built with the previous comStructure (null on the first call). The new
-        /// settings are built next and assigned at 1255, before the port is opened, so this order
+        /// settings are built next and handed to the connector before the port is opened, so this order
         /// has to stay.
         /// </summary>
         public void MODEM_Connect(String portName, int baudRate, int dataBits, Parity parity, StopBits stopbits, Handshake flowcontrol, String dialNumber)
