@@ -15,8 +15,8 @@ namespace MUCCfgMsgHandler
         private static int myount = 0;
 
         private Thread receiveThread;
-        private ManualResetEvent threadSychA;
-        private ManualResetEvent threadSychB;
+        private ManualResetEvent receiverReady;
+        private ManualResetEvent receiveDone;
         private bool run = false;
         private SocketException receiveError = null;
 
@@ -26,13 +26,13 @@ namespace MUCCfgMsgHandler
         {
 
             receiveThread = new Thread(new ThreadStart(UDP_ReceiveData));
-            threadSychA = new ManualResetEvent(false);
-            threadSychB = new ManualResetEvent(false);
+            receiverReady = new ManualResetEvent(false);
+            receiveDone = new ManualResetEvent(false);
 
             receiveThread.IsBackground = true;
             receiveThread.Start();
-            threadSychA.WaitOne();
-            threadSychA.Reset();
+            receiverReady.WaitOne();
+            receiverReady.Reset();
             // A receive port that is taken fails the construction.
             if (receiveError != null)
             {
@@ -101,7 +101,7 @@ namespace MUCCfgMsgHandler
             catch (SocketException e)
             {
                 receiveError = e;
-                threadSychA.Set();
+                receiverReady.Set();
                 return;
             }
             UDP_receiver.EnableBroadcast = true;
@@ -113,12 +113,12 @@ namespace MUCCfgMsgHandler
             s.udpClient = UDP_receiver;
 
             myount = 0;
-            threadSychA.Set();
+            receiverReady.Set();
             run = true;
 
             while (run)
             {
-                threadSychB.Reset();
+                receiveDone.Reset();
                 try
                 {
                     UDP_receiver.BeginReceive(ReceiveCallback, s);
@@ -126,7 +126,7 @@ namespace MUCCfgMsgHandler
                 catch
                 {
                 }
-                threadSychB.WaitOne();
+                receiveDone.WaitOne();
             }
 
         }
@@ -147,7 +147,7 @@ namespace MUCCfgMsgHandler
             catch
             {
             }
-            threadSychB.Set();
+            receiveDone.Set();
 
         }
 
