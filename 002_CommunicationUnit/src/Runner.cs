@@ -5,7 +5,6 @@ using CommunicationUnit.Answers;
 using CommunicationUnit.Exceptions;
 using CommunicationUnit.Properties;
 using CommunicationUnit.Commands;
-using CommunicationUnit.Serial;
 using System.Xml;
 using System.Runtime.InteropServices;
 using System.Threading;

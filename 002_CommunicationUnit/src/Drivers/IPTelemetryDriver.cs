@@ -7,8 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using CommunicationUnit.Exceptions;
-using CommunicationUnit.Interfaces;
-using MsgHandler;
 
 #endregion
 
