@@ -288,8 +288,8 @@ namespace CommunicationUnit
                 this.abortState = AbortState.Initial;
 
                 bool passVerified = false;
-                DateTime timestamp101End = DateTime.Now;
-                DateTime timestamp101Start = DateTime.Now;
+                DateTime endTime = DateTime.Now;
+                DateTime startTime = DateTime.Now;
                 /*
                  *  Checkin custom commands
                  *  Custom commands must ignore driver open/close....
@@ -298,7 +298,7 @@ namespace CommunicationUnit
                 {
                     // Error and configure commands answer locally with their expected answer and
                     // never open or use the driver.
-                    return new CommunicatorAnswerData( command.ExpectedAnswer, timestamp101End, timestamp101Start );
+                    return new CommunicatorAnswerData( command.ExpectedAnswer, endTime, startTime );
                 }
 
 
@@ -342,7 +342,7 @@ namespace CommunicationUnit
                 this.currentLog.Clear();
 
                 // Connection setup time counts towards the interval returned to the caller.
-                timestamp101Start = DateTime.Now;
+                startTime = DateTime.Now;
 
                 /*
                  * Initializing driver, only if auto-management or connection is dropped
@@ -361,7 +361,7 @@ namespace CommunicationUnit
                             // Forced de-init so a half-open driver is not reused by the next
                             // command.
                             deInitDriver( true );
-                            return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( new Exception( initResult.Message ) ), timestamp101Start, DateTime.Now );
+                            return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( new Exception( initResult.Message ) ), startTime, DateTime.Now );
                         }
 
                         this.driver.ConnectionLost -= driver_ConnectionLost;
@@ -372,7 +372,7 @@ namespace CommunicationUnit
                     catch( Exception e )
                     {
                         deInitDriver( true );
-                        return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( e ), timestamp101Start, DateTime.Now );
+                        return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( e ), startTime, DateTime.Now );
                     }
 
                     // The value 10 is overwritten by TryParse and is not used as a fallback; an
@@ -419,7 +419,7 @@ namespace CommunicationUnit
                         catch( TimeoutException )
                         {
                             deInitDriver( true );
-                            return new CommunicatorAnswerData( new NoRequestAnswerErrorAnswer( this.currentLog ), timestamp101Start, DateTime.Now );
+                            return new CommunicatorAnswerData( new NoRequestAnswerErrorAnswer( this.currentLog ), startTime, DateTime.Now );
                         }
 
                         // Sent whether or not the identification answer matched its format.
@@ -440,14 +440,14 @@ namespace CommunicationUnit
                             // with auto-management off the connection stays open.
                             this.sendReset();
                             deInitDriver();
-                            return new CommunicatorAnswerData( new NoAcknowledgementAnswerErrorAnswer( this.currentLog ), timestamp101Start, DateTime.Now );
+                            return new CommunicatorAnswerData( new NoAcknowledgementAnswerErrorAnswer( this.currentLog ), startTime, DateTime.Now );
                         }
 
                         if( !passVerified )
                         {
                             this.sendReset();
                             deInitDriver();
-                            return new CommunicatorAnswerData( new InvalidAcknowledgeAnswerFromatErrorAnswer( this.currentLog ), timestamp101Start, DateTime.Now );
+                            return new CommunicatorAnswerData( new InvalidAcknowledgeAnswerFromatErrorAnswer( this.currentLog ), startTime, DateTime.Now );
                         }
 
                         try
@@ -460,7 +460,7 @@ namespace CommunicationUnit
                         {
                             this.sendReset();
                             deInitDriver();
-                            return new CommunicatorAnswerData( new NoP1AnswerErrorAnswer( this.currentLog ), timestamp101Start, DateTime.Now );
+                            return new CommunicatorAnswerData( new NoP1AnswerErrorAnswer( this.currentLog ), startTime, DateTime.Now );
                         }
                         try
                         {
@@ -470,13 +470,13 @@ namespace CommunicationUnit
                             {
                                 this.sendReset();
                                 deInitDriver();
-                                return new CommunicatorAnswerData( new InvalidP1AnswerErrorAnswer( this.currentLog ), timestamp101Start, DateTime.Now );
+                                return new CommunicatorAnswerData( new InvalidP1AnswerErrorAnswer( this.currentLog ), startTime, DateTime.Now );
                             }
                         }
                         catch( Exception )
                         {
                             deInitDriver();
-                            return new CommunicatorAnswerData( new InvalidP1AnswerErrorAnswer( this.currentLog ), timestamp101Start, DateTime.Now );
+                            return new CommunicatorAnswerData( new InvalidP1AnswerErrorAnswer( this.currentLog ), startTime, DateTime.Now );
                         }
                                  
                     }
@@ -512,19 +512,19 @@ namespace CommunicationUnit
                         catch( InvalidConfigException exc )
                         {
                             this.sendReset();
-                            return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( exc.FieldName, exc.FieldValue ), timestamp101Start, DateTime.Now );
+                            return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( exc.FieldName, exc.FieldValue ), startTime, DateTime.Now );
                         }
                         catch( CommandAbortedException exc )
                         {
                             this.sendReset();
-                            return new CommunicatorAnswerData( new CommandAbortedErrorAnswer( exc.ReceivedData ), timestamp101Start, DateTime.Now );
+                            return new CommunicatorAnswerData( new CommandAbortedErrorAnswer( exc.ReceivedData ), startTime, DateTime.Now );
                         }
                         catch( TimeoutException )
                         {
                             // On a command timeout the driver is released, so the next command
                             // connects anew.
                             deInitDriver( true );
-                            return new CommunicatorAnswerData( new NoCommandAnswerErrorAnswer(), timestamp101Start, DateTime.Now );
+                            return new CommunicatorAnswerData( new NoCommandAnswerErrorAnswer(), startTime, DateTime.Now );
                         }
                         finally
                         {
@@ -534,14 +534,14 @@ namespace CommunicationUnit
                                 this.driver.ReadInterval = driverIntervalBackup;
                         }
 
-                        timestamp101End = DateTime.Now;
+                        endTime = DateTime.Now;
                        
 
                     }
                     catch( TimeoutException )
                     {
                         this.sendReset();
-                        return new CommunicatorAnswerData( new NoCommandAnswerErrorAnswer(), timestamp101Start, DateTime.Now );
+                        return new CommunicatorAnswerData( new NoCommandAnswerErrorAnswer(), startTime, DateTime.Now );
                     }
                     /*
                     * AutoTransferParameters
@@ -552,7 +552,7 @@ namespace CommunicationUnit
                     if( !bool.TryParse( Properties.Settings.Default.AutoTransferParameters, out autoTransferParameters ) )
                     {
                         this.sendReset();
-                        return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( "AutoTransferParameters", Properties.Settings.Default.AutoTransferParameters ), timestamp101Start, timestamp101End );
+                        return new CommunicatorAnswerData( new InvalidConfigErrorAnswer( "AutoTransferParameters", Properties.Settings.Default.AutoTransferParameters ), startTime, endTime );
                     }
 
                     if( autoTransferParameters )
@@ -568,17 +568,17 @@ namespace CommunicationUnit
                     this.deInitDriver();
                     // The answer is parsed only after the driver is released, from the last part's
                     // reply.
-                    return new CommunicatorAnswerData( new AnswerFactory( completeAnswer, command ).Answer, timestamp101Start, timestamp101End );
+                    return new CommunicatorAnswerData( new AnswerFactory( completeAnswer, command ).Answer, startTime, endTime );
                 }
                 catch( DriverUninitializedException e )
                 {
-                    return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( e ), timestamp101Start, DateTime.Now );
+                    return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( e ), startTime, DateTime.Now );
                 }
                 catch( NullReferenceException)
                 {
                     // Treats a null reference, e.g. a driver cleared while in use, as a lost
                     // connection.
-                    return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( new Exception( "Connection aborted." ) ), timestamp101Start, DateTime.Now );
+                    return new CommunicatorAnswerData( new EstablishConnectionErrorAnswer( new Exception( "Connection aborted." ) ), startTime, DateTime.Now );
                 }
                 
             }

@@ -14,25 +14,23 @@ namespace CommunicationUnit
         private Answer answer;
 
         /// <summary>
-        /// Communication timestamp end.
-        /// </summary>
-        private DateTime timestamp1End;
-
-        /// <summary>
         /// Communication timestamp start.
         /// </summary>
-        private DateTime timestamp2Start;
+        private DateTime startTime;
+
+        /// <summary>
+        /// Communication timestamp end.
+        /// </summary>
+        private DateTime endTime;
 
         /// <summary>
         /// Constructor.
         /// </summary>
-        public CommunicatorAnswerData( Answer answer, DateTime timestamp1End, DateTime timestamp2Start )
+        public CommunicatorAnswerData( Answer answer, DateTime startTime, DateTime endTime )
         {
-            // Send passes the start time first and the end time second, so timestamp1End holds the
-            // start and timestamp2Start the end despite their names.
             this.answer = answer;
-            this.timestamp1End = timestamp1End;
-            this.timestamp2Start = timestamp2Start;
+            this.startTime = startTime;
+            this.endTime = endTime;
         }
 
         /// <summary>
@@ -44,19 +42,19 @@ namespace CommunicationUnit
         }
 
         /// <summary>
-        /// Gets timestamp1 start.
+        /// Gets timestamp start.
         /// </summary>
-        public DateTime Timestamp1End
+        public DateTime StartTime
         {
-            get { return this.timestamp1End; }
+            get { return this.startTime; }
         }
 
         /// <summary>
-        /// Gets timestamp1 finish.
+        /// Gets timestamp finish.
         /// </summary>
-        public DateTime Timestamp2Start
+        public DateTime EndTime
         {
-            get { return this.timestamp2Start; }
+            get { return this.endTime; }
         }
     }
 }
