@@ -38,7 +38,7 @@ namespace CommunicationUnit
             /// <summary>
             /// Lentgh of Acknowledgement Message.
             /// </summary>
-            public const int    ACKNODGEMENT_ANSWER_LENGTH        = 1;
+            public const int    ACKNOWLEDGEMENT_ANSWER_LENGTH     = 1;
 
 
             /// <summary>
@@ -74,7 +74,7 @@ namespace CommunicationUnit
             /// <summary>
             /// Regular expression to validate Acknowledgement Answer
             /// </summary>
-            public static readonly Regex ACKNODGEMENT_ANSWER_FORMAT = new Regex("^\u0006$");
+            public static readonly Regex ACKNOWLEDGEMENT_ANSWER_FORMAT = new Regex("^\u0006$");
 
             
         }
@@ -257,13 +257,13 @@ namespace CommunicationUnit
         /// <summary>
         /// De-initializes driver if auto-management is ON.
         /// </summary>
-        private void deInitDriver( bool forse = false )
+        private void deInitDriver( bool force = false )
         {
             if( this.driver != null )
             {
-                // Without forse, the driver stays open when automatic connection management is
+                // Without force, the driver stays open when automatic connection management is
                 // off; error paths pass true to drop a failed connection anyway.
-                if( this.autoConnectionManagement || forse )
+                if( this.autoConnectionManagement || force )
                 {
                     this.driver.ConnectionLost -= driver_ConnectionLost;
                     this.driver.DeInit();
@@ -615,8 +615,8 @@ namespace CommunicationUnit
                 int bccStart = command.IndexOf( "\u0001" ) + 1;
                 int bccEnd = command.IndexOf( "\u0003" );
 
-                string bccCalculationSourse = command.Substring( bccStart, bccEnd - bccStart + 1 );
-                command = command.Replace( "<BCC>", "" + getBCC( bccCalculationSourse ) );
+                string bccCalculationSource = command.Substring( bccStart, bccEnd - bccStart + 1 );
+                command = command.Replace( "<BCC>", "" + getBCC( bccCalculationSource ) );
             }
 
             // loggedCommand lets the password be logged masked while the real text is sent.
@@ -743,9 +743,9 @@ namespace CommunicationUnit
             }
             else if( command is ReadMeterLoadProfileCommand )
             {
-                int outInt;
+                int entryIndex;
                 // Load profile reading reads up to CR LF instead of a fixed length.
-                identificationAnswer = this.driver.ReceiveUntilContains( new string[] { "\r\n" }, out outInt );
+                identificationAnswer = this.driver.ReceiveUntilContains( new string[] { "\r\n" }, out entryIndex );
             }
             else
             {
@@ -783,7 +783,7 @@ namespace CommunicationUnit
                 string peek = ((IPTelemetryDriver)this.driver).Peek();
                 string[] peekParts = peek.Split( '\u0001' );
                 int len = peekParts[0].Length;
-                passwordRequestAnswer = this.driver.Receive(16 + len);
+                passwordRequestAnswer = this.driver.Receive(Messages.PASSWORD_REQUEST_ANSWER_LENGTH + len);
                 
            }
 
@@ -808,12 +808,12 @@ namespace CommunicationUnit
             this.sendCommand( string.Format( Messages.PASSWORD_SEND_MESSAGE_FORMAT, Properties.Settings.Default.Password  ),
                               string.Format( Messages.PASSWORD_SEND_MESSAGE_FORMAT, "********" ) );
             
-            string acknowledgementAnswer = this.driver.Receive( Messages.ACKNODGEMENT_ANSWER_LENGTH );
+            string acknowledgementAnswer = this.driver.Receive( Messages.ACKNOWLEDGEMENT_ANSWER_LENGTH );
 
             this.log( "SUT -> CU # " + acknowledgementAnswer );
 
             // Exactly one ACK character counts as accepted.
-            return Messages.ACKNODGEMENT_ANSWER_FORMAT.IsMatch( acknowledgementAnswer );
+            return Messages.ACKNOWLEDGEMENT_ANSWER_FORMAT.IsMatch( acknowledgementAnswer );
         }
 
         /// <summary>
