@@ -125,21 +125,21 @@ namespace CommunicationUnit
         /// </summary>
         private static string formatData(List<string> data)
         {
-            string cdata = data.Aggregate((x, y) => x + y);
+            string joinedData = data.Aggregate((x, y) => x + y);
 
             // For 130 characters the parts are 64, 64 and 2; for exactly 128 the last part is
             // empty, giving a third, empty frame.
-            IEnumerable<string> answers = Enumerable.Range(0, cdata.Length / PART_SIZE + 1).Select(i => (i + 1) * PART_SIZE < cdata.Length ? cdata.Substring(i * PART_SIZE, PART_SIZE) : cdata.Substring(i * PART_SIZE));
+            IEnumerable<string> parts = Enumerable.Range(0, joinedData.Length / PART_SIZE + 1).Select(i => (i + 1) * PART_SIZE < joinedData.Length ? joinedData.Substring(i * PART_SIZE, PART_SIZE) : joinedData.Substring(i * PART_SIZE));
 
             StringBuilder stringBuilder = new StringBuilder();
 
-            for (int i = 0; i < answers.Count(); i++)
+            for (int i = 0; i < parts.Count(); i++)
             {
                 stringBuilder.Append("\x02");
                 stringBuilder.Append("0000(");
-                stringBuilder.Append(answers.ElementAt(i));
+                stringBuilder.Append(parts.ElementAt(i));
                 stringBuilder.Append(")");
-                if (i != answers.Count() - 1)
+                if (i != parts.Count() - 1)
                 {
                     stringBuilder.Append("\x04");
                 }

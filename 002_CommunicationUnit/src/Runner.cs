@@ -63,14 +63,14 @@ namespace CommunicationUnit
             {
                 // Lock-free add: retries Delegate.Combine until no other thread has replaced the
                 // handler list in between.
-                ConnectionLostHandler handler = ConnectionLostHandler_;
+                ConnectionLostHandler handler = connectionLost;
                 ConnectionLostHandler assumed;
 
                 do
                 {
                     assumed = handler;
-                    ConnectionLostHandler value_ = (ConnectionLostHandler)Delegate.Combine(assumed, value);
-                    handler = Interlocked.CompareExchange(ref ConnectionLostHandler_, value_, assumed);
+                    ConnectionLostHandler newHandler = (ConnectionLostHandler)Delegate.Combine(assumed, value);
+                    handler = Interlocked.CompareExchange(ref connectionLost, newHandler, assumed);
                 }
                 while (handler != assumed);
             }
@@ -78,13 +78,13 @@ namespace CommunicationUnit
             {
                 // Same compare-and-swap loop as add, so concurrent subscribe and unsubscribe never
                 // lose a handler.
-                ConnectionLostHandler handler = ConnectionLostHandler_;
+                ConnectionLostHandler handler = connectionLost;
                 ConnectionLostHandler assumed;
                 do
                 {
                     assumed = handler;
-                    ConnectionLostHandler value_ = (ConnectionLostHandler)Delegate.Remove(assumed, value);
-                    handler = Interlocked.CompareExchange(ref ConnectionLostHandler_, value_, assumed);
+                    ConnectionLostHandler newHandler = (ConnectionLostHandler)Delegate.Remove(assumed, value);
+                    handler = Interlocked.CompareExchange(ref connectionLost, newHandler, assumed);
                 }
                 while (handler != assumed);
             }
@@ -95,7 +95,7 @@ namespace CommunicationUnit
         /// </summary>
         private System.Threading.AutoResetEvent commandCompletedEvent = new System.Threading.AutoResetEvent(false);
 
-        private ConnectionLostHandler ConnectionLostHandler_; //!< Уведомляет об утерянном соединении с IUT.
+        private ConnectionLostHandler connectionLost; //!< Уведомляет об утерянном соединении с IUT.
         private object lockObject = new object(); //!< Объект для блокировки методов для асинхронных вызовов.
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace CommunicationUnit
                 Abort();
 
                 // Уведосить подписчиков об утерянном соединении.
-                var eventCopy = ConnectionLostHandler_;
+                var eventCopy = connectionLost;
                 if (eventCopy != null)
                 {
                     eventCopy(message);
@@ -161,8 +161,8 @@ namespace CommunicationUnit
                 Logger.Log.Info("Waiting current command.");
                 // Blocks until Execute signals completion; with no such Set this call does not
                 // return.
-                var x = commandCompletedEvent.WaitOne();
-                Logger.Log.InfoFormat("Current command finished. {0}", x);
+                var signaled = commandCompletedEvent.WaitOne();
+                Logger.Log.InfoFormat("Current command finished. {0}", signaled);
             }
             else
             {
@@ -223,13 +223,13 @@ namespace CommunicationUnit
                     }
 
                     bool shouldReconnect = false;
-                    CommunicatorAnswerData answer_d = new CommunicatorAnswerData();
+                    CommunicatorAnswerData answerData = new CommunicatorAnswerData();
                     if (commandData.PreCommands.Count > 0)
                     {
                         // Pre-commands are sent first and their answers feed Init of the main
                         // command.
-                        var answers_d = commandData.PreCommands.Select(precommand => communicator.Send(precommand)).ToList();
-                        var answers = answers_d.Select(answer_d_ => answer_d_.Answer);
+                        var preCommandAnswers = commandData.PreCommands.Select(precommand => communicator.Send(precommand)).ToList();
+                        var answers = preCommandAnswers.Select(preCommandAnswer => preCommandAnswer.Answer);
                         try
                         {
                             commandData.Command.Init(answers.ToList());
@@ -239,7 +239,7 @@ namespace CommunicationUnit
                             command = new InvalidInputErrorCommand(args.Aggregate((buf, d) => buf + " " + d), e.Message);
                             // On a bad device answer the first pre-command answer is reported, and
                             // the main command is not sent.
-                            answer_d = answers_d.ElementAt(0);
+                            answerData = preCommandAnswers.ElementAt(0);
                             shouldReconnect = true;
                         }
                         catch (ArgumentException e)
@@ -252,14 +252,14 @@ namespace CommunicationUnit
                     {
                         if (command is ActionCommand)
                         {
-                            var action_start = DateTime.Now;
-                            answer_d = new CommunicatorAnswerData(((command as ActionCommand).Action(communicator)), action_start, DateTime.Now);
+                            var actionStart = DateTime.Now;
+                            answerData = new CommunicatorAnswerData(((command as ActionCommand).Action(communicator)), actionStart, DateTime.Now);
 
                             if (command is ConnectCommand)
                             {
                                 // A successful manual connect turns off automatic connection
                                 // management; a failed one restores it.
-                                if (answer_d.Answer != null && answer_d.Answer is OkAnswer)
+                                if (answerData.Answer != null && answerData.Answer is OkAnswer)
                                 {
                                     communicator.AutoConnectionManagement = false; // Вручную открыли соединение. Автоматическое управление отключаем.
                                 }
@@ -275,22 +275,22 @@ namespace CommunicationUnit
                         }
                         else
                         {
-                            answer_d = communicator.Send(command);
+                            answerData = communicator.Send(command);
                         }
                     }
 
                     var end = DateTime.Now;
-                    answer_d.Answer.Timestamp1 = String.Format(TIMESTAMP_FORMAT, start.Year, start.Month, start.Day, start.Hour, start.Minute, start.Second, start.Millisecond);
-                    answer_d.Answer.Timestamp2 = String.Format(TIMESTAMP_FORMAT, end.Year, end.Month, end.Day, end.Hour, end.Minute, end.Second, end.Millisecond);
+                    answerData.Answer.Timestamp1 = String.Format(TIMESTAMP_FORMAT, start.Year, start.Month, start.Day, start.Hour, start.Minute, start.Second, start.Millisecond);
+                    answerData.Answer.Timestamp2 = String.Format(TIMESTAMP_FORMAT, end.Year, end.Month, end.Day, end.Hour, end.Minute, end.Second, end.Millisecond);
 
                     // When the pre-command answer was rejected, an extra "Operation=Read"
                     // parameter is appended to the output.
-                    var logMessage = answer_d.Answer.ToOutMessage() + (shouldReconnect ? "\n" + AnswerFormats.CreateParamString("Operation", "Read") : "");
+                    var logMessage = answerData.Answer.ToOutMessage() + (shouldReconnect ? "\n" + AnswerFormats.CreateParamString("Operation", "Read") : "");
                     Logger.Log.InfoFormat("Now: {0}", DateTime.Now);
                     Console.WriteLine(logMessage);
                     Logger.Log.DebugFormat("CU -> TF : \n{0}", logMessage);
                     // This is an iterator; nothing runs until the caller enumerates it.
-                    yield return answer_d.Answer;
+                    yield return answerData.Answer;
                 }
             }
         }
