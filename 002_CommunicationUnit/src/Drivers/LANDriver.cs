@@ -51,7 +51,7 @@ namespace CommunicationUnit.Drivers
         {
             //wait until some data are received
             StringBuilder data = new StringBuilder();
-            IEnumerable<int> ret;
+            IEnumerable<int> matches;
             do
             {
                 if (this.state != PortState.Opened)
@@ -63,10 +63,10 @@ namespace CommunicationUnit.Drivers
                 // The accumulated text is searched, so an entry split across messages is found. The
                 // index is that of the first matching entry in the entries array, not of the
                 // earliest position in the text.
-                ret = entries.Select((entry, ind) => received.Contains(entry) ? (int?)ind : null).Where(ind => ind.HasValue).Select(ind => ind.Value);
-            } while (ret.Count() <= 0);
+                matches = entries.Select((entry, ind) => received.Contains(entry) ? (int?)ind : null).Where(ind => ind.HasValue).Select(ind => ind.Value);
+            } while (matches.Count() <= 0);
 
-            index = ret.ElementAt(0);
+            index = matches.ElementAt(0);
             return data.ToString();
         }
 
@@ -119,11 +119,11 @@ namespace CommunicationUnit.Drivers
             if (this.state == PortState.Closed)
                 return;
 
-            AutoResetEvent connected = new AutoResetEvent(false);
+            AutoResetEvent disconnected = new AutoResetEvent(false);
             bool result = false;
             MUCCfgMsgHandler.MessageHandler.LANDisconnectedDelegate wait = (string sServerIP, int iServerPort) =>
             {
-                connected.Set();
+                disconnected.Set();
             };
 
             // OnDisconnected is removed first, so closing on purpose raises no ConnectionLost.
@@ -134,7 +134,7 @@ namespace CommunicationUnit.Drivers
             Logger.Log.InfoFormat("LAN Driver: Closing connection with server on address {0} ...", this.serverIP);
             // Waits for the disconnect confirmation using the receive timeout; the driver is
             // closed locally whether or not it arrives.
-            result = connected.WaitOne(this.receiveTimeout);
+            result = disconnected.WaitOne(this.receiveTimeout);
 
             this.msgHandler.LANDisconnected -= wait;
 
@@ -155,7 +155,7 @@ namespace CommunicationUnit.Drivers
                 return "Driver uninitialized error";
 
             //wait until some data are received
-            bool data = true;
+            bool stillOpened = true;
             // For example a receiveTimeout of 1000 gives 20 checks of 50 ms. A timeout under 50
             // gives zero checks, so an empty queue throws at once.
             Int32 count = this.receiveTimeout / CHECK_ANSWER_TIMEOUT;
@@ -165,14 +165,14 @@ namespace CommunicationUnit.Drivers
                 Thread.Sleep(CHECK_ANSWER_TIMEOUT);
                 if (this.state != PortState.Opened)
                 {
-                    data = false;
+                    stillOpened = false;
                     break;
                 }
             }
 
             // The state is checked on each step so a disconnect ends the wait early, reported as a
             // timeout as well.
-            if (this.receivedMessages.Count == 0 || !data)
+            if (this.receivedMessages.Count == 0 || !stillOpened)
                 throw new TimeoutException();
 
             //read and return data from received queue 

@@ -109,7 +109,7 @@ namespace CommunicationUnit.Drivers
 
             byte[] incomingData = new byte[1024];
 
-            bool data = true;
+            bool firstRead = true;
             StringBuilder sb = new StringBuilder();
 
             int total = 5;
@@ -131,7 +131,7 @@ namespace CommunicationUnit.Drivers
                 {
                     // A timeout before any data is passed on to the caller; later ones only count
                     // toward the end of the read.
-                    if (data)
+                    if (firstRead)
                         throw new TimeoutException();
 
                     count++;
@@ -143,9 +143,9 @@ namespace CommunicationUnit.Drivers
                     break;
                 }
 
-                if (data)
+                if (firstRead)
                 {
-                    data = false;
+                    firstRead = false;
                     // Once data has arrived, later reads use the refresh interval so the end of
                     // the reply is found quickly.
                     client.ReceiveTimeout = this.refreshInterval;

@@ -174,7 +174,7 @@ namespace CommunicationUnit.Drivers
 			bool firstTime = true;
 			var sb = new StringBuilder();
 			const int TryCount = 5;
-			int i = 0;
+			int currentTry = 0;
 
 			while (state == State.Connected)
 			{
@@ -185,11 +185,11 @@ namespace CommunicationUnit.Drivers
 						continue;
 					}
 
-					if (i < TryCount)
+					if (currentTry < TryCount)
 					{
-						if (!firstTime && i != 0)
+						if (!firstTime && currentTry != 0)
 						{
-							Logger.Log.DebugFormat("Lan driver 3 # Try {0}", i);
+							Logger.Log.DebugFormat("Lan driver 3 # Try {0}", currentTry);
 						}
 
 						try
@@ -214,15 +214,15 @@ namespace CommunicationUnit.Drivers
 							// chunk the loop keeps waiting.
 							if (!firstTime)
 							{
-								++i;
+								++currentTry;
 							}
 
 							continue;
 						}
 						catch (SocketException)
 						{
-							Logger.Log.DebugFormat("Lan driver 3 # IOException # TryNum {0}", i);
-							i = 0;
+							Logger.Log.DebugFormat("Lan driver 3 # IOException # TryNum {0}", currentTry);
+							currentTry = 0;
 
 							var msg = sb.ToString();
 							if(!string.IsNullOrEmpty(msg))
@@ -267,11 +267,11 @@ namespace CommunicationUnit.Drivers
 							Logger.Log.DebugFormat("Lan driver 3 # Reading started");
 						}
 
-						i = 0;
+						currentTry = 0;
 					}
 					else
 					{
-						i = 0;
+						currentTry = 0;
 						var msg = sb.ToString();
 						if (!string.IsNullOrEmpty(msg))
 						{
@@ -377,16 +377,16 @@ namespace CommunicationUnit.Drivers
 		/// </summary>
 		private static void connectCallback(IAsyncResult ar)
 		{
-			LanDriver3 driv = ar.AsyncState as LanDriver3;
+			LanDriver3 driver = ar.AsyncState as LanDriver3;
 			bool isConnected = false;
 
-			lock (driv)
+			lock (driver)
 			{
-				if (driv.state == State.Connecting)
+				if (driver.state == State.Connecting)
 				{
 					try
 					{
-						driv.client.EndConnect(ar);
+						driver.client.EndConnect(ar);
 						Logger.Log.DebugFormat("Lan driver 3 # connectCallback # Connected");
 						isConnected = true;
 					}
@@ -398,29 +398,29 @@ namespace CommunicationUnit.Drivers
 				}
 				else
 				{
-					Logger.Log.WarnFormat("Lan driver 3 # connectCallback # State is not 'Connecting'. Current state is '{0}'", driv.state);
+					Logger.Log.WarnFormat("Lan driver 3 # connectCallback # State is not 'Connecting'. Current state is '{0}'", driver.state);
 				}
 			}
 
 			if (isConnected)
 			{
-				driv.changeState(State.Connected);
+				driver.changeState(State.Connected);
 
-				if (driv.checkConnectionThread != null)
+				if (driver.checkConnectionThread != null)
 				{
 					// Thread.Start throws if the thread has already been started, so a second
 					// successful connect on the same instance would fail here.
-					driv.checkConnectionThread.Start();
+					driver.checkConnectionThread.Start();
 				}
 
-				if (driv.listenThread != null)
+				if (driver.listenThread != null)
 				{
-					driv.listenThread.Start();
+					driver.listenThread.Start();
 				}
 			}
 			else
 			{
-				driv.changeState(State.Initial);
+				driver.changeState(State.Initial);
 			}
 		}
 		
@@ -464,10 +464,10 @@ namespace CommunicationUnit.Drivers
 		
 		private static void disconnectCallback(IAsyncResult ar)
 		{
-			LanDriver3 driv = ar.AsyncState as LanDriver3;
+			LanDriver3 driver = ar.AsyncState as LanDriver3;
 			
-			driv.client.EndDisconnect(ar);
-			driv.changeState(State.Initial);
+			driver.client.EndDisconnect(ar);
+			driver.changeState(State.Initial);
 		}
 		
 		public bool Connected 
@@ -511,9 +511,9 @@ namespace CommunicationUnit.Drivers
 					swaiter.Set();
 				};
 				State2Initial += initialHandler;
-				bool isTimeout = swaiter.WaitOne(receiveTimeout);
+				bool reachedInitial = swaiter.WaitOne(receiveTimeout);
 				
-				if (isTimeout)
+				if (reachedInitial)
 				{
 					Logger.Log.Debug("Lan driver 3 # Send # State = Initial");
 				}
@@ -653,9 +653,9 @@ namespace CommunicationUnit.Drivers
 						swaiter.Set();
 					};
 					State2Initial += initialHandler;
-					bool isTimeout = swaiter.WaitOne(receiveTimeout);
+					bool reachedInitial = swaiter.WaitOne(receiveTimeout);
 					
-					if (isTimeout)
+					if (reachedInitial)
 					{
 						Logger.Log.Debug("Lan driver 3 # Send # State = Initial");
 					}

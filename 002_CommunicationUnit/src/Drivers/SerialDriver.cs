@@ -64,7 +64,7 @@ namespace CommunicationUnit.Drivers
 		{
 			// parity must be a Parity member name such as "None" or "Even"; an unknown name makes
 			// Enum.Parse throw ArgumentException.
-			var par = (Parity)Enum.Parse(typeof(Parity), parity);
+			var parityValue = (Parity)Enum.Parse(typeof(Parity), parity);
 
 			port = new SerialPort(portName);
 			port.BaudRate = baudRate;
@@ -72,7 +72,7 @@ namespace CommunicationUnit.Drivers
 			port.ReadBufferSize = 1024;
 			port.WriteBufferSize = 512;
 			port.StopBits = StopBits.One;
-			port.Parity = par;
+			port.Parity = parityValue;
 			port.RtsEnable = true;
 			port.DtrEnable = true;
 			port.Handshake = Handshake.None;
@@ -112,12 +112,12 @@ namespace CommunicationUnit.Drivers
 			bool firstTime = true;
 			var sb = new StringBuilder();
 			const int TryCount = 5;
-			int i = 0;
-			while (i < TryCount)
+			int currentTry = 0;
+			while (currentTry < TryCount)
 			{
-				if (!firstTime && i != 0)
+				if (!firstTime && currentTry != 0)
 				{
-					Logger.Log.DebugFormat("Serial driver # Try {0}", i);
+					Logger.Log.DebugFormat("Serial driver # Try {0}", currentTry);
 				}
 				
 				try
@@ -133,7 +133,7 @@ namespace CommunicationUnit.Drivers
 						throw;
 					}
 					
-					++i;
+					++currentTry;
 					continue;
 				}
 				catch (System.IO.IOException)
@@ -147,7 +147,7 @@ namespace CommunicationUnit.Drivers
 					port.ReadTimeout = refreshInterval;
 					Logger.Log.DebugFormat("Serial driver # Reading started");
 				}
-				i = 0;
+				currentTry = 0;
 			}
 			// The long timeout is restored for the next call. If the first read is rethrown it is
 			// never switched, so nothing is lost on that path.
@@ -257,15 +257,15 @@ namespace CommunicationUnit.Drivers
 			}
 			Array.Resize(ref answer, i);
 
-			var byteArray = answer.Select(bt => (byte)(bt % 128)).ToArray();
+			var asciiBytes = answer.Select(bt => (byte)(bt % 128)).ToArray();
 			
 			if (answer.Length > 0)
 			{
 				Logger.Log.DebugFormat("Serial Driver: Original bytes: {0}", BitConverter.ToString(answer));
-				Logger.Log.DebugFormat("Serial Driver: Bytes: {0}", BitConverter.ToString(byteArray));
+				Logger.Log.DebugFormat("Serial Driver: Bytes: {0}", BitConverter.ToString(asciiBytes));
 			}
 			
-			return new string(Encoding.ASCII.GetChars(byteArray));
+			return new string(Encoding.ASCII.GetChars(asciiBytes));
 		}
 
 		/// <summary>
