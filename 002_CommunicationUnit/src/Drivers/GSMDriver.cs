@@ -97,7 +97,7 @@ namespace CommunicationUnit.Drivers
                 new MessageHandler.MODEMReceiveDataWriteDelegate(msgHandler_MODEMReceiveDataWrite);
         }
 
-        ConnectionLostHandler ch;
+        ConnectionLostHandler connectionLost;
 
         #endregion Ctors
 
@@ -285,28 +285,28 @@ namespace CommunicationUnit.Drivers
         public event ConnectionLostHandler ConnectionLost
         {
             add {
-                // Lock-free add: this retries the combine until CompareExchange finds ch
+                // Lock-free add: this retries the combine until CompareExchange finds connectionLost
                 // unchanged, so an add that races another add or remove is not lost.
-                ConnectionLostHandler _ch = ch;
-                ConnectionLostHandler _t;
+                ConnectionLostHandler currentHandler = connectionLost;
+                ConnectionLostHandler oldHandler;
                 do
                 {
-                    _t = _ch;
-                    ConnectionLostHandler _ch1 = (ConnectionLostHandler)System.Delegate.Combine(_t, value);
-                    _ch = System.Threading.Interlocked.CompareExchange(ref ch, _ch1, _t);
-                } while (_ch != _t);;
+                    oldHandler = currentHandler;
+                    ConnectionLostHandler newHandler = (ConnectionLostHandler)System.Delegate.Combine(oldHandler, value);
+                    currentHandler = System.Threading.Interlocked.CompareExchange(ref connectionLost, newHandler, oldHandler);
+                } while (currentHandler != oldHandler);
             }
             remove {
                 // Same retry loop as add, with Delegate.Remove. Removing a handler that is not
                 // present leaves the list unchanged.
-                ConnectionLostHandler _ch = ch;
-                ConnectionLostHandler _t;
+                ConnectionLostHandler currentHandler = connectionLost;
+                ConnectionLostHandler oldHandler;
                 do
                 {
-                    _t = _ch;
-                    System.Delegate _ch1 = System.Delegate.Remove(_t, value);
-                    _ch = System.Threading.Interlocked.CompareExchange(ref ch, (ConnectionLostHandler)_ch1, _t);
-                } while (_ch != _t);;
+                    oldHandler = currentHandler;
+                    System.Delegate newHandler = System.Delegate.Remove(oldHandler, value);
+                    currentHandler = System.Threading.Interlocked.CompareExchange(ref connectionLost, (ConnectionLostHandler)newHandler, oldHandler);
+                } while (currentHandler != oldHandler);
                 
             }
         }

@@ -168,8 +168,8 @@ namespace CommunicationUnit.Drivers
                 try
                 {
                     int index = 0;
-                    string R = this.serialDriver.ReceiveUntilContains(new string[] { "OK", "NO CARRIER" }, out index);
-                    Logger.Log.Debug("Modem -> CU # " + AnswerFormats.FormatAnswerString(R));
+                    string modemAnswer = this.serialDriver.ReceiveUntilContains(new string[] { "OK", "NO CARRIER" }, out index);
+                    Logger.Log.Debug("Modem -> CU # " + AnswerFormats.FormatAnswerString(modemAnswer));
                 }
                 catch 
                 { }
@@ -178,8 +178,8 @@ namespace CommunicationUnit.Drivers
                 try
                 {
                     int index = 0;
-                    string A = this.serialDriver.ReceiveUntilContains(new string[] { "OK", "NO CARRIER" }, out index);
-                    Logger.Log.Debug("Modem -> CU # " + AnswerFormats.FormatAnswerString(A));
+                    string modemAnswer = this.serialDriver.ReceiveUntilContains(new string[] { "OK", "NO CARRIER" }, out index);
+                    Logger.Log.Debug("Modem -> CU # " + AnswerFormats.FormatAnswerString(modemAnswer));
                 }
                 catch
                 { }
@@ -190,12 +190,12 @@ namespace CommunicationUnit.Drivers
                     try
                     {
                         int index = 0;
-                        string A = this.serialDriver.ReceiveUntilContains(new string[] { "OK", "NO CARRIER" }, out index);
-                        Logger.Log.Debug("Modem -> CU # " + AnswerFormats.FormatAnswerString(A));
+                        string modemAnswer = this.serialDriver.ReceiveUntilContains(new string[] { "OK", "NO CARRIER" }, out index);
+                        Logger.Log.Debug("Modem -> CU # " + AnswerFormats.FormatAnswerString(modemAnswer));
                         // After a reset the modem sends "SYSSTART" once it restarts. It is waited
                         // for after the command is acknowledged.
-                        A = this.serialDriver.ReceiveUntilContains(new string[] { "SYSSTART" }, out index);
-                        Logger.Log.Debug("Modem -> CU # " + AnswerFormats.FormatAnswerString(A));
+                        modemAnswer = this.serialDriver.ReceiveUntilContains(new string[] { "SYSSTART" }, out index);
+                        Logger.Log.Debug("Modem -> CU # " + AnswerFormats.FormatAnswerString(modemAnswer));
                     }
                     catch
                     { }

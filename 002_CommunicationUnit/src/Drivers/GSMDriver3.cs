@@ -255,7 +255,7 @@ namespace CommunicationUnit.Drivers
     {
       Logger.Log.DebugFormat("GSMDriver3 # Disconnect # State : {0}.", state);
 
-      bool go_through = false;
+      bool alreadyDisconnecting = false;
       lock (this)
       {
         if (state == State.Initial)
@@ -264,20 +264,20 @@ namespace CommunicationUnit.Drivers
           return;
         }
 
-        go_through =
+        alreadyDisconnecting =
           state == State.Disconnecting ||
           state == State.ModemResetting ||
           state == State.ModemResetting2 ||
           state == State.ModemResetting3;
 
-        if (!go_through)
+        if (!alreadyDisconnecting)
         {
           Logger.Log.DebugFormat("GSMDriver3 # Disconnect # Disconnecting");
           DisconnectWOLock();
         }
       }
 
-      if(go_through)
+      if(alreadyDisconnecting)
       {
         Logger.Log.DebugFormat("GSMDriver3 # Disconnect # State is already a disconnect state # State : {0}.", state);
         WaitDeInit();
@@ -356,9 +356,9 @@ namespace CommunicationUnit.Drivers
         serialDriver.Init();
         serialDriver.Send(modemInitString + "\r\n");
       }
-      bool wasSuccesfull = waiter.WaitOne(connectTimeout);
+      bool isSignaled = waiter.WaitOne(connectTimeout);
 
-      if (!wasSuccesfull)
+      if (!isSignaled)
       {
         Logger.Log.Warn("GSMDriver3 # Init # Connection failed. Timeout");
         return new DriverOperationResult(isSuccessful: false)
@@ -376,9 +376,9 @@ namespace CommunicationUnit.Drivers
           // Re-registers the failure handler to wait for the second Initial that the modem reset
           // triggered by the failed dial produces.
           State2Initial += initialHandler;
-          wasSuccesfull = waiter.WaitOne(modemResetTimeout);
+          isSignaled = waiter.WaitOne(modemResetTimeout);
 
-          if (wasSuccesfull)
+          if (isSignaled)
             Logger.Log.Debug("GSMDriver3 # Init # State = Initial");
           else
             Logger.Log.Debug("GSMDriver3 # Init # State != Initial");
@@ -614,10 +614,7 @@ namespace CommunicationUnit.Drivers
 
     public string ReceiveUntilContains(string[] entries, out int index)
     {
-      int _index = 0;
-      string result = serialDriver.ReceiveUntilContains(entries, out _index);
-      index = _index;
-      return result;
+      return serialDriver.ReceiveUntilContains(entries, out index);
     }
 
     /// <summary>
