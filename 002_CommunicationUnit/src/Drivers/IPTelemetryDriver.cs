@@ -134,13 +134,13 @@ namespace CommunicationUnit.Drivers
 
       responseReceived = false;
       bool opened = false;
-      MUCCfgMsgHandler.MessageHandler.IPTClientOpenResponseDelegate clientResponce = (clientName, sNumberToCall, openState) =>
+      MUCCfgMsgHandler.MessageHandler.IPTClientOpenResponseDelegate clientResponse = (clientName, sNumberToCall, openState) =>
         {
           // Only state 1 is an open call, as in MessageHandler.
           opened = openState == 1;
           responseReceivedEvent.Set();
         };
-      msgHandler.IPTClientOpenResponse += clientResponce;
+      msgHandler.IPTClientOpenResponse += clientResponse;
 
       Logger.Log.DebugFormat("IP-T Driver # IPTConnect # Gate : {0}", iptGateName);
       Logger.Log.DebugFormat("IP-T Driver # IPTConnect # Number : {0}", numberToCall);
@@ -148,7 +148,7 @@ namespace CommunicationUnit.Drivers
       Logger.Log.Debug(string.Format("IP-T Driver: Calling to a client with number {0}...", numberToCall));
 
       responseReceived = responseReceivedEvent.WaitOne(connectionTimeout);
-      msgHandler.IPTClientOpenResponse -= clientResponce;
+      msgHandler.IPTClientOpenResponse -= clientResponse;
 
       if (!responseReceived || !opened)
       {
@@ -206,15 +206,15 @@ namespace CommunicationUnit.Drivers
 
         // The hang-up wait has already consumed any Set, so the same event is reused for the
         // logout reply.
-        MUCCfgMsgHandler.MessageHandler.IPTDevClosedDelegate nclose = (clientName) =>
+        MUCCfgMsgHandler.MessageHandler.IPTDevClosedDelegate gateClosed = (clientName) =>
           {
             responseReceivedEvent.Set();
           };
-        msgHandler.IPTClosed += nclose;
+        msgHandler.IPTClosed += gateClosed;
         msgHandler.IPT_Logout(iptGateName);
         Logger.Log.Debug(string.Format("IP-T Driver # Disconnecting..."));
         responseReceived = responseReceivedEvent.WaitOne(receiveTimeout);
-        msgHandler.IPTClosed -= nclose;
+        msgHandler.IPTClosed -= gateClosed;
         if (responseReceived)
         {
           Logger.Log.Debug(string.Format("IP-T Driver # Successful"));
@@ -236,7 +236,7 @@ namespace CommunicationUnit.Drivers
     public string ReceiveUntilContains(string[] entries, out int index)
     {
       StringBuilder builder = new StringBuilder();
-      IEnumerable<int> ind;
+      IEnumerable<int> matches;
       while (true)
       {
         string currentData = Receive();
@@ -245,15 +245,15 @@ namespace CommunicationUnit.Drivers
         // The accumulated text is searched, so an entry split across chunks is found. If several
         // entries match, index is the first match in the order of entries. The loop ends only on
         // a match or when Receive throws.
-        ind = entries.Select((entry, entryIndex) => received.Contains(entry) ? (int?)entryIndex : null)
+        matches = entries.Select((entry, entryIndex) => received.Contains(entry) ? (int?)entryIndex : null)
                            .Where(it => it.HasValue).Select(it => it.Value);
-        if (ind.Count() > 0)
+        if (matches.Count() > 0)
         {
           break;
         }
       }
 
-      index = ind.ElementAt(0);
+      index = matches.ElementAt(0);
       return builder.ToString();
     }
 
@@ -435,16 +435,16 @@ namespace CommunicationUnit.Drivers
       {
         // Taking each byte modulo 128 clears the top bit, so the data is always 7-bit ASCII. For
         // example, 193 (0xC1) becomes 65 (0x41).
-        byte[] buffs = buff.Select<byte, byte>((byte bt) => (byte)(bt % 128)).ToArray<byte>();
-        string str = Encoding.ASCII.GetString(buffs, 0, count);
+        byte[] asciiBytes = buff.Select(bt => (byte)(bt % 128)).ToArray();
+        string text = Encoding.ASCII.GetString(asciiBytes, 0, count);
         // Each CRLF-terminated line becomes its own queue entry, without the CRLF, and empty lines
         // are dropped. A line split across two callbacks is queued as two entries.
-        string[] messages = str.Split(new string[] { "\r\n" }, Int32.MaxValue, StringSplitOptions.RemoveEmptyEntries);
+        string[] messages = text.Split(new string[] { "\r\n" }, Int32.MaxValue, StringSplitOptions.RemoveEmptyEntries);
 
-          foreach (var mess in messages)
+          foreach (var message in messages)
           {
-              Logger.Log.DebugFormat("IP-T Driver: Received message (part): {0} Length: {1}", Answers.AnswerFormats.FormatAnswerString(mess), mess.Length);
-            receivedMessages.Enqueue(mess);
+              Logger.Log.DebugFormat("IP-T Driver: Received message (part): {0} Length: {1}", Answers.AnswerFormats.FormatAnswerString(message), message.Length);
+            receivedMessages.Enqueue(message);
           }
       }
     }

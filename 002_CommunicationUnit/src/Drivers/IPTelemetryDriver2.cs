@@ -131,15 +131,15 @@ namespace CommunicationUnit.Drivers
                 // Each CRLF-terminated line becomes its own message, and empty lines are dropped,
                 // so "OK\r\n\r\nX" yields "OK" and "X". A line whose bytes arrive in two buffers
                 // is queued as two separate messages.
-                foreach (var s in message.Split(new[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries))
+                foreach (var line in message.Split(new[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    Logger.Log.DebugFormat("IP-TelemetryDriver2 # msgHandler_IPTDevReceiveDataWrite # Received message : {0} Length: {1}", AnswerFormats.FormatAnswerString(s), s.Length);
+                    Logger.Log.DebugFormat("IP-TelemetryDriver2 # msgHandler_IPTDevReceiveDataWrite # Received message : {0} Length: {1}", AnswerFormats.FormatAnswerString(line), line.Length);
                     // The line is queued before the event fires, so a waiting Receive can remove
                     // it from the queue afterwards.
-                    messageQueue.Enqueue(s);
+                    messageQueue.Enqueue(line);
                     if (MessagesChanged != null)
                     {
-                        MessagesChanged(s);
+                        MessagesChanged(line);
                     }
                 }
             }
@@ -574,7 +574,7 @@ namespace CommunicationUnit.Drivers
                 Logger.Log.Debug("IP-TelemetryDriver2 # Send # Waiting inital state");
                 var swaiter = new AutoResetEvent(false);
                 StateChangedHandler initialHandler = null;
-                initialHandler = ns =>
+                initialHandler = oldState =>
                 {
                     State2Initial -= initialHandler;
                     swaiter.Set();
@@ -748,7 +748,7 @@ namespace CommunicationUnit.Drivers
                     Logger.Log.Debug("IP-TelemetryDriver2 # Send # Waiting inital state");
                     var waiter = new AutoResetEvent(false);
                     StateChangedHandler initialHandler = null;
-                    initialHandler = ns =>
+                    initialHandler = oldState =>
                     {
                         State2Initial -= initialHandler;
                         waiter.Set();
