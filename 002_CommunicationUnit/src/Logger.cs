@@ -1,4 +1,3 @@
-using include = log4net;
 using log4net;
 
 namespace CommunicationUnit
@@ -8,9 +7,9 @@ namespace CommunicationUnit
     /// </summary>
     internal static class Logger
     {
-        private static readonly include.ILog log = LogManager.GetLogger(typeof(Logger));
+        private static readonly ILog log = LogManager.GetLogger(typeof(Logger));
 
-        public static include.ILog Log
+        public static ILog Log
         {
             get { return log; }
         }

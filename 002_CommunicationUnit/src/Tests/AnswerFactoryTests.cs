@@ -38,8 +38,7 @@ namespace CommunicationUnit.Tests
         [Test]
         public static void ParseTest_InvalidP1AnswerErrorAnswer()
         {
-            // string.ToString returns the same string, so this is just the one-character reply.
-            string answer = NegativeAcknowledgeParameter1.ToString();
+            string answer = NegativeAcknowledgeParameter1;
             Assert.IsAssignableFrom(typeof(InvalidP1AnswerErrorAnswer), new AnswerFactory(answer).Answer);
 
             answer = "a";
@@ -61,7 +60,7 @@ namespace CommunicationUnit.Tests
         [Test]
         public static void ParseTest_OkAnswer()
         {
-            string answer = Acknowledge.ToString();
+            string answer = Acknowledge;
             Assert.IsAssignableFrom(typeof(OkAnswer), new AnswerFactory(answer).Answer);
 
             answer = "a";
