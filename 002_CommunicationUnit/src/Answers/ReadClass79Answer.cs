@@ -17,11 +17,11 @@ namespace CommunicationUnit.Answers
         /// <summary>
         /// LengthOfStringPowerSupplyCompanyIdentification
         /// </summary>
-        public string powerSupplyCompanyIdenitificationLength;
+        public string powerSupplyCompanyIdentificationLength;
         /// <summary>
         /// PowerSupplyCompanyIdentification
         /// </summary>
-        public string powerSupplyCompanyIdenitification;
+        public string powerSupplyCompanyIdentification;
         /// <summary>
         /// LengthOfStringDeviceAddress
         /// </summary>
@@ -151,8 +151,8 @@ namespace CommunicationUnit.Answers
             // There are five strings, each a 2-digit length plus a 16-character field: at 0/2,
             // 18/20, 36/38, 55/57 and 73/75. The one-character password-activity flag at 54 shifts
             // the last two pairs by one.
-            powerSupplyCompanyIdenitificationLength = AnswerFormats.TrimLeadingZeros(data.Substring(0, 2));
-            powerSupplyCompanyIdenitification = AnswerFormats.ToStringWithLength(data.Substring(2, 16), powerSupplyCompanyIdenitificationLength);
+            powerSupplyCompanyIdentificationLength = AnswerFormats.TrimLeadingZeros(data.Substring(0, 2));
+            powerSupplyCompanyIdentification = AnswerFormats.ToStringWithLength(data.Substring(2, 16), powerSupplyCompanyIdentificationLength);
             deviceAddressLength = AnswerFormats.TrimLeadingZeros(data.Substring(18, 2));
             deviceAddress = AnswerFormats.ToStringWithLength(data.Substring(20, 16), deviceAddressLength);
             setPasswordLength = AnswerFormats.TrimLeadingZeros(data.Substring(36, 2));
@@ -196,8 +196,8 @@ namespace CommunicationUnit.Answers
             // DataSaving/Compression.
             return new Dictionary<string, string>()
             {
-                {"LengthOfStringPowerSupplyCompanyIdentification", powerSupplyCompanyIdenitificationLength},
-                {"PowerSupplyCompanyIdentification", powerSupplyCompanyIdenitification},
+                {"LengthOfStringPowerSupplyCompanyIdentification", powerSupplyCompanyIdentificationLength},
+                {"PowerSupplyCompanyIdentification", powerSupplyCompanyIdentification},
                 {"LengthOfStringDeviceAddress", deviceAddressLength},
                 {"DeviceAddress", deviceAddress},
                 {"LengthOfStringSetPassword", setPasswordLength},

@@ -8,8 +8,8 @@ namespace CommunicationUnit.Commands
 {
     class WriteClass79Command : Command
     {         
-        string powerSupplyCompanyIdenitificationLength;
-        string powerSupplyCompanyIdenitification;
+        string powerSupplyCompanyIdentificationLength;
+        string powerSupplyCompanyIdentification;
         string deviceAddressLength;
         string deviceAddress;
         string setPasswordLength;
@@ -46,8 +46,8 @@ namespace CommunicationUnit.Commands
         {
             // Concatenation order is the wire order and must match the order list in Init.
             // Swapping two fields shifts every later field, and nothing here detects the shift.
-            string data = powerSupplyCompanyIdenitificationLength +
-                        powerSupplyCompanyIdenitification +
+            string data = powerSupplyCompanyIdentificationLength +
+                        powerSupplyCompanyIdentification +
                         deviceAddressLength +
                         deviceAddress +
                         setPasswordLength +
@@ -128,8 +128,8 @@ namespace CommunicationUnit.Commands
             // The keys here are the argument names users pass in data. A user argument with the
             // same key replaces the value read from the device.
             Dictionary<string, string> parameters = new Dictionary<string, string>();
-            parameters.Add("LengthOfStringPowerSupplyCompanyIdentification", ans.powerSupplyCompanyIdenitificationLength);
-            parameters.Add("PowerSupplyCompanyIdentification", ans.powerSupplyCompanyIdenitification);
+            parameters.Add("LengthOfStringPowerSupplyCompanyIdentification", ans.powerSupplyCompanyIdentificationLength);
+            parameters.Add("PowerSupplyCompanyIdentification", ans.powerSupplyCompanyIdentification);
             parameters.Add("LengthOfStringDeviceAddress", ans.deviceAddressLength);
             parameters.Add("DeviceAddress", ans.deviceAddress);
             parameters.Add("LengthOfStringSetPassword", ans.setPasswordLength);
@@ -188,24 +188,24 @@ namespace CommunicationUnit.Commands
                     throw new InvalidConfigException("CheckInputData", Properties.Settings.Default.CheckInputData);
                 }
 
-                powerSupplyCompanyIdenitificationLength = parameters["LengthOfStringPowerSupplyCompanyIdentification"];
+                powerSupplyCompanyIdentificationLength = parameters["LengthOfStringPowerSupplyCompanyIdentification"];
                 // Length fields are at most 2 characters and are left-padded with zeros. For
                 // example, "8" becomes "08".
-                if (powerSupplyCompanyIdenitificationLength.Length>2){ 
+                if (powerSupplyCompanyIdentificationLength.Length>2){ 
                     if (CheckInput)
                     { throw new ArgumentException("Invalid value of the parameter LengthOfStringPowerSupplyCompanyIdentification"); }
                 }
-                powerSupplyCompanyIdenitificationLength = powerSupplyCompanyIdenitificationLength.fillStartWithZeros(2);
+                powerSupplyCompanyIdentificationLength = powerSupplyCompanyIdentificationLength.fillStartWithZeros(2);
 
-                powerSupplyCompanyIdenitification = parameters["PowerSupplyCompanyIdentification"];
-                if (powerSupplyCompanyIdenitification.Length > 16) { 
+                powerSupplyCompanyIdentification = parameters["PowerSupplyCompanyIdentification"];
+                if (powerSupplyCompanyIdentification.Length > 16) { 
                     if (CheckInput)
                     { throw new ArgumentException("Invalid value of the parameter PowerSupplyCompanyIdentification"); }
                 }
                 // Text fields are right-padded with zeros to 16 characters. For example, "ABC"
                 // becomes "ABC" followed by 13 zeros. This is why the separate length field is
                 // needed to recover the real text.
-                powerSupplyCompanyIdenitification = powerSupplyCompanyIdenitification.fillEndWithZeros(16);
+                powerSupplyCompanyIdentification = powerSupplyCompanyIdentification.fillEndWithZeros(16);
 
                 deviceAddressLength = parameters["LengthOfStringDeviceAddress"];
                 if (deviceAddressLength.Length > 2) { 
