@@ -155,10 +155,10 @@ namespace CommunicationUnit.Commands
                     Logger.Log.InfoFormat("{0} value is: {1}. Length: {2}", key, key == "IP-TPassword" ? "******" : inputParameters[key], inputParameters[key].Length);
                 }
 
-                bool writingLength;
+                bool checkInput;
                 // When CheckInputData is false, the length checks below are skipped and over-long
                 // values go on to the padding calls unchecked.
-                if (!bool.TryParse(Settings.Default.CheckInputData, out writingLength))
+                if (!bool.TryParse(Settings.Default.CheckInputData, out checkInput))
                 {
                     throw new InvalidConfigException("CheckInputData", Settings.Default.CheckInputData);
                 }
@@ -167,40 +167,40 @@ namespace CommunicationUnit.Commands
                 // The limit is on the length of the text, not its numeric value, so "99" passes
                 // and "100" is rejected. Length fields are sent as they are given and are never
                 // recomputed from the hostname, login name or password.
-                if (targetHostnameLength.Length > 2) if (writingLength) { throw new ArgumentException("Invalid value of the parameter LengthOfTargetIP/HostName"); }
+                if (targetHostnameLength.Length > 2) if (checkInput) { throw new ArgumentException("Invalid value of the parameter LengthOfTargetIP/HostName"); }
                 // Numeric fields are padded at the start; for example, "7" with width 2 is meant
                 // to become "07".
                 targetHostnameLength = CommandCommon.fillStartWithZeros(targetHostnameLength, 2);
 
                 targetHostname = inputParameters["IPAddress/HostName"];
-                if (targetHostname.Length > 64) if (writingLength) { throw new ArgumentException("Invalid value of the parameter IPAddress/HostName"); }
+                if (targetHostname.Length > 64) if (checkInput) { throw new ArgumentException("Invalid value of the parameter IPAddress/HostName"); }
                 // Text fields are padded at the end to their fixed width (64 here), so the
                 // following fields keep their positions.
                 targetHostname = CommandCommon.fillEndWithZeros(targetHostname, 64);
 
                 targetPort = inputParameters["TargetPort"];
-                if (targetPort.Length > 5) if (writingLength) { throw new ArgumentException("Invalid value of the parameter TargetPort"); }
+                if (targetPort.Length > 5) if (checkInput) { throw new ArgumentException("Invalid value of the parameter TargetPort"); }
                 // The port is a 5-character field; "502" is meant to become "00502".
                 targetPort = CommandCommon.fillStartWithZeros(targetPort, 5);
 
                 loginAttemptsNumber = inputParameters["NumberOfLoginAttempts"];
-                if (loginAttemptsNumber.Length > 2) if (writingLength) { throw new ArgumentException("Invalid value of the parameter NumberOfLoginAttempts"); }
+                if (loginAttemptsNumber.Length > 2) if (checkInput) { throw new ArgumentException("Invalid value of the parameter NumberOfLoginAttempts"); }
                 loginAttemptsNumber = CommandCommon.fillStartWithZeros(loginAttemptsNumber, 2);
 
                 loginNameLength = inputParameters["LengthOfIP-TLoginName"];
-                if (loginNameLength.Length > 2) if (writingLength) { throw new ArgumentException("Invalid value of the parameter LengthOfIP-TLoginName"); }
+                if (loginNameLength.Length > 2) if (checkInput) { throw new ArgumentException("Invalid value of the parameter LengthOfIP-TLoginName"); }
                 loginNameLength = CommandCommon.fillStartWithZeros(loginNameLength, 2);
 
                 loginName = inputParameters["IP-TLoginName"];
-                if (loginName.Length > 32) if (writingLength) { throw new ArgumentException("Invalid value of the parameter IP-TLoginName"); }
+                if (loginName.Length > 32) if (checkInput) { throw new ArgumentException("Invalid value of the parameter IP-TLoginName"); }
                 loginName = CommandCommon.fillEndWithZeros(loginName, 32);
 
                 passwordLength = inputParameters["LengthOfIP-TPassword"];
-                if (passwordLength.Length > 2) if (writingLength) { throw new ArgumentException("Invalid value of the parameter LengthOfIP-TPassword"); }
+                if (passwordLength.Length > 2) if (checkInput) { throw new ArgumentException("Invalid value of the parameter LengthOfIP-TPassword"); }
                 passwordLength = CommandCommon.fillStartWithZeros(passwordLength, 2);
 
                 password = inputParameters["IP-TPassword"];
-                if (password.Length > 32) if (writingLength) { throw new ArgumentException("Invalid value of the parameter IP-TPassword"); }
+                if (password.Length > 32) if (checkInput) { throw new ArgumentException("Invalid value of the parameter IP-TPassword"); }
                 password = CommandCommon.fillEndWithZeros(password, 32);
             }
             catch (IndexOutOfRangeException)
@@ -328,41 +328,41 @@ namespace CommunicationUnit.Commands
                     Logger.Log.InfoFormat("{0} value is: {1}. Length: {2}", key, key == "IP-TPassword" ? "******" : inputParameters[key], inputParameters[key].Length);
                 }
 
-                bool writingLength;
-                if (!bool.TryParse(Settings.Default.CheckInputData, out writingLength))
+                bool checkInput;
+                if (!bool.TryParse(Settings.Default.CheckInputData, out checkInput))
                 {
                     throw new InvalidConfigException("CheckInputData", Settings.Default.CheckInputData);
                 }
 
                 hostnameLength = inputParameters["LengthOfTargetIP/HostName"];
-                if (hostnameLength.Length > 2) if (writingLength) { throw new ArgumentException("Invalid value of the parameter LengthOfTargetIP/HostName"); }
+                if (hostnameLength.Length > 2) if (checkInput) { throw new ArgumentException("Invalid value of the parameter LengthOfTargetIP/HostName"); }
                 hostnameLength = CommandCommon.fillStartWithZeros(hostnameLength, 2);
 
                 // The hostname is end-padded to 64 characters, the same width as in class 70.
                 hostname = inputParameters["IPAddress/HostName"];
-                if (hostname.Length > 64) if (writingLength) { throw new ArgumentException("Invalid value of the parameter IPAddress/HostName"); }
+                if (hostname.Length > 64) if (checkInput) { throw new ArgumentException("Invalid value of the parameter IPAddress/HostName"); }
                 hostname = CommandCommon.fillEndWithZeros(hostname, 64);
 
                 // The port is start-padded to 5 characters.
                 targetPort = inputParameters["TargetPort"];
-                if (targetPort.Length > 5) if (writingLength) { throw new ArgumentException("Invalid value of the parameter TargetPort"); }
+                if (targetPort.Length > 5) if (checkInput) { throw new ArgumentException("Invalid value of the parameter TargetPort"); }
                 targetPort = CommandCommon.fillStartWithZeros(targetPort, 5);
 
             loginNameLength = inputParameters["LengthOfIP-TLoginName"];
-            if (loginNameLength.Length > 2) if (writingLength) { throw new ArgumentException("Invalid value of the parameter LengthOfIP-TLoginName"); }
+            if (loginNameLength.Length > 2) if (checkInput) { throw new ArgumentException("Invalid value of the parameter LengthOfIP-TLoginName"); }
                 loginNameLength = CommandCommon.fillStartWithZeros(loginNameLength, 2);
 
                 // The login name and password are end-padded to 32 characters each.
                 loginName = inputParameters["IP-TLoginName"];
-                if (loginName.Length > 32) if (writingLength) { throw new ArgumentException("Invalid value of the parameter IP-TLoginName"); }
+                if (loginName.Length > 32) if (checkInput) { throw new ArgumentException("Invalid value of the parameter IP-TLoginName"); }
                 loginName = CommandCommon.fillEndWithZeros(loginName, 32);
 
                 passwordLength = inputParameters["LengthOfIP-TPassword"];
-                if (passwordLength.Length > 2) if (writingLength) { throw new ArgumentException("Invalid value of the parameter LengthOfIP-TPassword"); }
+                if (passwordLength.Length > 2) if (checkInput) { throw new ArgumentException("Invalid value of the parameter LengthOfIP-TPassword"); }
                 passwordLength = CommandCommon.fillStartWithZeros(passwordLength, 2);
 
                 password = inputParameters["IP-TPassword"];
-                if (password.Length > 32) if (writingLength) { throw new ArgumentException("Invalid value of the parameter IP-TPassword"); }
+                if (password.Length > 32) if (checkInput) { throw new ArgumentException("Invalid value of the parameter IP-TPassword"); }
                 password = CommandCommon.fillEndWithZeros(password, 32);
             }
             catch (IndexOutOfRangeException)
@@ -459,8 +459,8 @@ namespace CommunicationUnit.Commands
                     Logger.Log.InfoFormat("{0} value is: {1}. Length: {2}", key, inputParameters[key], inputParameters[key].Length);
                 }
 
-                bool writingLength;
-                if (!bool.TryParse(Settings.Default.CheckInputData, out writingLength))
+                bool checkInput;
+                if (!bool.TryParse(Settings.Default.CheckInputData, out checkInput))
                 {
                     throw new InvalidConfigException("CheckInputData", Settings.Default.CheckInputData);
                 }
@@ -469,7 +469,7 @@ namespace CommunicationUnit.Commands
                 // Unlike the other fields, the delay must be exactly 40 characters and is not
                 // padded. With CheckInputData false, a shorter or longer value is written as it is
                 // and shifts the positions of the fixed fields after it.
-                if (connectionAttemptsDelay.Length != 40) if (writingLength) { throw new ArgumentException("Invalid value of the parameter DelayBetweenConnectionAttempts"); }
+                if (connectionAttemptsDelay.Length != 40) if (checkInput) { throw new ArgumentException("Invalid value of the parameter DelayBetweenConnectionAttempts"); }
             }
             catch (IndexOutOfRangeException)
             {
