@@ -36,7 +36,7 @@ namespace CommunicationUnit.Commands
                 Dictionary<string, string> arguments = CommandCommon.ParseArguments(data);
                 // These locals are only parse targets used to validate the text. What gets stored
                 // is always the original argument string, not the parsed value.
-                int howMany = 0;
+                int intValue = 0;
                 bool boolValue = false;
                 IPAddress ipValue = IPAddress.None;
                 if (arguments.ContainsKey("SerialPort"))
@@ -54,7 +54,7 @@ namespace CommunicationUnit.Commands
                 {
                     // Numeric settings are checked only for being an int. Range is not checked, so
                     // zero or negative values are stored as given.
-                    if (int.TryParse(arguments["BaudRate"], out howMany))
+                    if (int.TryParse(arguments["BaudRate"], out intValue))
                     {
                         Logger.Log.InfoFormat("Application setting {0} changed from {1} to {2}.",
                             "BaudRate",
@@ -86,7 +86,7 @@ namespace CommunicationUnit.Commands
 
                 if (arguments.ContainsKey("ReadTimeout"))
                 {
-                    if (int.TryParse(arguments["ReadTimeout"], out howMany))
+                    if (int.TryParse(arguments["ReadTimeout"], out intValue))
                     {
                         Logger.Log.InfoFormat("Application setting {0} changed from {1} to {2}.",
                             "ReadTimeout",
@@ -102,7 +102,7 @@ namespace CommunicationUnit.Commands
 
                 if (arguments.ContainsKey("ReadInterval"))
                 {
-                    if (int.TryParse(arguments["ReadInterval"], out howMany))
+                    if (int.TryParse(arguments["ReadInterval"], out intValue))
                     {
                         Logger.Log.InfoFormat("Application setting {0} changed from {1} to {2}.",
                             "ReadInterval",
@@ -167,7 +167,7 @@ namespace CommunicationUnit.Commands
                 }
                 if (arguments.ContainsKey("DataBits"))
                 {
-                    if (int.TryParse(arguments["DataBits"], out howMany))
+                    if (int.TryParse(arguments["DataBits"], out intValue))
                     {
                         Logger.Log.InfoFormat("Application setting {0} changed from {1} to {2}.",
                             "DataBits",
@@ -223,7 +223,7 @@ namespace CommunicationUnit.Commands
 
                 if (arguments.ContainsKey("ConnectionTimeout"))
                 {
-                    if (int.TryParse(arguments["ConnectionTimeout"], out howMany))
+                    if (int.TryParse(arguments["ConnectionTimeout"], out intValue))
                     {
                         Logger.Log.InfoFormat("Application setting {0} changed from {1} to {2}.",
                             "ConnectionTimeout",
@@ -238,7 +238,7 @@ namespace CommunicationUnit.Commands
                 }
                 if (arguments.ContainsKey("CommunicationDelay"))
                 {
-                    if (int.TryParse(arguments["CommunicationDelay"], out howMany))
+                    if (int.TryParse(arguments["CommunicationDelay"], out intValue))
                     {
                         Logger.Log.InfoFormat("Application setting {0} changed from {1} to {2}.",
                             "CommunicationDelay",
@@ -262,7 +262,7 @@ namespace CommunicationUnit.Commands
                 }
                 if (arguments.ContainsKey("IPTMasterPort"))
                 {
-                    if (int.TryParse(arguments["IPTMasterPort"], out howMany))
+                    if (int.TryParse(arguments["IPTMasterPort"], out intValue))
                     {
                         Logger.Log.InfoFormat("Application setting {0} changed from {1} to {2}.",
                         "IPTMasterPort",
@@ -317,7 +317,7 @@ namespace CommunicationUnit.Commands
                 }
                 if (arguments.ContainsKey("LANServerPort"))
                 {
-                    if (int.TryParse(arguments["LANServerPort"], out howMany))
+                    if (int.TryParse(arguments["LANServerPort"], out intValue))
                     {
                         Logger.Log.InfoFormat("Application setting {0} changed from {1} to {2}.",
                         "LANServerPort",
@@ -401,7 +401,7 @@ namespace CommunicationUnit.Commands
                 }
                 if (arguments.ContainsKey("ModemResetTimeout"))
                 {
-                    if (int.TryParse(arguments["ModemResetTimeout"], out howMany))
+                    if (int.TryParse(arguments["ModemResetTimeout"], out intValue))
                     {
                         Logger.Log.InfoFormat("Application setting {0} changed from {1} to {2}.",
                         "ModemResetTimeout",
@@ -467,23 +467,23 @@ namespace CommunicationUnit.Commands
             ClientSettingsSection section =
             sectiongroup.Sections["CommunicationUnit.Properties.Settings"] as ClientSettingsSection;
             // A linear search by exact, case-sensitive name.
-            SettingElement se = null;
-            foreach (SettingElement ase in section.Settings)
+            SettingElement setting = null;
+            foreach (SettingElement element in section.Settings)
             {
-                if (ase.Name == name)
+                if (element.Name == name)
                 {
-                    se = ase;
+                    setting = element;
                     break;
                 }
             }
             // A name missing from the file is silently skipped. The in-memory setting is not
             // updated in that case either.
-            if (se == null) return;
+            if (setting == null) return;
             // The element is removed and re-added around the edit so the collection holds the
             // updated entry when it is saved.
-            section.Settings.Remove(se);
-            se.Value.ValueXml.InnerText = value;
-            section.Settings.Add(se);
+            section.Settings.Remove(setting);
+            setting.Value.ValueXml.InnerText = value;
+            section.Settings.Add(setting);
             // Full mode writes every property of the configuration, not just the modified ones.
             apconfig.Save(ConfigurationSaveMode.Full);
             // The value is assigned as a string. The settings property's declared type must accept
