@@ -71,22 +71,20 @@ namespace CommunicationUnit.Answers
 
             // HINT for this regex: all three "captures" are within the
             // groups 2 and 4, so we'll have to go through them
-            string allData = "";
+            string data = "";
             // The regex repeats group 2 three times, so Groups[2].Value alone would hold only the
             // last block; Captures keeps all three 64-character blocks in order.
             foreach( Capture cap in match.Groups[2].Captures )
             {
-                allData += cap.Value;
+                data += cap.Value;
             }
             // Group 4 is the final 16-character block, giving 3*64 + 16 = 208 characters in total.
-            allData += match.Groups[4].Value;
+            data += match.Groups[4].Value;
 
             // Check length of data
-            if( allData.Length != dataLength )
+            if( data.Length != dataLength )
                 throw new ArgumentException();
 
-            // Get all 208 characters
-            var data = allData;
             // Offsets follow one another without gaps: each field starts where the one before
             // ends, e.g. serverPort1 covers 1..5 and serverPort2 starts at 6. Shifting any length
             // moves every later field.
