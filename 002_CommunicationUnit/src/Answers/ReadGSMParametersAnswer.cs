@@ -93,9 +93,8 @@ namespace CommunicationUnit.Answers
         /// <summary>
         /// IMSI
         /// </summary>
-        public string Isei
+        public string Imsi
         {
-            // Returns the IMSI even though the property is named Isei.
             get { return IMSI; }
         }
 
