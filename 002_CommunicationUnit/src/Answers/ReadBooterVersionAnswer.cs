@@ -8,9 +8,9 @@ namespace CommunicationUnit.Answers
     public sealed class ReadBooterVersionAnswer : Answer
     {
         /// <summary>
-        /// the data
+        /// the version
         /// </summary>
-        private string data;
+        private string version;
 
         /// <summary>
         /// c'tor
@@ -19,7 +19,7 @@ namespace CommunicationUnit.Answers
         public ReadBooterVersionAnswer( string answerString )
         {
             Match match = format.Match( answerString );
-            data = match.Groups[ 1 ].Value;
+            version = match.Groups[ 1 ].Value;
         }
 
         /// <summary>
@@ -27,12 +27,12 @@ namespace CommunicationUnit.Answers
         /// </summary>
         public string Version
         {
-            get { return data; }
+            get { return version; }
         }
 
         public override string ToOutMessage()
         {
-            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Version", data));
+            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Version", version));
             return AnswerFormats.CreateAnswer( true, parameterString, timestamp1, timestamp2 );
         }
 

@@ -8,9 +8,9 @@ namespace CommunicationUnit.Answers
     public sealed class ReadDateAnswer : Answer
     {
         /// <summary>
-        /// the data
+        /// the date
         /// </summary>
-        private string data;
+        private string date;
 
         /// <summary>
         /// c'tor
@@ -23,7 +23,7 @@ namespace CommunicationUnit.Answers
             Match match = format.Match( answerString );
             // Groups 1 to 3 are joined in the order they arrive, e.g. "(0240115)" gives
             // "24.01.15".
-            data = match.Groups[ 1 ].Value + "." + match.Groups[ 2 ].Value + "." + match.Groups[ 3 ].Value;
+            date = match.Groups[ 1 ].Value + "." + match.Groups[ 2 ].Value + "." + match.Groups[ 3 ].Value;
         }
 
         /// <summary>
@@ -31,12 +31,12 @@ namespace CommunicationUnit.Answers
         /// </summary>
         public string Date
         {
-            get { return data; }
+            get { return date; }
         }
 
         public override string ToOutMessage()
         {
-            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Date", data));
+            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Date", date));
             return AnswerFormats.CreateAnswer( true, parameterString, timestamp1, timestamp2 );
         }
 

@@ -8,9 +8,9 @@ namespace CommunicationUnit.Answers
     public sealed class ReadDipStatusAnswer : Answer
     {
         /// <summary>
-        /// the data
+        /// the position
         /// </summary>
-        private string data;
+        private string position;
         /// <summary>
         /// Holds the fifth digit, which the regex only allows to be 0 or 1.
         /// </summary>
@@ -25,14 +25,14 @@ namespace CommunicationUnit.Answers
             Match match = format.Match( answerString );
             // Position is the first four digits and status the last one, e.g. "(12341)" gives
             // Position "1234" and Status "1".
-            data = match.Groups[ 1 ].Value;
+            position = match.Groups[ 1 ].Value;
             status = match.Groups[2].Value;
         }
 
         public override string ToOutMessage()
         {
             string parameterString = AnswerFormats.CreateParamsString(
-                AnswerFormats.CreateParamString("Position", data),
+                AnswerFormats.CreateParamString("Position", position),
                 AnswerFormats.CreateParamString("Status", status)
                 );
             return AnswerFormats.CreateAnswer( true, parameterString, timestamp1, timestamp2 );

@@ -8,9 +8,9 @@ namespace CommunicationUnit.Answers
     public sealed class ReadGSMFirmwareVersionAnswer : Answer
     {
         /// <summary>
-        /// the data
+        /// the version
         /// </summary>
-        private string data;
+        private string version;
 
         /// <summary>
         /// c'tor
@@ -21,7 +21,7 @@ namespace CommunicationUnit.Answers
             Match match = format.Match( answerString );
             // Holds the whole bracket content without checking; a reply that does not match gives
             // "".
-            data = match.Groups[ 1 ].Value;
+            version = match.Groups[ 1 ].Value;
         }
 
         /// <summary>
@@ -29,12 +29,12 @@ namespace CommunicationUnit.Answers
         /// </summary>
         public string Version
         {
-            get { return data; }
+            get { return version; }
         }
 
         public override string ToOutMessage()
         {
-            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Version", data));
+            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Version", version));
             return AnswerFormats.CreateAnswer( true, parameterString, timestamp1, timestamp2 );
         }
 

@@ -8,9 +8,9 @@ namespace CommunicationUnit.Answers
     public sealed class ReadParameterChecksumAnswer : Answer
     {
         /// <summary>
-        /// the data
+        /// the checksum
         /// </summary>
-        private string data;
+        private string checksum;
 
         /// <summary>
         /// c'tor
@@ -20,7 +20,7 @@ namespace CommunicationUnit.Answers
         {
             // The checksum is four word characters, with no check that they are hex digits.
             Match match = format.Match( answerString );
-            data = match.Groups[ 1 ].Value;
+            checksum = match.Groups[ 1 ].Value;
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace CommunicationUnit.Answers
         /// </summary>
         public override string ToOutMessage()
         {
-            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Checksum", data));
+            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Checksum", checksum));
             return AnswerFormats.CreateAnswer( true, parameterString, timestamp1, timestamp2 );
         }
 

@@ -42,9 +42,9 @@ namespace CommunicationUnit.Answers
         public const int PARAMETER_RELOADED_ID = 10;
 
         /// <summary>
-        /// the data
+        /// the status word
         /// </summary>
-        private string data;
+        private string statusWord;
         /// <summary>
         /// error sum
         /// </summary>
@@ -69,23 +69,23 @@ namespace CommunicationUnit.Answers
         public ReadStatusWordAnswer( string answerString )
         {
             // The regex guarantees exactly 16 digits, so indexes 5 to 11 are in range only on a
-            // match. On a non-match data is empty and indexing throws.
+            // match. On a non-match statusWord is empty and indexing throws.
             Match match = format.Match( answerString );
-            data = match.Groups[ 1 ].Value;
+            statusWord = match.Groups[ 1 ].Value;
             // Each flag is set when its digit is anything other than '0'.
-            parameterChecksumError = !(data[ 11 ] == '0');
+            parameterChecksumError = !(statusWord[ 11 ] == '0');
             // Reads index 10, the value of PARAMETER_RELOADED_ID, while MEMORY_ERROR_ID is 5.
-            memoryError = !(data[ PARAMETER_RELOADED_ID ] == '0');
-            powerError = !(data[ 7 ] == '0');
+            memoryError = !(statusWord[ PARAMETER_RELOADED_ID ] == '0');
+            powerError = !(statusWord[ 7 ] == '0');
             // Reads index 5, the value of MEMORY_ERROR_ID, while PARAMETER_RELOADED_ID is 10.
-            parameterReloaded = !(data[ 5 ] == '0');
+            parameterReloaded = !(statusWord[ 5 ] == '0');
         }
 
         public override string ToOutMessage()
         {
             // Only the raw 16-digit word is sent; the decoded flags are available only through the
             // properties.
-            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("StatusWord", data));
+            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("StatusWord", statusWord));
             return AnswerFormats.CreateAnswer( true, parameterString, timestamp1, timestamp2 );
         }
 
@@ -107,7 +107,7 @@ namespace CommunicationUnit.Answers
         /// </summary>
         public string Status
         {
-            get { return data; }
+            get { return statusWord; }
         }
 
         /// <summary>

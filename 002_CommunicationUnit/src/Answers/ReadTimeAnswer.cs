@@ -8,9 +8,9 @@ namespace CommunicationUnit.Answers
     public sealed class ReadTimeAnswer : Answer
     {
         /// <summary>
-        /// the data
+        /// the time
         /// </summary>
-        private string data;
+        private string time;
 
         /// <summary>
         /// c'tor
@@ -20,7 +20,7 @@ namespace CommunicationUnit.Answers
         {
             // The leading digit is skipped; e.g. "(0123045)" gives "12:30:45".
             Match match = format.Match( answerString );
-            data = match.Groups[ 1 ].Value + ":" + match.Groups[ 2 ].Value + ":" + match.Groups[ 3 ].Value;
+            time = match.Groups[ 1 ].Value + ":" + match.Groups[ 2 ].Value + ":" + match.Groups[ 3 ].Value;
         }
 
         /// <summary>
@@ -28,12 +28,12 @@ namespace CommunicationUnit.Answers
         /// </summary>
         public string Time
         {
-            get { return data; }
+            get { return time; }
         }
 
         public override string ToOutMessage()
         {
-            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Time", data));
+            string parameterString = AnswerFormats.CreateParamsString(AnswerFormats.CreateParamString("Time", time));
             return AnswerFormats.CreateAnswer( true, parameterString, timestamp1, timestamp2 );
         }
 
