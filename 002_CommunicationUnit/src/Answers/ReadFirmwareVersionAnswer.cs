@@ -15,9 +15,9 @@ namespace CommunicationUnit.Answers
         {
             // The greedy group takes everything up to the last ")" before ETX, so the version may
             // itself contain brackets.
-            Match m = format.Match( answerString );
+            Match match = format.Match( answerString );
             // If the reply does not match, the group value is empty and Version becomes "".
-            Version = m.Groups[ 1 ].Value;
+            Version = match.Groups[ 1 ].Value;
         }
 
         /// <summary>

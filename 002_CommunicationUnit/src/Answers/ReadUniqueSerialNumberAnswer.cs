@@ -68,30 +68,30 @@ namespace CommunicationUnit.Answers
         public ReadUniqueSerialNumberAnswer( string answerString )
         {
             // Get from format
-            Match m = format.Match( answerString );
+            Match match = format.Match( answerString );
             // The dated format is tried first; the "Dat" form has no digits where the date sits,
             // so at most one of the two can match.
-            if( m.Success )
+            if( match.Success )
             {
-                year = m.Groups[ 1 ].Value;
-                month = m.Groups[ 2 ].Value;
-                day = m.Groups[ 3 ].Value;
-                serialNumber = m.Groups[ 4 ].Value;
-                lotNumber = m.Groups[ 5 ].Value;
+                year = match.Groups[ 1 ].Value;
+                month = match.Groups[ 2 ].Value;
+                day = match.Groups[ 3 ].Value;
+                serialNumber = match.Groups[ 4 ].Value;
+                lotNumber = match.Groups[ 5 ].Value;
                 return;
             }
 
             // Get from altFormat
-            m = altFormat.Match( answerString );
-            if( m.Success )
+            match = altFormat.Match( answerString );
+            if( match.Success )
             {
                 // With no date in the reply, zero placeholders are stored so the output still
                 // reads "0000.00.00".
                 year = "0000";
                 month = "00";
                 day = "00";
-                serialNumber = m.Groups[ 1 ].Value;
-                lotNumber = m.Groups[ 2 ].Value;
+                serialNumber = match.Groups[ 1 ].Value;
+                lotNumber = match.Groups[ 2 ].Value;
                 // If neither format matches, every field stays null and the date is output as
                 // "..".
                 return;
@@ -143,12 +143,12 @@ namespace CommunicationUnit.Answers
         /// </summary>
         public override string ToOutMessage()
         {
-            string answer = AnswerFormats.CreateParamsString(
+            string parameterString = AnswerFormats.CreateParamsString(
                  AnswerFormats.CreateParamString("Date", string.Format("{0}.{1}.{2}", year, month, day )),
                  AnswerFormats.CreateParamString("SerialNumber", serialNumber),
                  AnswerFormats.CreateParamString("LotNumber", lotNumber)
                  );
-            return AnswerFormats.CreateAnswer( true, answer, timestamp1, timestamp2 );
+            return AnswerFormats.CreateAnswer( true, parameterString, timestamp1, timestamp2 );
         }
     }
 }
