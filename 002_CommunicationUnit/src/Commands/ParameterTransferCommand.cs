@@ -11,13 +11,13 @@ namespace CommunicationUnit.Commands
             // The stored password is put inside the frame as-is, read when the frame is built.
             // Characters in it that clash with the frame delimiters are not escaped.
             string command = "W1"
-                + "\u0002"
+                + STX
                 + "P01()(" + Settings.Default.Password + ")"
-                + "\u0003";
+                + ETX;
 
             // Frame layout: SOH, then the body from the command through ETX, then a BCC computed
             // over that body. SOH is excluded from the BCC.
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override Answer ExpectedAnswer

@@ -16,11 +16,11 @@ namespace CommunicationUnit.Commands
             // Same layout as the other read frames: SOH, body through ETX, then BCC over the body.
             // Differs from the DIP and GPRS reads only by the S96 argument.
             string command = "R3"
-                + "\u0002"
+                + STX
                 + "S96(14)"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override Answer ExpectedAnswer

@@ -38,11 +38,11 @@ namespace CommunicationUnit.Commands
             // For "61" the body is "R3", STX, "C6100000000()", ETX, followed by the BCC of that
             // body.
             string command = "R3"
-                + "\u0002"
+                + STX
                 + "C" + className + "00000000()"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override Answer ExpectedAnswer

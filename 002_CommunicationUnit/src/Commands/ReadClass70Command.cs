@@ -16,11 +16,11 @@ namespace CommunicationUnit.Commands
             // The frame has a fixed class number with an eight-zero field. BCC covers the body
             // from "R3" through ETX.
             string command = "R3"
-                + "\u0002"
+                + STX
                 + "C7000000000()"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override Answer ExpectedAnswer

@@ -16,11 +16,11 @@ namespace CommunicationUnit.Commands
             // Same frame as the other class reads, with only the class digits changed. BCC covers
             // "R3" through ETX.
             string command = "R3"
-                + "\u0002"
+                + STX
                 + "C7800000000()"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override Answer ExpectedAnswer

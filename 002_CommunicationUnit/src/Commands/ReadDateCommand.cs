@@ -16,11 +16,11 @@ namespace CommunicationUnit.Commands
             // Uses R5 rather than R3, with an address-style identifier. BCC still covers the body
             // from "R5" through ETX.
             string command = "R5"
-                + "\u0002"
+                + STX
                 + "0.9.2()"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override Answer ExpectedAnswer

@@ -16,11 +16,11 @@ namespace CommunicationUnit.Commands
             // Shares the S96 code with the booter and GPRS reads and differs only in the
             // parenthesised argument.
             string command = "R3"
-                + "\u0002"
+                + STX
                 + "S96(15)"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override Answer ExpectedAnswer

@@ -16,11 +16,11 @@ namespace CommunicationUnit.Commands
             // A fixed frame with no argument. BCC covers the body from "R3" through ETX, and SOH
             // is not included.
             string command = "R3"
-                + "\u0002"
+                + STX
                 + "S64()"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override Answer ExpectedAnswer

@@ -51,8 +51,8 @@ namespace CommunicationUnit.Commands
             // From and To are inserted unvalidated. With neither given the body is "P.01(;)", and
             // with only From it is "P.01(X;)".
             string command = "R5" +
-                "\u0002" + "P.01(" + from + ";" + to + ")" + "\u0003";
-            return new string[] { "\u0001" + command + command.getBCC() };
+                STX + "P.01(" + from + ";" + to + ")" + ETX;
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override void Init(List<Answer> answers)

@@ -15,11 +15,11 @@ namespace CommunicationUnit.Commands
         {
             // Reads S70, the identifier of ReadStatusWordAnswer, with an empty argument like S63().
             string command = "R3"
-                + "\u0002"
+                + STX
                 + "S70()"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override void Init(System.Collections.Generic.List<Answer> answers)

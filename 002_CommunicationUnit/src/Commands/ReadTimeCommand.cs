@@ -15,11 +15,11 @@ namespace CommunicationUnit.Commands
         {
             // Same frame as ReadDateCommand with the time identifier 0.9.1 of ReadTimeAnswer.
             string command = "R5"
-                + "\u0002"
+                + STX
                 + "0.9.1()"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override void Init(System.Collections.Generic.List<Answer> answers)

@@ -16,11 +16,11 @@ namespace CommunicationUnit.Commands
             // Reads S96 with the argument 20 that ReadUniqueSerialNumberAnswer echoes, as the DIP
             // status read sends S96(15).
             string command = "R3"
-                + "\u0002"
+                + STX
                 + "S96(20)"
-                + "\u0003";
+                + ETX;
 
-            return new string[] { "\u0001" + command + command.getBCC() };
+            return new string[] { SOH + command + command.getBCC() };
         }
 
         public override void Init(System.Collections.Generic.List<Answer> answers)

@@ -79,16 +79,16 @@ namespace CommunicationUnit.Commands
             // data block by position only, so every field must already have its exact width when
             // this runs.
             string message = "W1" +
-                            "\u0002" +
+                            STX +
                             "C7900000000" +
                             "(" + data + ")" +
                             "(" + Properties.Settings.Default.Password + ")"
-                            + "\u0003";
+                            + ETX;
 
             // SOH is prepended and the BCC of the message is appended. The BCC is computed over
             // the message alone, so the leading SOH stays outside the checksum. Any change to the
             // message text must happen before getBCC is called.
-            string[] toReturn = new string[]{"\u0001" +
+            string[] toReturn = new string[]{SOH +
                             message +
                             message.getBCC()
                             };
@@ -468,15 +468,15 @@ namespace CommunicationUnit.Commands
                         pingPort;
             // Same frame layout as class 79, with the header "C8200000000".
             string message = "W1" +
-                            "\u0002" +
+                            STX +
                             "C8200000000" +
                             "(" + data + ")" +
                             "(" + Properties.Settings.Default.Password + ")"
-                            + "\u0003";
+                            + ETX;
 
              // SOH is prepended and the BCC of the message is appended, so the checksum excludes
              // the leading SOH.
-             string[] toReturn = new string[]{"\u0001" +
+             string[] toReturn = new string[]{SOH +
                             message +
                             message.getBCC()
                             };
