@@ -250,18 +250,19 @@ namespace CommunicationUnit.Commands
         public override string[] ToSUTMessages()
         {
             // When every field is at its width, the data is 178 characters: 2+64+5+6+2+32+2+32,
-            // then 2+1+30 fixed characters. The literals "000000" and "03" take fixed positions in
+            // then 2+1+30 fixed characters. The reserved values take fixed positions in
             // this layout.
             string commandData =
                     hostnameLength +
                     hostname +
                     targetPort +
-                    "000000" +
+                    reservedData1 +
+                    reservedData2 +
                     loginNameLength +
                     loginName +
                     passwordLength +
                     password +
-                    "03" +
+                    reservedData3 +
                     reservedData4 +
                     reservedData5;
 
