@@ -74,9 +74,9 @@ namespace CommunicationUnit.Answers
             string data = "";
             // The regex repeats group 2 three times, so Groups[2].Value alone would hold only the
             // last block; Captures keeps all three 64-character blocks in order.
-            foreach( Capture cap in match.Groups[2].Captures )
+            foreach( Capture capture in match.Groups[2].Captures )
             {
-                data += cap.Value;
+                data += capture.Value;
             }
             // Group 4 is the final 16-character block, giving 3*64 + 16 = 208 characters in total.
             data += match.Groups[4].Value;

@@ -48,10 +48,10 @@ namespace CommunicationUnit.Commands
                         throw new ArgumentException("Invalid date format.");
                     }
                 }
-                var matches = regex.Match(value);
-                year = matches.Groups[1].Value;
-                month = matches.Groups[2].Value;
-                day = matches.Groups[3].Value;
+                var match = regex.Match(value);
+                year = match.Groups[1].Value;
+                month = match.Groups[2].Value;
+                day = match.Groups[3].Value;
             }
             catch (IndexOutOfRangeException)
             {

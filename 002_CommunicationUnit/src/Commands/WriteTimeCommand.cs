@@ -44,10 +44,10 @@ namespace CommunicationUnit.Commands
                         throw new ArgumentException("Invalid time format.");
                     }
                 }
-                var matches = regex.Match(value);
-                hour = matches.Groups[1].Value;
-                minute = matches.Groups[2].Value;
-                second = matches.Groups[3].Value;
+                var match = regex.Match(value);
+                hour = match.Groups[1].Value;
+                minute = match.Groups[2].Value;
+                second = match.Groups[3].Value;
             }
             catch (IndexOutOfRangeException)
             {
