@@ -46,7 +46,7 @@ namespace CommunicationUnit.Commands
         {
             // Concatenation order is the wire order and must match the order list in Init.
             // Swapping two fields shifts every later field, and nothing here detects the shift.
-            string data = powerSupplyCompanyIdentificationLength +
+            string commandData = powerSupplyCompanyIdentificationLength +
                         powerSupplyCompanyIdentification +
                         deviceAddressLength +
                         deviceAddress +
@@ -81,7 +81,7 @@ namespace CommunicationUnit.Commands
             string message = "W1" +
                             STX +
                             "C7900000000" +
-                            "(" + data + ")" +
+                            "(" + commandData + ")" +
                             "(" + Properties.Settings.Default.Password + ")"
                             + ETX;
 
@@ -439,7 +439,7 @@ namespace CommunicationUnit.Commands
         public override string[] ToSUTMessages()
         { 
              // Concatenation order is the wire order and must match the order list in Init.
-             string data = GPRSFunctionIsActive + 
+             string commandData = GPRSFunctionIsActive + 
                         serverPort1 +
                         serverPort2 +
                         checkSourceIp +
@@ -470,7 +470,7 @@ namespace CommunicationUnit.Commands
             string message = "W1" +
                             STX +
                             "C8200000000" +
-                            "(" + data + ")" +
+                            "(" + commandData + ")" +
                             "(" + Properties.Settings.Default.Password + ")"
                             + ETX;
 
