@@ -249,32 +249,32 @@ namespace CommunicationUnit.Drivers
 
         #region IDriver Members
 
-        ConnectionLostHandler ci;
+        ConnectionLostHandler connectionLost;
 
         public event ConnectionLostHandler ConnectionLost
         {
             add
             {
                 // The same lock-free CompareExchange retry loop as in GSMDriver.
-                ConnectionLostHandler _ci = ci;
-                ConnectionLostHandler _t;
+                ConnectionLostHandler currentHandler = connectionLost;
+                ConnectionLostHandler oldHandler;
                 do
                 {
-                    _t = _ci;
-                    ConnectionLostHandler _ci1 = (ConnectionLostHandler)System.Delegate.Combine(_t, value);
-                    _ci = System.Threading.Interlocked.CompareExchange(ref ci, _ci1, _t);
-                } while (_ci != _t); ;
+                    oldHandler = currentHandler;
+                    ConnectionLostHandler newHandler = (ConnectionLostHandler)System.Delegate.Combine(oldHandler, value);
+                    currentHandler = System.Threading.Interlocked.CompareExchange(ref connectionLost, newHandler, oldHandler);
+                } while (currentHandler != oldHandler);
             }
             remove
             {
-                ConnectionLostHandler _ci = ci;
-                ConnectionLostHandler _t;
+                ConnectionLostHandler currentHandler = connectionLost;
+                ConnectionLostHandler oldHandler;
                 do
                 {
-                    _t = _ci;
-                    System.Delegate _ci1 = System.Delegate.Remove(_t, value);
-                    _ci = System.Threading.Interlocked.CompareExchange(ref ci, (ConnectionLostHandler)_ci1, _t);
-                } while (_ci != _t); ; ;
+                    oldHandler = currentHandler;
+                    System.Delegate newHandler = System.Delegate.Remove(oldHandler, value);
+                    currentHandler = System.Threading.Interlocked.CompareExchange(ref connectionLost, (ConnectionLostHandler)newHandler, oldHandler);
+                } while (currentHandler != oldHandler);
             }
         }
 
