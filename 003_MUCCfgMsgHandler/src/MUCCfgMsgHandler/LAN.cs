@@ -365,24 +365,19 @@ namespace MUCCfgMsgHandler
                 {
                     sslS.BeginRead(LanClient.Ssl_recBuff,
                         0, LanClient.Ssl_recBuff.Length, new AsyncCallback(SslReadCallback), _self);
-                }
-                else
-                {
-                    if (_self.LANDisconnected != null)
-                    {
-                        _self.Connected = false;
-                        _self.LANDisconnected(_self.device_ref);
-                    }
+                    return;
                 }
 
             }
             catch (System.Exception)
             {
-                if (_self.LANDisconnected != null)
-                {
-                    _self.Connected = false;
-                    _self.LANDisconnected(_self.device_ref);
-                }
+            }
+            // The peer closed the link (a read of 0 bytes) or the read failed (e.g. reset by the
+            // peer): both are reported as a disconnect.
+            if (_self.LANDisconnected != null)
+            {
+                _self.Connected = false;
+                _self.LANDisconnected(_self.device_ref);
             }
         }
     }
