@@ -138,17 +138,9 @@ namespace SerialTemplate
 
         public void CloseSerialPort_ASynch()
         {
-            System.Threading.ParameterizedThreadStart starter = new
-               System.Threading.ParameterizedThreadStart(openOrCloseSerialPort);
-
             // An open worker still dialing is aborted, so that it neither meets the port while it is
             // closed nor opens it again after the close.
-            if (thread != null)
-            {
-                thread.Abort();
-            }
-            thread = new System.Threading.Thread(starter);
-            thread.Start("Close");
+            startWorker("Close");
         }
 
         public void CloseSerialPort()
@@ -170,16 +162,21 @@ namespace SerialTemplate
 
         public void CreateAndOpenSerialPort_ASynch()
         {
+            startWorker("Open");
+        }
+
+        private void startWorker(string job)
+        {
             System.Threading.ParameterizedThreadStart starter = new 
                 System.Threading.ParameterizedThreadStart(openOrCloseSerialPort);
             
-            // Any open or close worker still running is aborted before a new open starts.
+            // Any open or close worker still running is aborted before a new one starts.
             if (thread != null)
             {
                 thread.Abort();
             }
             thread = new System.Threading.Thread(starter);
-            thread.Start("Open");
+            thread.Start(job);
         }
 
         /// <summary>
