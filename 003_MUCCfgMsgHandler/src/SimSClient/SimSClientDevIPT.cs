@@ -1279,6 +1279,22 @@ namespace SimSClient
             }              
         }
 
+        /// <summary>
+        /// The login response gives the watchdog time in minutes, and the timer wants
+        /// milliseconds: a watchdogTime of 5 gives 5 * 60 * 1000 = 300000 ms. A watchdogTime of 0
+        /// starts no watchdog, and one beyond the timer's range keeps the longest interval it
+        /// takes.
+        /// </summary>
+        private void startWatchdogTimer(int watchdogTime)
+        {
+            if (watchdogTime > 0)
+            {
+                WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * 1000, int.MaxValue);
+
+                WDT_IPT_SendTimerObj.Start();
+            }
+        }
+
         private void SDC_IPT_Dev_OnIptScrambledLoginResponse(TscDevice device,
                 int response,
                 int watchdogTime,
@@ -1290,16 +1306,7 @@ namespace SimSClient
             if (response == 1)
             {
                 SCD_Log("LogIn:Successful:WDT:" + watchdogTime);
-                // The login response gives the watchdog time in minutes, and the timer wants
-                // milliseconds: a watchdogTime of 5 gives 5 * 60 * 1000 = 300000
-                // ms. A watchdogTime of 0 starts no watchdog, and one beyond the timer's range
-                // keeps the longest interval it takes.
-                if (watchdogTime > 0)
-                {
-                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * 1000, int.MaxValue);
-
-                    WDT_IPT_SendTimerObj.Start();
-                }
+                startWatchdogTimer(watchdogTime);
 
                 opt.bLogInStatus = true;
                 // A successful login is not a data connection. bConnectStatus stays false until a
@@ -1353,14 +1360,7 @@ namespace SimSClient
             {
                 SCD_Log("LogIn:Successful:WDT:" + watchdogTime);
                 SCD_Log("**********************************");
-                // Same minutes-to-milliseconds conversion as the scrambled login: watchdogTime 2
-                // gives 2 * 60 * 1000 = 120000 ms between watchdog messages.
-                if (watchdogTime > 0)
-                {
-                    WDT_IPT_SendTimerObj.Interval = Math.Min(watchdogTime * 60.0 * 1000, int.MaxValue);
-
-                    WDT_IPT_SendTimerObj.Start();
-                }
+                startWatchdogTimer(watchdogTime);
 
                 opt.bLogInStatus = true;
                 opt.bConnectStatus = false;
