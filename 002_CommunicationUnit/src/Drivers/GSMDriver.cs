@@ -97,8 +97,6 @@ namespace CommunicationUnit.Drivers
                 new MessageHandler.MODEMReceiveDataWriteDelegate(msgHandler_MODEMReceiveDataWrite);
         }
 
-        ConnectionLostHandler connectionLost;
-
         #endregion Ctors
 
 
@@ -282,34 +280,7 @@ namespace CommunicationUnit.Drivers
         #region IDriver Members
 
 
-        public event ConnectionLostHandler ConnectionLost
-        {
-            add {
-                // Lock-free add: this retries the combine until CompareExchange finds connectionLost
-                // unchanged, so an add that races another add or remove is not lost.
-                ConnectionLostHandler currentHandler = connectionLost;
-                ConnectionLostHandler oldHandler;
-                do
-                {
-                    oldHandler = currentHandler;
-                    ConnectionLostHandler newHandler = (ConnectionLostHandler)System.Delegate.Combine(oldHandler, value);
-                    currentHandler = System.Threading.Interlocked.CompareExchange(ref connectionLost, newHandler, oldHandler);
-                } while (currentHandler != oldHandler);
-            }
-            remove {
-                // Same retry loop as add, with Delegate.Remove. Removing a handler that is not
-                // present leaves the list unchanged.
-                ConnectionLostHandler currentHandler = connectionLost;
-                ConnectionLostHandler oldHandler;
-                do
-                {
-                    oldHandler = currentHandler;
-                    System.Delegate newHandler = System.Delegate.Remove(oldHandler, value);
-                    currentHandler = System.Threading.Interlocked.CompareExchange(ref connectionLost, (ConnectionLostHandler)newHandler, oldHandler);
-                } while (currentHandler != oldHandler);
-                
-            }
-        }
+        public event ConnectionLostHandler ConnectionLost;
 
         #endregion
     }

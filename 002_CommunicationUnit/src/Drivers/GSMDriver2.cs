@@ -249,34 +249,7 @@ namespace CommunicationUnit.Drivers
 
         #region IDriver Members
 
-        ConnectionLostHandler connectionLost;
-
-        public event ConnectionLostHandler ConnectionLost
-        {
-            add
-            {
-                // The same lock-free CompareExchange retry loop as in GSMDriver.
-                ConnectionLostHandler currentHandler = connectionLost;
-                ConnectionLostHandler oldHandler;
-                do
-                {
-                    oldHandler = currentHandler;
-                    ConnectionLostHandler newHandler = (ConnectionLostHandler)System.Delegate.Combine(oldHandler, value);
-                    currentHandler = System.Threading.Interlocked.CompareExchange(ref connectionLost, newHandler, oldHandler);
-                } while (currentHandler != oldHandler);
-            }
-            remove
-            {
-                ConnectionLostHandler currentHandler = connectionLost;
-                ConnectionLostHandler oldHandler;
-                do
-                {
-                    oldHandler = currentHandler;
-                    System.Delegate newHandler = System.Delegate.Remove(oldHandler, value);
-                    currentHandler = System.Threading.Interlocked.CompareExchange(ref connectionLost, (ConnectionLostHandler)newHandler, oldHandler);
-                } while (currentHandler != oldHandler);
-            }
-        }
+        public event ConnectionLostHandler ConnectionLost;
 
         #endregion
 
